@@ -1,0 +1,9 @@
+/// <summary>
+/// Has no members beyond a parameterless constructor.
+/// </summary>
+public class FbFriendDetails
+{
+    public FbFriendDetails()
+    {
+    }
+}
