@@ -20,7 +20,7 @@ public class Background : MonoBehaviour {
         currBackground = "Default";
     }
 
-    public static void Switch(string name, float duration) {
+    public static void Switch(string name, float duration = 0f) {
         // Requires an instance whose Awake has already run.
         instance.SwitchImpl(name, duration);
     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using DarkTonic.MasterAudio;
 using DG.Tweening;
 using UnityEngine;
+using Spine.Unity;
 
 /// <summary>
 /// Static helpers for reward effects; every spawned object is destroyed on a timer, so callers
@@ -162,7 +163,7 @@ public class CommonAnimations
     }
 
     // Fade plus product text notification
-    public static void ShowPlusProductText(string textToDisplay, float durationUntilFade)
+    public static void ShowPlusProductText(string textToDisplay, float durationUntilFade = 1f)
     {
         GameObject plusProductTextGO = AssetUtils.GetGameObject("UI/Shop/PlusProductText");
         KZText text = plusProductTextGO.transform.Find("Canvas/Text").GetComponent<KZText>();
@@ -258,7 +259,7 @@ public class CommonAnimations
     /// Spawns one icon per pack and flies them into the roulette spin-pack icon one by one. With
     /// zero or fewer packs only the original icon shows, yet the text still uses the given count.
     /// </summary>
-    public static void ReceiveSpinPacks(int numberOfSpinPacks, bool showShine, bool showOverlay, Action callback = null)
+    public static void ReceiveSpinPacks(int numberOfSpinPacks, bool showShine = true, bool showOverlay = false, Action callback = null)
     {
         GameObject spinPackReward = AssetUtils.GetGameObject("Wheel/SpinPackReward");
         SpriteRenderer overlay = spinPackReward.transform.Find("Overlay").GetComponent<SpriteRenderer>();

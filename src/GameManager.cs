@@ -410,7 +410,7 @@ public class GameManager : MonoBehaviour
             return;
         }
 
-        if (currentScreen == ScreenType.Wheel && button == SideNavigationButton.Main)
+        if (currentScreen == ScreenType.Wheel && button == SideNavigationButton.Island)
             GoFromWheelToIsland();
 
         if (currentScreen == ScreenType.Wheel && button == SideNavigationButton.Map)
@@ -431,7 +431,7 @@ public class GameManager : MonoBehaviour
         if (currentScreen == ScreenType.Map && button == SideNavigationButton.Wheel)
             GoFromMapToWheel();
 
-        if (currentScreen == ScreenType.Map && button == SideNavigationButton.Main)
+        if (currentScreen == ScreenType.Map && button == SideNavigationButton.Island)
             GoFromMapToIsland();
 
         if (currentScreen == ScreenType.Map && button == SideNavigationButton.Friends)
@@ -440,15 +440,15 @@ public class GameManager : MonoBehaviour
         if (currentScreen == ScreenType.Friends && button == SideNavigationButton.Wheel)
             GoFromFriendsToWheel();
 
-        if (currentScreen == ScreenType.Friends && button == SideNavigationButton.Main)
+        if (currentScreen == ScreenType.Friends && button == SideNavigationButton.Island)
             GoFromFriendsToIsland();
 
         if (currentScreen == ScreenType.Friends && button == SideNavigationButton.Map)
             GoFromFriendsToMap();
 
-        // Pressing Main while already on Island goes back to the home island; this is the only
+        // Pressing Island while already on Island goes back to the home island; this is the only
         // same-screen case with a transition.
-        if (currentScreen == ScreenType.Island && button == SideNavigationButton.Main)
+        if (currentScreen == ScreenType.Island && button == SideNavigationButton.Island)
             GoFromPreviousIslandToHomeIsland();
 
         // Runs after every branch above, so the screen takes the button's name even when no

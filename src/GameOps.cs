@@ -20,7 +20,8 @@ public class GameOps : MonoBehaviour
 		QUITTING
 	}
 
-	private const string apiURLPrefix = "https://tools.telnotix.com/";
+	// The analytics service; the host (play/, tests) points it at the stand-in server.
+	public static string apiURLPrefix = "https://tools.telnotix.com/";
 	private const string gameOpsVersion = "0.6.0";
 	private const string apiEventsLocation = "v2/events/";
 	private const string apiTokensLocation = "v1/game_data/";

@@ -184,7 +184,7 @@ public class Leaderboard : MonoBehaviour {
 			JSONArray friendsLeaderboard = ((int)tab == (int)Tab.Friends)? friendsLeaderboardArray : globalLeaderboardArray;
 			foreach ( JSONValue item in friendsLeaderboard ) {
 				UserState userState = new UserState();
-				userState.InitFromJson(item.Obj);
+				userState.InitFromJson(item.Obj, false);
 
 				string friendItem = "";
 				// In the global tab, the player's own row uses its own prefab and shows the server

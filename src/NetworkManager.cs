@@ -708,7 +708,7 @@ public class NetworkManager : Singleton<NetworkManager> {
         Debug.Log("Request completed successfully\n" + parsedJson);
 
         // A successful reply is expected to contain data.userState.
-        UserState.CurrentPlayer.InitFromJson(networkResponse.ResponseData.GetObject("userState"), fromServer: true);
+        UserState.CurrentPlayer.InitFromJson(networkResponse.ResponseData.GetObject("userState"), isMe: true);
 
         // Saves the id so the next launch can reuse it.
         PlayerPrefs.SetString("userID", UserState.CurrentPlayer.userID);

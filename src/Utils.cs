@@ -72,7 +72,7 @@ public class Utils : MonoBehaviour
 		});
 	}
 	
-	public static void KZTweenText(KZText text, int targetValue, float duration, string format = "{0}", Action onComplete = null)
+	public static void KZTweenText(KZText text, int targetValue, float duration = 0.5f, string format = "{0}", Action onComplete = null)
 	{
 		GameObject tweenHelperObj = new GameObject("TweenTextHelper"); 
 		tweenHelperObj.transform.parent = text.transform;
@@ -169,7 +169,7 @@ public class Utils : MonoBehaviour
         return new Color32(R, G, B, 255);
     }
 
-	public static string FormatTimerText(int timer, int numberOfComponents)
+	public static string FormatTimerText(int timer, int numberOfComponents = 2)
 	{
 		if (numberOfComponents <= 0)
 			return string.Empty;
@@ -321,6 +321,18 @@ public class Utils : MonoBehaviour
 		foreach (Transform child in tr.GetComponentsInChildren<Transform>(true))
 		{
 			child.DOKill (true);
+		}
+	}
+
+	/// <summary>
+	/// Kills a tween or sequence kept in a field or list rather than found by its target; it stops
+	/// where it is.
+	/// </summary>
+	public static void DestroyTween(Tween tween)
+	{
+		if (tween != null)
+		{
+			tween.Kill();
 		}
 	}
 

@@ -1,0 +1,4 @@
+public enum BuildingAnimationType {
+	Blink,
+	Fade
+}

@@ -1,0 +1,9 @@
+public enum TutorialStep {
+	Welcome,
+	Build,
+	GoToWheel,
+	Steal,
+	ShopButton,
+	NavigateToMap,
+	DailyOffer
+}

@@ -1,0 +1,99 @@
+// Stand-in for the Facebook SDK for Unity (Facebook.Unity): init, log-in as a local stand-in user, Graph API and app requests, no network.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine;
+
+namespace Facebook.Unity {
+    public delegate void FacebookDelegate<T>(T result) where T : IResult;
+
+    public enum HttpMethod { GET }
+
+    public interface IResult {
+        string Error { get; }
+        bool Cancelled { get; }
+        string RawResult { get; }
+    }
+    public interface ILoginResult : IResult { AccessToken AccessToken { get; } }
+    public interface IGraphResult : IResult { Texture2D Texture { get; } }
+    public interface IAppRequestResult : IResult { }
+
+    class Result : ILoginResult, IGraphResult, IAppRequestResult {
+        public string Error { get; set; }
+        public bool Cancelled { get; set; }
+        public string RawResult { get; set; }
+        public AccessToken AccessToken { get; set; }
+        public Texture2D Texture { get; set; }
+    }
+
+    public class AccessToken {
+        public static AccessToken CurrentAccessToken { get; internal set; }
+        public string UserId { get; private set; }
+        public string TokenString { get; private set; }
+        internal AccessToken(string userId, string tokenString) { UserId = userId; TokenString = tokenString; }
+    }
+
+    public static class FB {
+        /// <summary>The local stand-in user that every log-in answers with.</summary>
+        const string UserId = "10000000001";
+        static int nextRequest;
+
+        static FB() { Engine.Resetting += () => { IsInitialized = false; AccessToken.CurrentAccessToken = null; }; }
+
+        public static bool IsInitialized { get; private set; }
+        public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
+
+        public static void Init(Action onInitComplete) {
+            Debug.Log("[FB] Init");
+            Engine.Post(() => {
+                IsInitialized = true;
+                if (onInitComplete != null) onInitComplete();
+            });
+        }
+
+        public static void ActivateApp() { Debug.Log("[FB] ActivateApp"); }
+
+        public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback) {
+            string granted = string.Join(",", permissions ?? Enumerable.Empty<string>());
+            Debug.Log("[FB] LogInWithReadPermissions " + granted);
+            Answer(callback, () => {
+                var token = new AccessToken(UserId, "standin-token-" + UserId);
+                AccessToken.CurrentAccessToken = token;
+                return new Result { AccessToken = token, RawResult = "{\"user_id\":\"" + UserId + "\",\"access_token\":\"" + token.TokenString
+                    + "\",\"granted_permissions\":\"" + granted + "\",\"declined_permissions\":\"\"}" };
+            });
+        }
+
+        public static void LogOut() {
+            Debug.Log("[FB] LogOut");
+            AccessToken.CurrentAccessToken = null;
+        }
+
+        /// <summary>Picture queries answer with a blank texture of the asked size; any other query with an empty data list.</summary>
+        public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback) {
+            Debug.Log("[FB] API " + method + " " + query);
+            Answer(callback, () => {
+                if (!query.Contains("/picture")) return new Result { RawResult = "{\"data\":[]}" };
+                int Size(string name) { Match m = Regex.Match(query, name + "=(\\d+)"); return m.Success ? int.Parse(m.Groups[1].Value) : 50; }
+                return new Result { RawResult = "", Texture = new Texture2D(Size("width"), Size("height")) };
+            });
+        }
+
+        public static void AppRequest(string message, IEnumerable<string> to = null, string data = "", string title = "", FacebookDelegate<IAppRequestResult> callback = null) {
+            string[] recipients = (to ?? Enumerable.Empty<string>()).ToArray();
+            Debug.Log("[FB] AppRequest \"" + title + "\": \"" + message + "\" to [" + string.Join(",", recipients) + "] data " + data);
+            Answer(callback, () => new Result { RawResult = "{\"request\":\"" + (++nextRequest + 900000000000L) + "\",\"to\":["
+                + string.Join(",", recipients.Select(r => "\"" + r + "\"")) + "]}" });
+        }
+
+        // Answers on the main thread in the next frame, as the SDK does; before Init the call fails with an error.
+        static void Answer<T>(FacebookDelegate<T> callback, Func<Result> result) where T : IResult {
+            Engine.Post(() => {
+                Result r = IsInitialized ? result() : new Result { Error = "FB.Init() has not been called", RawResult = "" };
+                if (r.Error != null) Debug.LogError("[FB] " + r.Error);
+                if (callback != null) callback((T)(IResult)r);
+            });
+        }
+    }
+}

@@ -1,0 +1,17 @@
+// Stand-in game server: entry point. Listens on http://localhost:9292/ or on the port given with --port N.
+using System;
+using System.Threading;
+
+namespace GameServer {
+    public static class Program {
+        public static void Main(string[] args) {
+            int port = 9292;
+            for (int i = 0; i + 1 < args.Length; i++)
+                if (args[i] == "--port") port = int.Parse(args[i + 1]);
+            var server = new Server(port);
+            server.Start();
+            Console.WriteLine("Game server listening on " + server.Url);
+            Thread.Sleep(Timeout.Infinite);
+        }
+    }
+}

@@ -1,0 +1,154 @@
+// Stand-in for Unity IAP (UnityEngine.Purchasing) that answers unpaid: products are listed with prices, and a purchase fails as declined unless a test sets StandInStore.Paid.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine.Purchasing {
+    public enum ProductType { Consumable, NonConsumable, Subscription }
+    public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
+    public enum PurchaseFailureReason { PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable, SignatureInvalid, UserCancelled, PaymentDeclined, DuplicateTransaction, Unknown }
+    public enum PurchaseProcessingResult { Complete, Pending }
+
+    public class ProductDefinition {
+        public ProductDefinition(string id, ProductType type) { this.id = id; storeSpecificId = id; this.type = type; }
+        public string id { get; private set; }
+        public string storeSpecificId { get; private set; }
+        public ProductType type { get; private set; }
+    }
+
+    public class ProductMetadata {
+        public ProductMetadata(string priceString, string title, string description, string currencyCode, decimal localizedPrice) {
+            localizedPriceString = priceString;
+            localizedTitle = title;
+            localizedDescription = description;
+            isoCurrencyCode = currencyCode;
+            this.localizedPrice = localizedPrice;
+        }
+        public string localizedPriceString { get; private set; }
+        public string localizedTitle { get; private set; }
+        public string localizedDescription { get; private set; }
+        public string isoCurrencyCode { get; private set; }
+        public decimal localizedPrice { get; private set; }
+    }
+
+    public class Product {
+        internal Product(ProductDefinition definition, ProductMetadata metadata) { this.definition = definition; this.metadata = metadata; availableToPurchase = true; }
+        public ProductDefinition definition { get; private set; }
+        public ProductMetadata metadata { get; private set; }
+        public bool availableToPurchase { get; internal set; }
+        public string transactionID { get; internal set; }
+        public string receipt { get; internal set; }
+        public bool hasReceipt { get { return !string.IsNullOrEmpty(receipt); } }
+    }
+
+    public class ProductCollection {
+        readonly List<Product> products;
+        internal ProductCollection(List<Product> products) { this.products = products; }
+        public Product[] all { get { return products.ToArray(); } }
+        public Product WithID(string id) { return products.FirstOrDefault(p => p.definition.id == id); }
+    }
+
+    public class PurchaseEventArgs {
+        internal PurchaseEventArgs(Product product) { purchasedProduct = product; }
+        public Product purchasedProduct { get; private set; }
+    }
+
+    public interface IStoreController {
+        ProductCollection products { get; }
+        void InitiatePurchase(Product product);
+        void InitiatePurchase(string productId);
+        void ConfirmPendingPurchase(Product product);
+    }
+
+    public interface IExtensionProvider { }
+
+    public interface IStoreListener {
+        void OnInitializeFailed(InitializationFailureReason error);
+        PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs e);
+        void OnPurchaseFailed(Product product, PurchaseFailureReason reason);
+        void OnInitialized(IStoreController controller, IExtensionProvider extensions);
+    }
+
+    public interface IPurchasingModule { }
+
+    public class StandardPurchasingModule : IPurchasingModule {
+        static readonly StandardPurchasingModule instance = new StandardPurchasingModule();
+        public static StandardPurchasingModule Instance() { return instance; }
+    }
+
+    public class ConfigurationBuilder {
+        internal readonly List<ProductDefinition> definitions = new List<ProductDefinition>();
+        public static ConfigurationBuilder Instance(IPurchasingModule first, params IPurchasingModule[] rest) { return new ConfigurationBuilder(); }
+        public ConfigurationBuilder AddProduct(string id, ProductType type) {
+            if (definitions.All(d => d.id != id)) definitions.Add(new ProductDefinition(id, type));
+            return this;
+        }
+    }
+
+    public static class UnityPurchasing {
+        /// <summary>Answers the listener in the next frame, as the store would, with every product listed.</summary>
+        public static void Initialize(IStoreListener listener, ConfigurationBuilder builder) {
+            var store = new StandInStore(listener, builder.definitions);
+            Debug.Log("UnityPurchasing: initialize " + builder.definitions.Count + " products");
+            Engine.Post(() => {
+                if (store.products.all.Length == 0) listener.OnInitializeFailed(InitializationFailureReason.NoProductsAvailable);
+                else listener.OnInitialized(store, store);
+            });
+        }
+    }
+
+    /// <summary>
+    /// The store: every product costs Prices[id] (DefaultPrice when not set) in US dollars. A purchase
+    /// is declined (PaymentDeclined) unless Paid is set; a paid one goes to ProcessPurchase with a receipt.
+    /// </summary>
+    public class StandInStore : IStoreController, IExtensionProvider {
+        public static bool Paid;
+        public static decimal DefaultPrice = 0.99m;
+        public static readonly Dictionary<string, decimal> Prices = new Dictionary<string, decimal>();
+
+        static StandInStore() { Engine.Resetting += () => { Paid = false; Prices.Clear(); }; }
+
+        readonly IStoreListener listener;
+        readonly ProductCollection collection;
+        readonly HashSet<Product> pending = new HashSet<Product>();
+
+        internal StandInStore(IStoreListener listener, List<ProductDefinition> definitions) {
+            this.listener = listener;
+            collection = new ProductCollection(definitions.Select(d => {
+                decimal price = Prices.TryGetValue(d.id, out decimal p) ? p : DefaultPrice;
+                string priceString = "$" + price.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
+                return new Product(d, new ProductMetadata(priceString, d.id, d.id, "USD", price));
+            }).ToList());
+        }
+
+        public ProductCollection products { get { return collection; } }
+
+        public void InitiatePurchase(string productId) { InitiatePurchase(collection.WithID(productId)); }
+
+        public void InitiatePurchase(Product product) {
+            Engine.Post(() => {
+                if (product == null || !product.availableToPurchase) {
+                    Debug.Log("UnityPurchasing: product unavailable");
+                    listener.OnPurchaseFailed(product, PurchaseFailureReason.ProductUnavailable);
+                }
+                else if (pending.Contains(product)) {
+                    listener.OnPurchaseFailed(product, PurchaseFailureReason.ExistingPurchasePending);
+                }
+                else if (!Paid) {
+                    Debug.Log("UnityPurchasing: purchase of " + product.definition.id + " declined");
+                    listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
+                }
+                else {
+                    product.transactionID = Guid.NewGuid().ToString("N");
+                    product.receipt = "{\"Store\":\"StandInStore\",\"TransactionID\":\"" + product.transactionID + "\",\"Payload\":\"paid\"}";
+                    Debug.Log("UnityPurchasing: purchase of " + product.definition.id + " paid");
+                    if (listener.ProcessPurchase(new PurchaseEventArgs(product)) == PurchaseProcessingResult.Pending) pending.Add(product);
+                }
+            });
+        }
+
+        public void ConfirmPendingPurchase(Product product) {
+            if (pending.Remove(product)) Debug.Log("UnityPurchasing: purchase of " + product.definition.id + " confirmed");
+        }
+    }
+}

@@ -1,0 +1,317 @@
+// Stand-in for Unity's rendering, animation and physics components. Nothing is drawn or simulated:
+// they hold the values the scripts set and read; a camera projects points; a 2D collider overlaps
+// at its object's world position.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine {
+    public class Shader : Object {
+        public static Shader Find(string name) { return new Shader { name = name }; }
+    }
+
+    public class Material : Object {
+        readonly Dictionary<string, object> properties = new Dictionary<string, object>();
+        public Material(Shader shader) { this.shader = shader; }
+        public Material(Material source) { shader = source.shader; properties = new Dictionary<string, object>(source.properties); name = source.name; }
+        public Shader shader { get; set; }
+        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
+        public Texture mainTexture { get; set; }
+        public int renderQueue { get; set; }
+        public bool HasProperty(string name) { return true; }
+        public void SetFloat(string name, float value) { properties[name] = value; }
+        public float GetFloat(string name) { return properties.TryGetValue(name, out object v) && v is float f ? f : 0f; }
+        public void SetInt(string name, int value) { SetFloat(name, value); }
+        public void SetColor(string name, Color value) { properties[name] = value; }
+        public Color GetColor(string name) { return properties.TryGetValue(name, out object v) && v is Color c ? c : Color.white; }
+        public void SetTexture(string name, Texture value) { properties[name] = value; }
+    }
+
+    public class Texture : Object {
+        public int width { get; protected set; }
+        public int height { get; protected set; }
+        public FilterMode filterMode { get; set; }
+    }
+    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+
+    public class Texture2D : Texture {
+        byte[] png;
+        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+        public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
+        // Keeps the image's bytes; the size is read from a PNG header.
+        public bool LoadImage(byte[] data) {
+            png = data;
+            if (data != null && data.Length > 24 && data[1] == 'P' && data[2] == 'N' && data[3] == 'G') {
+                width = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
+                height = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];
+            }
+            return data != null;
+        }
+        public byte[] EncodeToPNG() { return png ?? new byte[0]; }
+        public void ReadPixels(Rect source, int destX, int destY) { }
+        public void Apply() { }
+    }
+
+    public class RenderTexture : Texture {
+        public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
+        public static RenderTexture active { get; set; }
+        public static RenderTexture GetTemporary(int width, int height) { return new RenderTexture(width, height, 0); }
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer) { return new RenderTexture(width, height, depthBuffer); }
+        public static void ReleaseTemporary(RenderTexture temp) { }
+    }
+
+    public class Sprite : Object {
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+        public Rect textureRect { get { return rect; } }
+        public Vector2 pivot { get; private set; }
+        public float pixelsPerUnit { get; private set; } = 100f;
+        public Bounds bounds { get { return new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0)); } }
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return Create(texture, rect, pivot, 100f); }
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType) {
+            return Create(texture, rect, pivot, pixelsPerUnit);
+        }
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) {
+            return new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture == null ? "" : texture.name };
+        }
+    }
+
+    public enum SpriteMeshType { FullRect, Tight }
+
+    public struct Bounds {
+        public Vector3 center, size;
+        public Bounds(Vector3 center, Vector3 size) { this.center = center; this.size = size; }
+        public Vector3 extents { get { return size * 0.5f; } }
+        public Vector3 min { get { return center - extents; } }
+        public Vector3 max { get { return center + extents; } }
+        public bool Contains(Vector3 p) {
+            return p.x >= min.x && p.x <= max.x && p.y >= min.y && p.y <= max.y && p.z >= min.z && p.z <= max.z;
+        }
+    }
+
+    public class Font : Object {
+        public int fontSize { get; set; } = 16;
+    }
+
+    public class Renderer : Component {
+        Material own;
+        public bool enabled { get; set; } = true;
+        public Material sharedMaterial { get; set; }
+        public Material material {
+            get { if (own == null) own = sharedMaterial == null ? new Material((Shader)null) : new Material(sharedMaterial); return own; }
+            set { own = value; sharedMaterial = value; }
+        }
+        public Material[] materials { get { return new[] { material }; } set { material = value.FirstOrDefault(); } }
+        public Material[] sharedMaterials { get { return new[] { sharedMaterial }; } set { sharedMaterial = value.FirstOrDefault(); } }
+        public int sortingOrder { get; set; }
+        public string sortingLayerName { get; set; } = "Default";
+        public int sortingLayerID { get; set; }
+        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
+        public virtual Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
+    }
+
+    public class SpriteRenderer : Renderer {
+        public Sprite sprite { get; set; }
+        public Color color { get; set; } = Color.white;
+        public bool flipX { get; set; }
+        public bool flipY { get; set; }
+        public Vector2 size { get; set; } = Vector2.one;
+    }
+    public class MeshRenderer : Renderer { }
+
+    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+
+    public class Camera : Behaviour {
+        public static Camera main { get { return allCameras.FirstOrDefault(c => c.CompareTag("MainCamera")); } }
+        public static Camera[] allCameras { get { return FindObjectsOfType<Camera>(); } }
+        public bool orthographic { get; set; }
+        public float orthographicSize { get; set; } = 5f;
+        public float fieldOfView { get; set; } = 60f;
+        public float nearClipPlane { get; set; } = 0.3f;
+        public float farClipPlane { get; set; } = 1000f;
+        public float depth { get; set; }
+        public int cullingMask { get; set; } = -1;
+        public CameraClearFlags clearFlags { get; set; }
+        public Color backgroundColor { get; set; }
+        public RenderTexture targetTexture { get; set; }
+        public int pixelWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
+        public int pixelHeight { get { return targetTexture != null ? targetTexture.height : Screen.height; } }
+        public float aspect { get { return (float)pixelWidth / pixelHeight; } }
+        public Rect pixelRect { get { return new Rect(0, 0, pixelWidth, pixelHeight); } }
+        public void Render() { }
+
+        // Half the visible height at a distance in front of the camera.
+        float HalfHeight(float distance) {
+            return orthographic ? orthographicSize : distance * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+        }
+        public Vector3 WorldToViewportPoint(Vector3 world) {
+            Vector3 local = Quaternion.Inverse(transform.rotation) * (world - transform.position);
+            float h = HalfHeight(local.z);
+            return new Vector3(0.5f + local.x / (2 * h * aspect), 0.5f + local.y / (2 * h), local.z);
+        }
+        public Vector3 ViewportToWorldPoint(Vector3 viewport) {
+            float h = HalfHeight(viewport.z);
+            var local = new Vector3((viewport.x - 0.5f) * 2 * h * aspect, (viewport.y - 0.5f) * 2 * h, viewport.z);
+            return transform.position + transform.rotation * local;
+        }
+        public Vector3 WorldToScreenPoint(Vector3 world) {
+            Vector3 v = WorldToViewportPoint(world);
+            return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
+        }
+        public Vector3 ScreenToWorldPoint(Vector3 screen) {
+            return ViewportToWorldPoint(new Vector3(screen.x / pixelWidth, screen.y / pixelHeight, screen.z));
+        }
+        public Vector3 ScreenToViewportPoint(Vector3 screen) { return new Vector3(screen.x / pixelWidth, screen.y / pixelHeight, screen.z); }
+        public Vector3 ViewportToScreenPoint(Vector3 v) { return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z); }
+    }
+
+    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+
+    public class Canvas : Behaviour {
+        public RenderMode renderMode { get; set; }
+        public Camera worldCamera { get; set; }
+        public float planeDistance { get; set; } = 100f;
+        public int sortingOrder { get; set; }
+        public string sortingLayerName { get; set; } = "Default";
+        public int sortingLayerID { get; set; }
+        public bool overrideSorting { get; set; }
+    }
+
+    public class CanvasGroup : Behaviour {
+        public float alpha { get; set; } = 1f;
+        public bool interactable { get; set; } = true;
+        public bool blocksRaycasts { get; set; } = true;
+    }
+
+    public class RuntimeAnimatorController : Object { }
+
+    public struct AnimatorStateInfo {
+        internal string state;
+        public float normalizedTime { get; internal set; }
+        public float length { get { return 1f; } }
+        public bool IsName(string name) { return state == name; }
+    }
+
+    // Keeps the controller and parameters the scripts set; there are no clips to play.
+    public class Animator : Behaviour {
+        readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
+        string state = "";
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        public float speed { get; set; } = 1f;
+        public void SetTrigger(string name) { parameters[name] = true; }
+        public void ResetTrigger(string name) { parameters.Remove(name); }
+        public void SetBool(string name, bool value) { parameters[name] = value; }
+        public bool GetBool(string name) { return parameters.TryGetValue(name, out object v) && v is bool b && b; }
+        public void SetInteger(string name, int value) { parameters[name] = value; }
+        public void SetFloat(string name, float value) { parameters[name] = value; }
+        public void Play(string stateName) { state = stateName; }
+        public void Play(string stateName, int layer) { state = stateName; }
+        public void Play(string stateName, int layer, float normalizedTime) { state = stateName; }
+        public void Rebind() { parameters.Clear(); }
+        public void StopPlayback() { }
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) { return new AnimatorStateInfo { state = state, normalizedTime = 1f }; }
+    }
+
+    public class ParticleSystem : Component {
+        public struct Burst {
+            public float time;
+            public short minCount, maxCount;
+            public Burst(float time, short count) { this.time = time; minCount = maxCount = count; }
+            public Burst(float time, short minCount, short maxCount) { this.time = time; this.minCount = minCount; this.maxCount = maxCount; }
+        }
+        public struct MinMaxCurve {
+            public float constant;
+            public MinMaxCurve(float constant) { this.constant = constant; }
+            public static implicit operator MinMaxCurve(float constant) { return new MinMaxCurve(constant); }
+        }
+        public struct MinMaxGradient {
+            public Color color;
+            public MinMaxGradient(Color color) { this.color = color; }
+            public static implicit operator MinMaxGradient(Color color) { return new MinMaxGradient(color); }
+        }
+        public struct MainModule {
+            internal ParticleSystem ps;
+            public float duration { get { return ps.duration; } set { ps.duration = value; } }
+            public MinMaxCurve startSize { get { return ps.startSize; } set { ps.startSize = value.constant; } }
+            public MinMaxCurve startLifetime { get { return ps.startLifetime; } set { ps.startLifetime = value.constant; } }
+            public MinMaxGradient startColor { get { return ps.startColor; } set { ps.startColor = value.color; } }
+            public bool loop { get { return ps.loop; } set { ps.loop = value; } }
+            public float simulationSpeed { get; set; }
+        }
+        public struct ShapeModule {
+            internal ParticleSystem ps;
+            public float angle { get { return ps.shapeAngle; } set { ps.shapeAngle = value; } }
+            public float radius { get { return ps.shapeRadius; } set { ps.shapeRadius = value; } }
+        }
+        public struct EmissionModule {
+            internal ParticleSystem ps;
+            public bool enabled { get { return ps.emissionEnabled; } set { ps.emissionEnabled = value; } }
+            public void SetBursts(Burst[] bursts) { ps.bursts = bursts; }
+            public int GetBursts(Burst[] bursts) { Array.Copy(ps.bursts, bursts, Math.Min(bursts.Length, ps.bursts.Length)); return ps.bursts.Length; }
+            public int burstCount { get { return ps.bursts.Length; } }
+        }
+
+        bool playing;
+        internal bool emissionEnabled = true;
+        internal Burst[] bursts = new Burst[0];
+        internal float shapeAngle = 25f, shapeRadius = 1f;
+        public ShapeModule shape { get { return new ShapeModule { ps = this }; } }
+        public float duration { get; set; } = 1f;
+        public float startSize { get; set; } = 1f;
+        public float startLifetime { get; set; } = 1f;
+        public Color startColor { get; set; } = Color.white;
+        public bool loop { get; set; }
+        public MainModule main { get { return new MainModule { ps = this }; } }
+        public EmissionModule emission { get { return new EmissionModule { ps = this }; } }
+        public bool isPlaying { get { return playing; } }
+        public bool isStopped { get { return !playing; } }
+        public int particleCount { get { return 0; } }
+        public void Play() { playing = true; }
+        public void Play(bool withChildren) { playing = true; }
+        public void Stop() { playing = false; }
+        public void Stop(bool withChildren) { playing = false; }
+        public void Clear() { }
+        public void Clear(bool withChildren) { }
+        public void Pause() { playing = false; }
+        public void Emit(int count) { }
+        public void Simulate(float t) { }
+        public bool IsAlive() { return playing; }
+        public bool IsAlive(bool withChildren) { return playing; }
+    }
+
+    public class Collider2D : Behaviour {
+        public bool isTrigger { get; set; }
+        public Vector2 offset { get; set; }
+        public virtual Vector2 Size { get { return Vector2.one; } }
+        public Bounds bounds {
+            get {
+                Vector3 s = transform.lossyScale;
+                return new Bounds(transform.position + (Vector3)offset, new Vector3(Size.x * Mathf.Abs(s.x), Size.y * Mathf.Abs(s.y), float.MaxValue));
+            }
+        }
+        public bool OverlapPoint(Vector2 point) { return enabled && bounds.Contains(new Vector3(point.x, point.y, transform.position.z)); }
+    }
+    public class BoxCollider2D : Collider2D {
+        public Vector2 size { get; set; } = Vector2.one;
+        public override Vector2 Size { get { return size; } }
+    }
+
+    public class Rigidbody2D : Component {
+        public Vector2 velocity { get; set; }
+        public float angularVelocity { get; set; }
+        public float rotation { get; set; }
+        public bool isKinematic { get; set; }
+        public float gravityScale { get; set; } = 1f;
+    }
+    public struct JointAngleLimits2D { public float min, max; }
+    public struct JointMotor2D { public float motorSpeed, maxMotorTorque; }
+    public class HingeJoint2D : Behaviour {
+        public bool useLimits { get; set; }
+        public bool useMotor { get; set; }
+        public JointAngleLimits2D limits { get; set; }
+        public JointMotor2D motor { get; set; }
+        public Rigidbody2D connectedBody { get; set; }
+        public float jointAngle { get { return transform.localEulerAngles.z; } }
+    }
+}
