@@ -160,7 +160,7 @@ public class BootManager : MonoBehaviour {
 		Screen.orientation = ScreenOrientation.Portrait;
 
 		awakeTime = Time.time;
-		tips.text = Localize.Get("boot_tip_" + Mathf.RoundToInt(UnityEngine.Random.Range(0, tipsAmount - 1)));
+		tips.text = Localize.Get("boot_tip_" + Mathf.RoundToInt(UnityEngine.Random.Range(0, tipsAmount)));
 
 		// Read once per install. Any failure stores "-1", and since the key then exists it is not
 		// tried again.

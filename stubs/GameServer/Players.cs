@@ -15,6 +15,12 @@ namespace GameServer {
             return new JsonObject { ["userToken"] = call.Player.Token, ["gameConfig"] = gameConfig.DeepClone() };
         }
 
+        // A disconnected player keeps no Facebook id.
+        JsonObject SetFBConnected(Call call) {
+            if (!bool.Parse(call["state"])) call.Player.State.Remove("fbUserID");
+            return null;
+        }
+
         Player NewPlayer(long now) {
             string id;
             do id = RandomNumberGenerator.GetHexString(12, true); while (players.ContainsKey(id));

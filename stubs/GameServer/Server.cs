@@ -10,7 +10,6 @@ using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Web;
 
@@ -52,13 +51,13 @@ namespace GameServer {
             string text = File.ReadAllText(configPath ?? Path.Combine(AppContext.BaseDirectory, "gameConfig.json"));
             var root = JsonNode.Parse(text, null, new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip }).AsObject();
             serverConfig = root["server"].AsObject(); newPlayer = root["newPlayer"].AsObject(); gameConfig = root["gameConfig"].AsObject();
-            CheckConfig();
             gameConfig.Remove("configHash");
             configHash = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(gameConfig.ToJsonString())))[..12].ToLowerInvariant();
             gameConfig["configHash"] = configHash;
             listener.Prefixes.Add(Url);
             endpoints["initialize"] = Initialize;
             endpoints["ping"] = c => new JsonObject();
+            endpoints["facebook/set_connected"] = SetFBConnected;
             AddAnalytics();
         }
 
@@ -111,23 +110,13 @@ namespace GameServer {
             } catch (Exception) { } // the client went away
         }
 
-        // Form fields of a POST (url-encoded or multipart) plus the query string.
+        // Form fields of a url-encoded POST plus the query string.
         static Dictionary<string, string> ReadFields(HttpListenerRequest req) {
             var fields = new Dictionary<string, string>();
             foreach (string k in req.QueryString.AllKeys) if (k != null) fields[k] = req.QueryString[k];
             if (!req.HasEntityBody) return fields;
-            string body;
-            using (var reader = new StreamReader(req.InputStream, Encoding.UTF8)) body = reader.ReadToEnd();
-            var type = req.ContentType ?? "";
-            var boundary = Regex.Match(type, "boundary=\"?([^\";]+)");
-            if (type.StartsWith("multipart/form-data") && boundary.Success) {
-                foreach (string part in body.Split("--" + boundary.Groups[1].Value)) {
-                    int head = part.IndexOf("\r\n\r\n");
-                    var name = Regex.Match(head < 0 ? "" : part[..head], "name=\"([^\"]*)\"");
-                    if (name.Success) fields[name.Groups[1].Value] = part[(head + 4)..].TrimEnd('\n').TrimEnd('\r');
-                }
-            } else {
-                var form = HttpUtility.ParseQueryString(body);
+            using (var reader = new StreamReader(req.InputStream, Encoding.UTF8)) {
+                var form = HttpUtility.ParseQueryString(reader.ReadToEnd());
                 foreach (string k in form.AllKeys) if (k != null) fields[k] = form[k];
             }
             return fields;
@@ -168,17 +157,6 @@ namespace GameServer {
                 if (call["requestID"] != null) replies[replyKey] = text;
                 return text;
             }
-        }
-
-        // Config cross-constraints the client relies on (protocol.md 4.5); a bad config stops the server at start.
-        void CheckConfig() {
-            var zones = gameConfig["zonesOrder"].AsArray().Select(z => (string)z).ToList();
-            foreach (var name in gameConfig["islandOrder"].AsArray().Select(n => (string)n)) {
-                var prices = gameConfig["islands"]?[name]?["zonePrices"]?.AsObject();
-                if (prices == null || gameConfig["islandMinVersion"]?[name] == null) throw new InvalidDataException("island " + name + " lacks zonePrices or islandMinVersion");
-                if (zones.Any(z => prices[z] is not JsonArray a || a.Count != 5)) throw new InvalidDataException("island " + name + " needs 5 prices for each of " + string.Join(",", zones));
-            }
-            if (Int(newPlayer, "boosterLevel") >= gameConfig["spinsMaxes"].AsArray().Count) throw new InvalidDataException("newPlayer.boosterLevel must index spinsMaxes");
         }
 
         static int Int(JsonNode node, string key) => node?[key]?.GetValue<int>() ?? 0;

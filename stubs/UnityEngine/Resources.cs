@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Resources and Object.Instantiate's copy. There is no art and no prefab
 // data: a load gives a blank placeholder named after the path's last part, carrying the scripts that
-// Resources/Prefabs.json lists for it; text assets are read from the Resources folder of the build.
+// Resources/Prefabs.json lists for it (a sprite atlas is listed there as the names of its sprites);
+// text assets are read from the Resources folder of the build.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -33,17 +34,26 @@ namespace UnityEngine {
             return asset;
         }
 
-        public static T[] LoadAll<T>(string path) where T : Object { return new T[0]; }
+        public static T[] LoadAll<T>(string path) where T : Object {
+            if (!Prefabs.TryGetValue(path, out JsonElement names) || names.ValueKind != JsonValueKind.Array) return new T[0];
+            return names.EnumerateArray().Select(n => { var t = (T)Activator.CreateInstance(typeof(T), true); t.name = n.GetString(); return t; }).ToArray();
+        }
+
+        static Dictionary<string, JsonElement> Prefabs {
+            get {
+                if (prefabs == null) {
+                    string file = Path.Combine(Folder, "Prefabs.json");
+                    prefabs = File.Exists(file)
+                        ? JsonDocument.Parse(File.ReadAllText(file)).RootElement.EnumerateObject().ToDictionary(p => p.Name, p => p.Value.Clone())
+                        : new Dictionary<string, JsonElement>();
+                }
+                return prefabs;
+            }
+        }
 
         static GameObject MakePrefab(string path, string name) {
             var root = new GameObject(name, true, true);
-            if (prefabs == null) {
-                string file = Path.Combine(Folder, "Prefabs.json");
-                prefabs = File.Exists(file)
-                    ? JsonDocument.Parse(File.ReadAllText(file)).RootElement.EnumerateObject().ToDictionary(p => p.Name, p => p.Value.Clone())
-                    : new Dictionary<string, JsonElement>();
-            }
-            if (prefabs.TryGetValue(path, out JsonElement children))
+            if (Prefabs.TryGetValue(path, out JsonElement children) && children.ValueKind == JsonValueKind.Object)
                 foreach (JsonProperty child in children.EnumerateObject()) {
                     Transform t = child.Name == "" ? root.transform : root.transform.Find(child.Name);
                     foreach (JsonElement script in child.Value.EnumerateArray()) AddScript(t.gameObject, script);

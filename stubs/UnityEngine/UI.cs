@@ -212,7 +212,8 @@ namespace UnityEngine.UI {
 
     public class ScrollRect : UIBehaviour {
         [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
-        public RectTransform content { get; set; }
+        [SerializeField] RectTransform m_Content;
+        public RectTransform content { get { return m_Content; } set { m_Content = value; } }
         public Vector2 velocity { get; set; }
         public bool horizontal { get; set; } = true;
         public bool vertical { get; set; } = true;
