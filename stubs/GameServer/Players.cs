@@ -21,6 +21,12 @@ namespace GameServer {
             return null;
         }
 
+        // A finished tutorial step, kept under the client's own key (the value is sent as "True").
+        JsonObject UpdateTutorialState(Call call) {
+            call.Player.State["tutorialState"][call["stateName"]] = bool.Parse(call["value"]);
+            return null;
+        }
+
         Player NewPlayer(long now) {
             string id;
             do id = RandomNumberGenerator.GetHexString(12, true); while (players.ContainsKey(id));

@@ -58,6 +58,7 @@ namespace GameServer {
             endpoints["initialize"] = Initialize;
             endpoints["ping"] = c => new JsonObject();
             endpoints["facebook/set_connected"] = SetFBConnected;
+            endpoints["update_tutorial_state"] = UpdateTutorialState;
             AddAnalytics();
         }
 

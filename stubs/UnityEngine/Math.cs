@@ -361,8 +361,6 @@ namespace UnityEngine {
         static System.Random rng = new System.Random();
         static readonly object gate = new object();
 
-        public static void InitState(int seed) { lock (gate) rng = new System.Random(seed); }
-
         // [0, 1] with both ends included, as in Unity.
         public static float value { get { lock (gate) return rng.Next(0, (1 << 24) + 1) / (float)(1 << 24); } }
 
@@ -377,62 +375,7 @@ namespace UnityEngine {
         }
     }
 
+    // AttackBar keeps a curve that nothing reads.
     [Serializable]
-    public struct Keyframe {
-        public float time, value, inTangent, outTangent;
-
-        public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
-        public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
-    }
-
-    // Hermite interpolation between keys, clamped outside the key range (Unity's default wrap mode).
-    [Serializable]
-    public class AnimationCurve {
-        Keyframe[] m_Keys;
-
-        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
-        public AnimationCurve() : this(new Keyframe[0]) { }
-
-        public Keyframe[] keys {
-            get => (Keyframe[])m_Keys.Clone();
-            set { m_Keys = value == null ? new Keyframe[0] : (Keyframe[])value.Clone(); Array.Sort(m_Keys, (p, q) => p.time.CompareTo(q.time)); }
-        }
-        public int length => m_Keys.Length;
-        public Keyframe this[int index] => m_Keys[index];
-
-        public int AddKey(Keyframe key) {
-            for (int i = 0; i < m_Keys.Length; i++) if (m_Keys[i].time == key.time) return -1;
-            var list = new System.Collections.Generic.List<Keyframe>(m_Keys) { key };
-            keys = list.ToArray();
-            return Array.FindIndex(m_Keys, k => k.time == key.time);
-        }
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-
-        public float Evaluate(float time) {
-            int n = m_Keys.Length;
-            if (n == 0) return 0f;
-            if (n == 1 || time <= m_Keys[0].time) return m_Keys[0].value;
-            if (time >= m_Keys[n - 1].time) return m_Keys[n - 1].value;
-            int i = 0;
-            while (time > m_Keys[i + 1].time) i++;
-            Keyframe k0 = m_Keys[i], k1 = m_Keys[i + 1];
-            float dt = k1.time - k0.time;
-            if (dt <= 0f) return k1.value;
-            if (float.IsInfinity(k0.outTangent) || float.IsInfinity(k1.inTangent)) return k0.value;
-            float s = (time - k0.time) / dt, s2 = s * s, s3 = s2 * s;
-            float m0 = k0.outTangent * dt, m1 = k1.inTangent * dt;
-            return (2f * s3 - 3f * s2 + 1f) * k0.value + (s3 - 2f * s2 + s) * m0 + (-2f * s3 + 3f * s2) * k1.value + (s3 - s2) * m1;
-        }
-
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd) {
-            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            float t = (valueEnd - valueStart) / (timeEnd - timeStart);
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, t), new Keyframe(timeEnd, valueEnd, t, 0f));
-        }
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) {
-            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-        }
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) => Linear(timeStart, value, timeEnd, value);
-    }
+    public class AnimationCurve { }
 }
