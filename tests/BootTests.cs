@@ -61,6 +61,18 @@ public class BootTests : IDisposable {
     }
 
     [Fact]
+    public void RebootGoesBackThroughTheBootSceneAsTheSamePlayer() {
+        StartGame(new GameServer.Server(0));
+        ShowWhen("OnboardingHelper", 30);
+        string user = PlayerPrefs.GetString("userID");
+
+        Singleton<AppStateManager>.Instance.Reboot();
+        ShowWhen("BootContainer/Canvas/StatusMessage", 10);
+        ShowWhen("OnboardingHelper", 30);
+        Assert.Equal(user, PlayerPrefs.GetString("userID"));
+    }
+
+    [Fact]
     public void RefusedInitializeShowsCantConnectThenConnectsOnARetry() {
         StartGame(new GameServer.Server(0), serverUp: false);
         ShowWhen("StatusMessage = Can't connect to the server", 40);
