@@ -98,15 +98,14 @@ namespace UnityEngine.Purchasing {
     }
 
     /// <summary>
-    /// The store: every product costs Prices[id] (DefaultPrice when not set) in US dollars. A purchase
-    /// is declined (PaymentDeclined) unless Paid is set; a paid one goes to ProcessPurchase with a receipt.
+    /// The store: every product costs Price in US dollars. A purchase is declined (PaymentDeclined)
+    /// unless a test sets Paid; a paid one goes to ProcessPurchase with a receipt.
     /// </summary>
     public class StandInStore : IStoreController, IExtensionProvider {
         public static bool Paid;
-        public static decimal DefaultPrice = 0.99m;
-        public static readonly Dictionary<string, decimal> Prices = new Dictionary<string, decimal>();
+        const decimal Price = 0.99m;
 
-        static StandInStore() { Engine.Resetting += () => { Paid = false; Prices.Clear(); }; }
+        static StandInStore() { Engine.Resetting += () => { Paid = false; }; }
 
         readonly IStoreListener listener;
         readonly ProductCollection collection;
@@ -114,11 +113,7 @@ namespace UnityEngine.Purchasing {
 
         internal StandInStore(IStoreListener listener, List<ProductDefinition> definitions) {
             this.listener = listener;
-            collection = new ProductCollection(definitions.Select(d => {
-                decimal price = Prices.TryGetValue(d.id, out decimal p) ? p : DefaultPrice;
-                string priceString = "$" + price.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
-                return new Product(d, new ProductMetadata(priceString, d.id, d.id, "USD", price));
-            }).ToList());
+            collection = new ProductCollection(definitions.Select(d => new Product(d, new ProductMetadata("$0.99", d.id, d.id, "USD", Price))).ToList());
         }
 
         public ProductCollection products { get { return collection; } }

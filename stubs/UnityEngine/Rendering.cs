@@ -12,6 +12,7 @@ namespace UnityEngine {
 
     public class Material : Object {
         readonly Dictionary<string, object> properties = new Dictionary<string, object>();
+        Material() { }   // a material asset loaded from Resources
         public Material(Shader shader) { this.shader = shader; }
         public Material(Material source) { shader = source.shader; properties = new Dictionary<string, object>(source.properties); name = source.name; }
         public Shader shader { get; set; }
