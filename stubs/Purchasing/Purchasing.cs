@@ -10,23 +10,18 @@ namespace UnityEngine.Purchasing {
     public enum PurchaseProcessingResult { Complete, Pending }
 
     public class ProductDefinition {
-        public ProductDefinition(string id, ProductType type) { this.id = id; storeSpecificId = id; this.type = type; }
+        public ProductDefinition(string id, ProductType type) { this.id = id; this.type = type; }
         public string id { get; private set; }
-        public string storeSpecificId { get; private set; }
         public ProductType type { get; private set; }
     }
 
     public class ProductMetadata {
-        public ProductMetadata(string priceString, string title, string description, string currencyCode, decimal localizedPrice) {
+        public ProductMetadata(string priceString, string currencyCode, decimal localizedPrice) {
             localizedPriceString = priceString;
-            localizedTitle = title;
-            localizedDescription = description;
             isoCurrencyCode = currencyCode;
             this.localizedPrice = localizedPrice;
         }
         public string localizedPriceString { get; private set; }
-        public string localizedTitle { get; private set; }
-        public string localizedDescription { get; private set; }
         public string isoCurrencyCode { get; private set; }
         public decimal localizedPrice { get; private set; }
     }
@@ -38,7 +33,6 @@ namespace UnityEngine.Purchasing {
         public bool availableToPurchase { get; internal set; }
         public string transactionID { get; internal set; }
         public string receipt { get; internal set; }
-        public bool hasReceipt { get { return !string.IsNullOrEmpty(receipt); } }
     }
 
     public class ProductCollection {
@@ -113,7 +107,7 @@ namespace UnityEngine.Purchasing {
 
         internal StandInStore(IStoreListener listener, List<ProductDefinition> definitions) {
             this.listener = listener;
-            collection = new ProductCollection(definitions.Select(d => new Product(d, new ProductMetadata("$0.99", d.id, d.id, "USD", Price))).ToList());
+            collection = new ProductCollection(definitions.Select(d => new Product(d, new ProductMetadata("$0.99", "USD", Price))).ToList());
         }
 
         public ProductCollection products { get { return collection; } }

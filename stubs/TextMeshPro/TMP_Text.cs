@@ -34,7 +34,6 @@ namespace TMPro {
             return new Vector2(lines.Max(l => l.Length) * fontSize * 0.5f, lines.Length * fontSize * 1.2f);
         }
         public float preferredWidth { get { return GetPreferredValues().x; } }
-        public float preferredHeight { get { return GetPreferredValues().y; } }
 
         // The mesh renderer that draws a world-space text or a sub-mesh, added when missing.
         internal static Renderer RendererOf(GameObject go) {

@@ -13,7 +13,6 @@ namespace UnityEngine {
         static readonly Stopwatch clock = Stopwatch.StartNew();
         static float sceneStart;
         public static float time { get; private set; }
-        public static float unscaledTime { get; private set; }
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float smoothDeltaTime { get { return deltaTime; } }
@@ -24,12 +23,11 @@ namespace UnityEngine {
         internal static void Advance(float dt) {
             frameCount++;
             unscaledDeltaTime = dt;
-            unscaledTime += dt;
             deltaTime = dt * timeScale;
             time += deltaTime;
         }
         internal static void SceneLoaded() { sceneStart = time; }
-        internal static void Reset() { time = unscaledTime = deltaTime = unscaledDeltaTime = sceneStart = 0; timeScale = 1; }
+        internal static void Reset() { time = deltaTime = unscaledDeltaTime = sceneStart = 0; timeScale = 1; }
     }
 
     public enum LogType { Error, Assert, Warning, Log, Exception }
@@ -38,7 +36,6 @@ namespace UnityEngine {
         public static bool isDebugBuild { get { return true; } }
         public static void Log(object message) { Write(LogType.Log, message); }
         public static void Log(object message, Object context) { Write(LogType.Log, message); }
-        public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
         public static void LogWarning(object message) { Write(LogType.Warning, message); }
         public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
         public static void LogError(object message) { Write(LogType.Error, message); }
@@ -72,16 +69,13 @@ namespace UnityEngine {
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
         public static bool isPlaying { get { return true; } }
         public static bool isWebPlayer { get { return false; } }
-        public static bool isMobilePlatform { get { return false; } }
         public static int targetFrameRate { get; set; } = -1;
         public static string absoluteURL { get { return ""; } }
         public static string version { get { return "1.0"; } }
-        public static string persistentDataPath { get { return Directory.GetCurrentDirectory(); } }
         public static void OpenURL(string url) { Debug.Log("Application.OpenURL " + url); }
         public static void ExternalCall(string functionName, params object[] args) { Debug.Log("Application.ExternalCall " + functionName); }
         public static void ExternalEval(string script) { Debug.Log("Application.ExternalEval " + script); }
         public static bool RequestAdvertisingIdentifierAsync(AdvertisingIdentifierCallback callback) { return false; }
-        public static void Quit() { Debug.Log("Application.Quit"); }
     }
 
     public static class PlayerPrefs {
@@ -133,7 +127,7 @@ namespace UnityEngine {
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
     }
 
-    public enum KeyCode { None = 0, Escape = 27, Space = 32, Return = 13 }
+    public enum KeyCode { None = 0, Escape = 27 }
 
     /// <summary>Input as the host sets it from typed commands (a touch is the left mouse button).</summary>
     public static class Input {
@@ -144,14 +138,11 @@ namespace UnityEngine {
         public static bool GetMouseButtonDown(int button) { return button == 0 && MouseDown; }
         public static bool GetMouseButtonUp(int button) { return button == 0 && MouseUp; }
         public static bool GetKeyDown(KeyCode key) { return KeysDown.Contains(key); }
-        public static bool GetKey(KeyCode key) { return KeysDown.Contains(key); }
-        public static int touchCount { get { return MouseHeld ? 1 : 0; } }
     }
 
     public static class SystemInfo {
         public static string deviceModel { get { return "stand-in"; } }
         public static int systemMemorySize { get { return 4096; } }
-        public static string deviceUniqueIdentifier { get { return "stand-in-device"; } }
     }
 
     public static class Caching {
@@ -161,7 +152,6 @@ namespace UnityEngine {
     public static class LayerMask {
         static readonly List<string> layers = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "UIPerspective", "Glow" };
         public static int NameToLayer(string name) { int i = layers.IndexOf(name); return i; }
-        public static string LayerToName(int layer) { return layer >= 0 && layer < layers.Count ? layers[layer] : ""; }
     }
 
     public class AndroidJavaObject : IDisposable {
@@ -197,20 +187,12 @@ namespace UnityEngine {
     }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
     [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed class RequireComponent : Attribute { public RequireComponent(Type type) { } }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
 }
 
 namespace UnityEngine.SceneManagement {
     public struct Scene {
         public string name { get; internal set; }
-        public bool IsValid() { return !string.IsNullOrEmpty(name); }
     }
     public static class SceneManager {
         public static void LoadScene(string sceneName) { Engine.LoadScene(sceneName); }

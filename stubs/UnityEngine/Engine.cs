@@ -10,7 +10,6 @@ using System.Reflection;
 namespace UnityEngine {
     public sealed class Coroutine : YieldInstruction {
         internal MonoBehaviour owner;
-        internal IEnumerator root;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object waitingOn;
         internal int steppedFrame;
@@ -167,7 +166,7 @@ namespace UnityEngine {
 
         // ---- coroutines ----
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine) {
-            var co = new Coroutine { owner = owner, root = routine };
+            var co = new Coroutine { owner = owner };
             co.stack.Push(routine);
             owner.coroutines.Add(co);
             coroutines.Add(co);
@@ -221,7 +220,6 @@ namespace UnityEngine {
             foreach (MonoBehaviour mb in live)
                 if (!started.Contains(mb) && mb.isActiveAndEnabled && awoken.Contains(mb)) { started.Add(mb); Call(mb, "Start"); }
             foreach (MonoBehaviour mb in live) if (mb.isActiveAndEnabled && started.Contains(mb)) Call(mb, "Update");
-            RunInvokes(live);
             RunCoroutines(false);
             TweenUpdate?.Invoke(Time.deltaTime, Time.unscaledDeltaTime);
             while (true) {
@@ -240,14 +238,6 @@ namespace UnityEngine {
             }
             EndOfFrame?.Invoke();
             if (pendingScene != null) LoadNow();
-        }
-
-        static void RunInvokes(List<MonoBehaviour> live) {
-            foreach (MonoBehaviour mb in live)
-                foreach (var inv in mb.invokes.Where(i => i.Value <= Time.time).ToList()) {
-                    mb.invokes.Remove(inv);
-                    if (mb.isActiveAndEnabled) Call(mb, inv.Key);
-                }
         }
 
         // ---- scenes ----

@@ -8,16 +8,12 @@ namespace UnityEngine.Events {
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
     public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
-    public abstract class UnityEventBase {
-        public abstract int GetPersistentEventCount();
-    }
+    public abstract class UnityEventBase { }
 
     public abstract class UnityEventOf<TAction> : UnityEventBase where TAction : Delegate {
         protected readonly List<TAction> listeners = new List<TAction>();
         public void AddListener(TAction call) { listeners.Add(call); }
         public void RemoveListener(TAction call) { listeners.Remove(call); }
-        public void RemoveAllListeners() { listeners.Clear(); }
-        public override int GetPersistentEventCount() { return 0; }
         protected void Each(Action<TAction> invoke) { foreach (TAction a in listeners.ToArray()) invoke(a); }
     }
 

@@ -15,7 +15,6 @@ namespace UnityEngine {
         internal bool keepOnLoad;
 
         public virtual string name { get { return objectName; } set { objectName = value ?? ""; } }
-        public HideFlags hideFlags { get; set; }
         internal Object ShallowCopy() { var copy = (Object)MemberwiseClone(); copy.id = ++nextId; return copy; }
         public int GetInstanceID() { return id; }
         public override string ToString() { return name + " (" + GetType().Name + ")"; }
@@ -163,11 +162,6 @@ namespace UnityEngine {
             return default(T);
         }
 
-        public void SendMessage(string method) { SendMessage(method, null); }
-        public void SendMessage(string method, object value) {
-            foreach (Component c in components.ToList())
-                if (c is MonoBehaviour) Engine.Call(c, method, value);
-        }
 
         public static GameObject Find(string name) {
             if (name.Contains("/")) {
@@ -180,7 +174,6 @@ namespace UnityEngine {
             }
             return Engine.SceneObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
-        public static GameObject FindWithTag(string tag) { return Engine.SceneObjects().FirstOrDefault(g => g.tag == tag && g.activeInHierarchy); }
     }
 
     public class Component : Object {
@@ -199,8 +192,6 @@ namespace UnityEngine {
         public T[] GetComponentsInChildren<T>() { return attachedTo.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return attachedTo.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return attachedTo.GetComponentInParent<T>(); }
-        public void SendMessage(string method) { attachedTo.SendMessage(method); }
-        public void SendMessage(string method, object value) { attachedTo.SendMessage(method, value); }
     }
 
     public class Behaviour : Component {
@@ -218,7 +209,6 @@ namespace UnityEngine {
 
     public class MonoBehaviour : Behaviour {
         internal readonly List<Coroutine> coroutines = new List<Coroutine>();
-        internal readonly List<KeyValuePair<string, float>> invokes = new List<KeyValuePair<string, float>>();
 
         public Coroutine StartCoroutine(IEnumerator routine) {
             if (!gameObject.activeInHierarchy) {
@@ -227,20 +217,7 @@ namespace UnityEngine {
             }
             return Engine.StartCoroutine(this, routine);
         }
-        public Coroutine StartCoroutine(string methodName) {
-            MethodInfo m = Engine.FindMethod(GetType(), methodName);
-            return StartCoroutine((IEnumerator)m.Invoke(this, null));
-        }
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-        public void StopCoroutine(IEnumerator routine) { foreach (Coroutine c in coroutines) if (c.root == routine) c.done = true; }
-        public void StopAllCoroutines() { foreach (Coroutine c in coroutines) c.done = true; coroutines.Clear(); }
-
-        public void Invoke(string methodName, float time) { invokes.Add(new KeyValuePair<string, float>(methodName, Time.time + time)); }
-        public void CancelInvoke() { invokes.Clear(); }
-        public void CancelInvoke(string methodName) { invokes.RemoveAll(i => i.Key == methodName); }
-        public bool IsInvoking(string methodName) { return invokes.Any(i => i.Key == methodName); }
         public static void print(object message) { Debug.Log(message); }
     }
 
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 52, HideAndDontSave = 61 }
 }

@@ -16,30 +16,21 @@ namespace UnityEngine {
         public Material(Shader shader) { this.shader = shader; }
         public Material(Material source) { shader = source.shader; properties = new Dictionary<string, object>(source.properties); name = source.name; }
         public Shader shader { get; set; }
-        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-        public Texture mainTexture { get; set; }
-        public int renderQueue { get; set; }
-        public bool HasProperty(string name) { return true; }
         public void SetFloat(string name, float value) { properties[name] = value; }
         public float GetFloat(string name) { return properties.TryGetValue(name, out object v) && v is float f ? f : 0f; }
         public void SetInt(string name, int value) { SetFloat(name, value); }
         public void SetColor(string name, Color value) { properties[name] = value; }
-        public Color GetColor(string name) { return properties.TryGetValue(name, out object v) && v is Color c ? c : Color.white; }
         public void SetTexture(string name, Texture value) { properties[name] = value; }
     }
 
     public class Texture : Object {
         public int width { get; protected set; }
         public int height { get; protected set; }
-        public FilterMode filterMode { get; set; }
     }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
 
     public class Texture2D : Texture {
         byte[] png;
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
-        public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
         // Keeps the image's bytes; the size is read from a PNG header.
         public bool LoadImage(byte[] data) {
             png = data;
@@ -103,8 +94,6 @@ namespace UnityEngine {
             get { if (own == null) own = sharedMaterial == null ? new Material((Shader)null) : new Material(sharedMaterial); return own; }
             set { own = value; sharedMaterial = value; }
         }
-        public Material[] materials { get { return new[] { material }; } set { material = value.FirstOrDefault(); } }
-        public Material[] sharedMaterials { get { return new[] { sharedMaterial }; } set { sharedMaterial = value.FirstOrDefault(); } }
         public int sortingOrder { get; set; }
         public string sortingLayerName { get; set; } = "Default";
         public int sortingLayerID { get; set; }
@@ -115,8 +104,6 @@ namespace UnityEngine {
     public class SpriteRenderer : Renderer {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
         public Vector2 size { get; set; } = Vector2.one;
     }
     public class MeshRenderer : Renderer { }
@@ -129,8 +116,6 @@ namespace UnityEngine {
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
         public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public float depth { get; set; }
         public int cullingMask { get; set; } = -1;
         public CameraClearFlags clearFlags { get; set; }
@@ -163,82 +148,52 @@ namespace UnityEngine {
         public Vector3 ScreenToWorldPoint(Vector3 screen) {
             return ViewportToWorldPoint(new Vector3(screen.x / pixelWidth, screen.y / pixelHeight, screen.z));
         }
-        public Vector3 ScreenToViewportPoint(Vector3 screen) { return new Vector3(screen.x / pixelWidth, screen.y / pixelHeight, screen.z); }
-        public Vector3 ViewportToScreenPoint(Vector3 v) { return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z); }
     }
 
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-
     public class Canvas : Behaviour {
-        public RenderMode renderMode { get; set; }
         public Camera worldCamera { get; set; }
         public float planeDistance { get; set; } = 100f;
         public int sortingOrder { get; set; }
         public string sortingLayerName { get; set; } = "Default";
         public int sortingLayerID { get; set; }
-        public bool overrideSorting { get; set; }
     }
 
     public class CanvasGroup : Behaviour {
         public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
     }
 
     public class RuntimeAnimatorController : Object { }
 
+    // The current state, always played through: there are no clips.
     public struct AnimatorStateInfo {
-        internal string state;
         public float normalizedTime { get; internal set; }
         public float length { get { return 1f; } }
-        public bool IsName(string name) { return state == name; }
     }
 
     // Keeps the controller and parameters the scripts set; there are no clips to play.
     public class Animator : Behaviour {
         readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
-        string state = "";
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1f;
         public void SetTrigger(string name) { parameters[name] = true; }
-        public void ResetTrigger(string name) { parameters.Remove(name); }
         public void SetBool(string name, bool value) { parameters[name] = value; }
         public bool GetBool(string name) { return parameters.TryGetValue(name, out object v) && v is bool b && b; }
-        public void SetInteger(string name, int value) { parameters[name] = value; }
         public void SetFloat(string name, float value) { parameters[name] = value; }
-        public void Play(string stateName) { state = stateName; }
-        public void Play(string stateName, int layer) { state = stateName; }
-        public void Play(string stateName, int layer, float normalizedTime) { state = stateName; }
+        public void Play(string stateName) { }
+        public void Play(string stateName, int layer) { }
+        public void Play(string stateName, int layer, float normalizedTime) { }
         public void Rebind() { parameters.Clear(); }
         public void StopPlayback() { }
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) { return new AnimatorStateInfo { state = state, normalizedTime = 1f }; }
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) { return new AnimatorStateInfo { normalizedTime = 1f }; }
     }
 
+    // Plays for its duration, and is alive until its last particles' lifetime has passed.
     public class ParticleSystem : Component {
         public struct Burst {
             public float time;
-            public short minCount, maxCount;
-            public Burst(float time, short count) { this.time = time; minCount = maxCount = count; }
-            public Burst(float time, short minCount, short maxCount) { this.time = time; this.minCount = minCount; this.maxCount = maxCount; }
-        }
-        public struct MinMaxCurve {
-            public float constant;
-            public MinMaxCurve(float constant) { this.constant = constant; }
-            public static implicit operator MinMaxCurve(float constant) { return new MinMaxCurve(constant); }
-        }
-        public struct MinMaxGradient {
-            public Color color;
-            public MinMaxGradient(Color color) { this.color = color; }
-            public static implicit operator MinMaxGradient(Color color) { return new MinMaxGradient(color); }
-        }
-        public struct MainModule {
-            internal ParticleSystem ps;
-            public float duration { get { return ps.duration; } set { ps.duration = value; } }
-            public MinMaxCurve startSize { get { return ps.startSize; } set { ps.startSize = value.constant; } }
-            public MinMaxCurve startLifetime { get { return ps.startLifetime; } set { ps.startLifetime = value.constant; } }
-            public MinMaxGradient startColor { get { return ps.startColor; } set { ps.startColor = value.color; } }
-            public bool loop { get { return ps.loop; } set { ps.loop = value; } }
-            public float simulationSpeed { get; set; }
+            public short minCount;
+            public Burst(float time, short count) { this.time = time; minCount = count; }
         }
         public struct ShapeModule {
             internal ParticleSystem ps;
@@ -247,42 +202,24 @@ namespace UnityEngine {
         }
         public struct EmissionModule {
             internal ParticleSystem ps;
-            public bool enabled { get { return ps.emissionEnabled; } set { ps.emissionEnabled = value; } }
             public void SetBursts(Burst[] bursts) { ps.bursts = bursts; }
-            public int GetBursts(Burst[] bursts) { Array.Copy(ps.bursts, bursts, Math.Min(bursts.Length, ps.bursts.Length)); return ps.bursts.Length; }
-            public int burstCount { get { return ps.bursts.Length; } }
         }
 
-        bool playing;
-        internal bool emissionEnabled = true;
         internal Burst[] bursts = new Burst[0];
         internal float shapeAngle = 25f, shapeRadius = 1f;
+        float emitUntil = -1f, aliveUntil = -1f;
         public ShapeModule shape { get { return new ShapeModule { ps = this }; } }
+        public EmissionModule emission { get { return new EmissionModule { ps = this }; } }
         public float duration { get; set; } = 1f;
         public float startSize { get; set; } = 1f;
         public float startLifetime { get; set; } = 1f;
-        public Color startColor { get; set; } = Color.white;
-        public bool loop { get; set; }
-        public MainModule main { get { return new MainModule { ps = this }; } }
-        public EmissionModule emission { get { return new EmissionModule { ps = this }; } }
-        public bool isPlaying { get { return playing; } }
-        public bool isStopped { get { return !playing; } }
-        public int particleCount { get { return 0; } }
-        public void Play() { playing = true; }
-        public void Play(bool withChildren) { playing = true; }
-        public void Stop() { playing = false; }
-        public void Stop(bool withChildren) { playing = false; }
-        public void Clear() { }
-        public void Clear(bool withChildren) { }
-        public void Pause() { playing = false; }
-        public void Emit(int count) { }
-        public void Simulate(float t) { }
-        public bool IsAlive() { return playing; }
-        public bool IsAlive(bool withChildren) { return playing; }
+        public bool isPlaying { get { return Time.time < emitUntil; } }
+        public void Play() { emitUntil = Time.time + duration; aliveUntil = emitUntil + startLifetime; }
+        public void Stop() { emitUntil = Time.time; aliveUntil = Mathf.Min(aliveUntil, Time.time + startLifetime); }
+        public bool IsAlive() { return Time.time < aliveUntil; }
     }
 
     public class Collider2D : Behaviour {
-        public bool isTrigger { get; set; }
         public Vector2 offset { get; set; }
         public virtual Vector2 Size { get { return Vector2.one; } }
         public Bounds bounds {
@@ -298,21 +235,8 @@ namespace UnityEngine {
         public override Vector2 Size { get { return size; } }
     }
 
-    public class Rigidbody2D : Component {
-        public Vector2 velocity { get; set; }
-        public float angularVelocity { get; set; }
-        public float rotation { get; set; }
-        public bool isKinematic { get; set; }
-        public float gravityScale { get; set; } = 1f;
-    }
-    public struct JointAngleLimits2D { public float min, max; }
-    public struct JointMotor2D { public float motorSpeed, maxMotorTorque; }
     public class HingeJoint2D : Behaviour {
         public bool useLimits { get; set; }
         public bool useMotor { get; set; }
-        public JointAngleLimits2D limits { get; set; }
-        public JointMotor2D motor { get; set; }
-        public Rigidbody2D connectedBody { get; set; }
-        public float jointAngle { get { return transform.localEulerAngles.z; } }
     }
 }

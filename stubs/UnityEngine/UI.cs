@@ -19,13 +19,11 @@ namespace UnityEngine.EventSystems {
 
     public class BaseEventData {
         public BaseEventData(EventSystem eventSystem) { }
-        public GameObject selectedObject { get; set; }
     }
     public class PointerEventData : BaseEventData {
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
         public Vector2 position { get; set; }
         public GameObject pointerPress { get; set; }
-        public int clickCount { get; set; } = 1;
     }
 
     public interface IEventSystemHandler { }
@@ -55,7 +53,6 @@ namespace UnityEngine.EventSystems {
         public GameObject currentSelectedGameObject { get; private set; }
         protected override void OnEnable() { current = this; }
         public void SetSelectedGameObject(GameObject selected) { currentSelectedGameObject = selected; }
-        public bool IsPointerOverGameObject() { return false; }
         public int pixelDragThreshold { get; set; } = 10;
     }
 }
@@ -63,7 +60,6 @@ namespace UnityEngine.EventSystems {
 namespace UnityEngine.UI {
     public interface ILayoutElement {
         float preferredWidth { get; }
-        float preferredHeight { get; }
     }
 
     public static class LayoutUtility {
@@ -71,26 +67,17 @@ namespace UnityEngine.UI {
             ILayoutElement e = rect.gameObject.GetComponents<ILayoutElement>().FirstOrDefault();
             return e != null ? e.preferredWidth : rect.sizeDelta.x;
         }
-        public static float GetPreferredHeight(RectTransform rect) {
-            ILayoutElement e = rect.gameObject.GetComponents<ILayoutElement>().FirstOrDefault();
-            return e != null ? e.preferredHeight : rect.sizeDelta.y;
-        }
     }
 
     public class VertexHelper {
-        public int currentVertCount { get; private set; }
-        public void Clear() { currentVertCount = 0; }
+        public void Clear() { }
     }
 
     public class Graphic : UIBehaviour {
         public virtual Color color { get; set; } = Color.white;
         public virtual Material material { get; set; }
-        public bool raycastTarget { get; set; } = true;
         public RectTransform rectTransform { get { return (RectTransform)transform; } }
         public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
-        public virtual void SetAllDirty() { }
-        public virtual void SetVerticesDirty() { }
-        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { color = new Color(color.r, color.g, color.b, alpha); }
         public void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) {
             color = useAlpha ? targetColor : new Color(targetColor.r, targetColor.g, targetColor.b, color.a);
         }
@@ -100,14 +87,8 @@ namespace UnityEngine.UI {
 
     public class Image : MaskableGraphic {
         public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
         public Sprite sprite { get; set; }
-        public Sprite overrideSprite { get { return sprite; } set { sprite = value; } }
         public Type type { get; set; }
-        public FillMethod fillMethod { get; set; }
-        public float fillAmount { get; set; } = 1f;
-        public bool preserveAspect { get; set; }
-        public void SetNativeSize() { }
     }
 
     public class RawImage : MaskableGraphic {
@@ -118,12 +99,7 @@ namespace UnityEngine.UI {
         public virtual string text { get; set; } = "";
         public Font font { get; set; }
         public int fontSize { get; set; } = 14;
-        public TextAnchor alignment { get; set; }
-        public FontStyle fontStyle { get; set; }
-        public bool resizeTextForBestFit { get; set; }
-        // Plain measure: half an em for each character of the longest line.
-        public float preferredWidth { get { return (text ?? "").Split('\n').Max(l => l.Length) * fontSize * 0.5f; } }
-        public float preferredHeight { get { return (text ?? "").Split('\n').Length * fontSize * 1.2f; } }
+        public float preferredWidth { get { return new TextGenerator().GetPreferredWidth(text, GetGenerationSettings(rectTransform.sizeDelta)); } }
         public TextGenerationSettings GetGenerationSettings(Vector2 extents) {
             return new TextGenerationSettings { font = font, fontSize = fontSize, generationExtents = extents };
         }
@@ -131,7 +107,6 @@ namespace UnityEngine.UI {
 
     public class Shadow : UIBehaviour {
         public Color effectColor { get; set; } = new Color(0, 0, 0, 0.5f);
-        public Vector2 effectDistance { get; set; } = new Vector2(1, -1);
     }
     public class Outline : Shadow { }
 
@@ -142,7 +117,6 @@ namespace UnityEngine.UI {
             get { return new ColorBlock { normalColor = Color.white, highlightedColor = Color.white, pressedColor = Color.white, disabledColor = Color.white, colorMultiplier = 1, fadeDuration = 0.1f }; }
         }
     }
-    public struct SpriteState { public Sprite highlightedSprite, pressedSprite, disabledSprite; }
 
     public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler {
         public enum Transition { None, ColorTint, SpriteSwap, Animation }
@@ -156,7 +130,6 @@ namespace UnityEngine.UI {
         public Image image { get { return targetGraphic as Image; } set { targetGraphic = value; } }
         public Transition transition { get; set; } = Transition.ColorTint;
         public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
-        public SpriteState spriteState { get; set; }
         public virtual bool IsInteractable() { return isInteractable && GetComponentsInParent().All(g => g.interactable); }
         IEnumerable<CanvasGroup> GetComponentsInParent() {
             for (Transform t = transform; t != null; t = t.parent)
@@ -175,14 +148,10 @@ namespace UnityEngine.UI {
         }
     }
 
-    public class ToggleGroup : UIBehaviour { }
-
     public class Toggle : Selectable, IPointerClickHandler {
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
         bool on = true;
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
-        public Graphic graphic { get; set; }
-        public ToggleGroup group { get; set; }
         public bool isOn {
             get { return on; }
             set { if (on == value) return; on = value; onValueChanged.Invoke(value); }
@@ -192,17 +161,12 @@ namespace UnityEngine.UI {
 
     public class InputField : Selectable {
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
-        [Serializable] public class SubmitEvent : UnityEvent<string> { }
         string value = "";
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-        public int characterLimit { get; set; }
-        public Text textComponent { get; set; }
         public string text {
             get { return value; }
             set {
                 string v = value ?? "";
-                if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit);
                 if (this.value == v) return;
                 this.value = v;
                 onValueChanged.Invoke(v);
@@ -215,11 +179,6 @@ namespace UnityEngine.UI {
         [SerializeField] RectTransform m_Content;
         public RectTransform content { get { return m_Content; } set { m_Content = value; } }
         public Vector2 velocity { get; set; }
-        public bool horizontal { get; set; } = true;
-        public bool vertical { get; set; } = true;
-        public Vector2 normalizedPosition { get; set; }
-        public float horizontalNormalizedPosition { get { return normalizedPosition.x; } set { normalizedPosition = new Vector2(value, normalizedPosition.y); } }
-        public float verticalNormalizedPosition { get { return normalizedPosition.y; } set { normalizedPosition = new Vector2(normalizedPosition.x, value); } }
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
     }
 
@@ -246,6 +205,4 @@ namespace UnityEngine {
         }
     }
 
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
 }

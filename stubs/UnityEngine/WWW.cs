@@ -20,8 +20,6 @@ namespace UnityEngine {
         public string text { get; private set; } = "";
         public byte[] bytes { get; private set; } = new byte[0];
         public string error { get; private set; }
-        public bool isDone { get { return done; } }
-        public Dictionary<string, string> responseHeaders { get; } = new Dictionary<string, string>();
         public override bool keepWaiting { get { return !done; } }
 
         public WWW(string url) : this(url, (WWWForm)null) { }
@@ -36,7 +34,6 @@ namespace UnityEngine {
                 using (HttpResponseMessage response = await client.SendAsync(request)) {
                     bytes = await response.Content.ReadAsByteArrayAsync();
                     text = Encoding.UTF8.GetString(bytes);
-                    foreach (var h in response.Headers.Concat(response.Content.Headers)) responseHeaders[h.Key.ToUpperInvariant()] = string.Join(",", h.Value);
                     if (!response.IsSuccessStatusCode) error = (int)response.StatusCode + " " + response.ReasonPhrase;
                 }
             }
