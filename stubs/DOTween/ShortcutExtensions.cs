@@ -15,6 +15,14 @@ namespace DG.Tweening {
             DOSetter<Vector3> set = snapping ? (v => setter(Snap(v))) : setter;
             return DOTween.To(getter, set, endValue, duration).SetTarget(target);
         }
+        // One axis (0 x, 1 y, 2 z) of a vector property.
+        static Tweener Axis(Transform target, DOGetter<Vector3> getter, DOSetter<Vector3> setter, int axis, float endValue, float duration, bool snapping = false) {
+            return Float(target, () => axis == 0 ? getter().x : axis == 1 ? getter().y : getter().z, x => {
+                Vector3 v = getter();
+                if (axis == 0) v.x = x; else if (axis == 1) v.y = x; else v.z = x;
+                setter(v);
+            }, endValue, duration, snapping);
+        }
         static Vector3 Snap(Vector3 v) { return new Vector3((float)Math.Round(v.x), (float)Math.Round(v.y), (float)Math.Round(v.z)); }
 
         // Euler angles; an absolute end value turns each axis the shortest way (RotateMode.Fast).
@@ -34,25 +42,25 @@ namespace DG.Tweening {
             return Vector(target, () => target.position, v => target.position = v, endValue, duration, snapping);
         }
         public static Tweener DOMoveX(this Transform target, float endValue, float duration, bool snapping = false) {
-            return Float(target, () => target.position.x, x => { Vector3 p = target.position; p.x = x; target.position = p; }, endValue, duration, snapping);
+            return Axis(target, () => target.position, v => target.position = v, 0, endValue, duration, snapping);
         }
         public static Tweener DOMoveY(this Transform target, float endValue, float duration, bool snapping = false) {
-            return Float(target, () => target.position.y, y => { Vector3 p = target.position; p.y = y; target.position = p; }, endValue, duration, snapping);
+            return Axis(target, () => target.position, v => target.position = v, 1, endValue, duration, snapping);
         }
         public static Tweener DOMoveZ(this Transform target, float endValue, float duration, bool snapping = false) {
-            return Float(target, () => target.position.z, z => { Vector3 p = target.position; p.z = z; target.position = p; }, endValue, duration, snapping);
+            return Axis(target, () => target.position, v => target.position = v, 2, endValue, duration, snapping);
         }
         public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration, bool snapping = false) {
             return Vector(target, () => target.localPosition, v => target.localPosition = v, endValue, duration, snapping);
         }
         public static Tweener DOLocalMoveX(this Transform target, float endValue, float duration, bool snapping = false) {
-            return Float(target, () => target.localPosition.x, x => { Vector3 p = target.localPosition; p.x = x; target.localPosition = p; }, endValue, duration, snapping);
+            return Axis(target, () => target.localPosition, v => target.localPosition = v, 0, endValue, duration, snapping);
         }
         public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration, bool snapping = false) {
-            return Float(target, () => target.localPosition.y, y => { Vector3 p = target.localPosition; p.y = y; target.localPosition = p; }, endValue, duration, snapping);
+            return Axis(target, () => target.localPosition, v => target.localPosition = v, 1, endValue, duration, snapping);
         }
         public static Tweener DOLocalMoveZ(this Transform target, float endValue, float duration, bool snapping = false) {
-            return Float(target, () => target.localPosition.z, z => { Vector3 p = target.localPosition; p.z = z; target.localPosition = p; }, endValue, duration, snapping);
+            return Axis(target, () => target.localPosition, v => target.localPosition = v, 2, endValue, duration, snapping);
         }
         public static Tweener DOScale(this Transform target, Vector3 endValue, float duration) {
             return Vector(target, () => target.localScale, v => target.localScale = v, endValue, duration);
@@ -61,10 +69,10 @@ namespace DG.Tweening {
             return target.DOScale(new Vector3(endValue, endValue, endValue), duration);
         }
         public static Tweener DOScaleX(this Transform target, float endValue, float duration) {
-            return Float(target, () => target.localScale.x, x => { Vector3 s = target.localScale; s.x = x; target.localScale = s; }, endValue, duration);
+            return Axis(target, () => target.localScale, v => target.localScale = v, 0, endValue, duration);
         }
         public static Tweener DOScaleY(this Transform target, float endValue, float duration) {
-            return Float(target, () => target.localScale.y, y => { Vector3 s = target.localScale; s.y = y; target.localScale = s; }, endValue, duration);
+            return Axis(target, () => target.localScale, v => target.localScale = v, 1, endValue, duration);
         }
         public static Tweener DORotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast) {
             return Rotation(target, () => target.eulerAngles, q => target.rotation = q, endValue, duration);
