@@ -18,7 +18,7 @@ namespace UnityEngine {
 
     public static class Engine {
         static readonly List<GameObject> objects = new List<GameObject>();
-        static readonly List<Component> started = new List<Component>();
+        static readonly HashSet<Component> started = new HashSet<Component>();
         static readonly HashSet<Component> awoken = new HashSet<Component>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<KeyValuePair<Object, float>> toDestroy = new List<KeyValuePair<Object, float>>();
@@ -56,7 +56,7 @@ namespace UnityEngine {
         internal static void Register(GameObject go) { objects.Add(go); }
 
         // ---- lifecycle ----
-        internal static MethodInfo FindMethod(Type type, string name) {
+        static MethodInfo FindMethod(Type type, string name) {
             for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType) {
                 MethodInfo m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                     .FirstOrDefault(x => x.Name == name && x.GetParameters().Length <= 1);

@@ -21,8 +21,8 @@ namespace UnityEngine {
         public static Object Load(string path, Type type) {
             string name = path.Substring(path.LastIndexOf('/') + 1);
             if (type == typeof(TextAsset)) {
-                string file = Directory.Exists(Path.GetDirectoryName(Path.Combine(Folder, path)))
-                    ? Directory.GetFiles(Path.GetDirectoryName(Path.Combine(Folder, path)), name + ".*").FirstOrDefault() : null;
+                string folder = Path.GetDirectoryName(Path.Combine(Folder, path));
+                string file = Directory.Exists(folder) ? Directory.GetFiles(folder, name + ".*").FirstOrDefault() : null;
                 return file == null ? null : new TextAsset(File.ReadAllText(file)) { name = name };
             }
             if (type == typeof(GameObject) || type == typeof(Object) || typeof(Component).IsAssignableFrom(type)) {
@@ -56,22 +56,10 @@ namespace UnityEngine {
             if (Prefabs.TryGetValue(path, out JsonElement children) && children.ValueKind == JsonValueKind.Object)
                 foreach (JsonProperty child in children.EnumerateObject()) {
                     Transform t = child.Name == "" ? root.transform : root.transform.Find(child.Name);
-                    foreach (JsonElement script in child.Value.EnumerateArray()) AddScript(t.gameObject, script);
+                    foreach (JsonElement script in child.Value.EnumerateArray())
+                        t.gameObject.AddComponent(AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(script.GetString())).First(type => type != null));
                 }
             return root;
-        }
-
-        // A script is "TypeName" or { "type": "TypeName", "field": value, ... }.
-        static void AddScript(GameObject go, JsonElement script) {
-            string typeName = script.ValueKind == JsonValueKind.String ? script.GetString() : script.GetProperty("type").GetString();
-            Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName)).FirstOrDefault(t => t != null);
-            Component c = go.AddComponent(type);
-            if (script.ValueKind != JsonValueKind.Object) return;
-            foreach (JsonProperty value in script.EnumerateObject().Where(p => p.Name != "type")) {
-                FieldInfo f = type.GetField(value.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                Type ft = f.FieldType;
-                f.SetValue(c, ft.IsEnum ? Enum.Parse(ft, value.Value.GetString()) : value.Value.Deserialize(ft));
-            }
         }
     }
 
@@ -80,7 +68,6 @@ namespace UnityEngine {
         public TextAsset() : this("") { }
         public TextAsset(string text) { content = text; }
         public string text { get { return content; } }
-        public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(content); } }
     }
 
     // What a placeholder does for the code that asks things of it (see Resources).
