@@ -31,6 +31,10 @@ public class GameConfig {
 	public Dictionary<string, IslandConfig> islands = new Dictionary<string, IslandConfig>();
 	public List<ZoneType> zonesOrder = new List<ZoneType>();
 
+	/// <summary>
+	/// The wheel's tiles, in their order on the wheel (prizeIndex is the position).
+	/// </summary>
+	public List<RouletteTileState> rouletteTiles = new List<RouletteTileState>();
 	public List<int> spinsMaxes = new List<int>();
 	public int spinsRefillAmount;
 	// Divides the glory points, so it is never 0.
@@ -95,6 +99,10 @@ public class GameConfig {
 			zonesOrder.Add((ZoneType)Enum.Parse(typeof(ZoneType), zone.Str));
 		}
 
+		rouletteTiles = new List<RouletteTileState>();
+		foreach (JSONValue tile in json.GetArray("rouletteTiles")) {
+			rouletteTiles.Add(new RouletteTileState(tile.Obj));
+		}
 		spinsMaxes = ReadInts(json.GetArray("spinsMaxes"));
 		spinsRefillAmount = json.GetInt("spinsRefillAmount");
 		rouletteChargedTileGlory = json.GetInt("rouletteChargedTileGlory");

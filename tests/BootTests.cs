@@ -1,43 +1,11 @@
-using System;
-using System.Diagnostics;
-using System.IO;
-using System.Text.Json;
-using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
-// The engine stand-in is one per process, so the game's tests run one at a time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 // Boot as on a phone: preboot, boot against the stand-in server (in-process), the planet scene.
-public class BootTests : IDisposable {
-    GameServer.Server server;
-
-    void StartGame(GameServer.Server withServer, bool serverUp = true) {
-        server = withServer;
-        if (serverUp) server.Start();
-        PlayerPrefs.FilePath = Path.GetTempFileName();
-        File.Delete(PlayerPrefs.FilePath);
-        Host.Start(server.Url);
-    }
-
-    public void Dispose() { server.Stop(); }
-
-    // Runs frames until `show` holds the text, for at most the given real seconds.
-    static string ShowWhen(string text, double seconds) {
-        var clock = Stopwatch.StartNew();
-        string screen = "";
-        while (clock.Elapsed.TotalSeconds < seconds && !screen.Contains(text)) {
-            Host.Run(0.1f, false);
-            screen = Host.Show();
-        }
-        Assert.Contains(text, screen);
-        return screen;
-    }
-
+public class BootTests : GameTest {
     [Fact]
     public void NewPlayerStartsWithTheWelcomeTutorialAndTheBalancesFromTheServer() {
-        StartGame(new GameServer.Server(0));
+        StartGame();
         string screen = ShowWhen("OnboardingHelper", 30);
         Assert.Contains("GoldBar/Text/front = 1,000", screen);
         Assert.Contains("NavButton_Wheel/Badge/Text/front = 50", screen);
@@ -47,13 +15,7 @@ public class BootTests : IDisposable {
 
     [Fact]
     public void PlayerPastTheTutorialBootsToTheWheel() {
-        string file = Path.Combine(AppContext.BaseDirectory, "gameConfig.json");
-        var config = JsonNode.Parse(File.ReadAllText(file), null, new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip });
-        foreach (string step in new[] { "firstIslandPopupShown", "shopHighlighted", "wheelButtonHighlighted" })
-            config["newPlayer"]["tutorialState"][step] = true;
-        string variant = Path.GetTempFileName();
-        File.WriteAllText(variant, config.ToJsonString());
-        StartGame(new GameServer.Server(0, variant));
+        StartGame(PastTheTutorial);
 
         string screen = ShowWhen("Roulette/spinsBar/Canvas/SpinsCount = 50", 30);
         Assert.Contains("GoldBar/Text/front = 1,000", screen);
@@ -62,7 +24,7 @@ public class BootTests : IDisposable {
 
     [Fact]
     public void RebootGoesBackThroughTheBootSceneAsTheSamePlayer() {
-        StartGame(new GameServer.Server(0));
+        StartGame();
         ShowWhen("OnboardingHelper", 30);
         string user = PlayerPrefs.GetString("userID");
 
@@ -74,7 +36,7 @@ public class BootTests : IDisposable {
 
     [Fact]
     public void RefusedInitializeShowsCantConnectThenConnectsOnARetry() {
-        StartGame(new GameServer.Server(0), serverUp: false);
+        StartGame(serverUp: false);
         ShowWhen("StatusMessage = Can't connect to the server", 40);
         server.Start();
         ShowWhen("GoldBar/Text/front = 1,000", 30);

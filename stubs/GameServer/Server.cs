@@ -28,6 +28,7 @@ namespace GameServer {
     public class Player {
         public string Id, Token;
         public JsonObject State;
+        public JsonObject MiniGame; // the won steal or attack (the spin's reply) until it is completed
     }
 
     public partial class Server {
@@ -59,6 +60,7 @@ namespace GameServer {
             endpoints["ping"] = c => new JsonObject();
             endpoints["facebook/set_connected"] = SetFBConnected;
             endpoints["update_tutorial_state"] = UpdateTutorialState;
+            AddWheel();
             AddAnalytics();
         }
 

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.Resources and Object.Instantiate's copy. There is no art and no prefab
 // data: a load gives a blank placeholder named after the path's last part, carrying the scripts that
-// Resources/Prefabs.json lists for it (a sprite atlas is listed there as the names of its sprites);
-// text assets are read from the Resources folder of the build.
+// Resources/Prefabs.json lists for it, with a value where a job needs one (a sprite atlas is listed
+// there as the names of its sprites); text assets are read from the Resources folder of the build.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -56,10 +56,21 @@ namespace UnityEngine {
             if (Prefabs.TryGetValue(path, out JsonElement children) && children.ValueKind == JsonValueKind.Object)
                 foreach (JsonProperty child in children.EnumerateObject()) {
                     Transform t = child.Name == "" ? root.transform : root.transform.Find(child.Name);
-                    foreach (JsonElement script in child.Value.EnumerateArray())
-                        t.gameObject.AddComponent(AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(script.GetString())).First(type => type != null));
+                    foreach (JsonElement script in child.Value.EnumerateArray()) AddScript(t.gameObject, script);
                 }
             return root;
+        }
+
+        // A script is "TypeName" or { "type": "TypeName", "property": value, ... }.
+        static void AddScript(GameObject go, JsonElement script) {
+            string typeName = script.ValueKind == JsonValueKind.String ? script.GetString() : script.GetProperty("type").GetString();
+            Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName)).First(t => t != null);
+            Component c = go.AddComponent(type);
+            if (script.ValueKind != JsonValueKind.Object) return;
+            foreach (JsonProperty value in script.EnumerateObject().Where(p => p.Name != "type")) {
+                PropertyInfo p = type.GetProperty(value.Name);
+                p.SetValue(c, value.Value.Deserialize(p.PropertyType));
+            }
         }
     }
 
