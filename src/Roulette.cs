@@ -7,7 +7,7 @@ using Spine.Unity;
 
 /// <summary>
 /// The wheel screen: the wheel with its own UI (spin button, spins bar, settings button, spin
-/// pack icon and special offer button). GameManager deactivates the wheel while another screen
+/// pack icon, free offer and special offer buttons). GameManager deactivates the wheel while another screen
 /// is shown and calls UpdateSpins every frame, so the spins state stays current off screen too.
 /// A spin: the wheel speeds up while spin_roulette is sent, turns at full speed until the reply,
 /// then slows down to stop with the won tile under the pointer, and the prize plays.
@@ -76,6 +76,8 @@ public class Roulette : MonoBehaviour {
 	private RouletteTile[] m_tiles;
 	private WheelPeg[] m_pegs;
 	private RouletteTile m_chargedTile;
+	// Null when the game config has no free offer for the wheel.
+	private FreeOffer m_freeOffer;
 
 	private float m_angle;
 	private float m_speed;
@@ -92,8 +94,8 @@ public class Roulette : MonoBehaviour {
 
 	/// <summary>
 	/// Runs once, from GameManager.Awake: sets up the tiles from the game config with the charged
-	/// tile, makes the spin pack icon and the special offer, fills the spins bar and hooks the spin
-	/// button. The wheel's UI stays hidden until the wheel is shown.
+	/// tile, makes the spin pack icon, the free offer and the special offer, fills the spins bar and
+	/// hooks the spin button. The wheel's UI stays hidden until the wheel is shown.
 	/// </summary>
 	public void Init() {
 		m_shownLocalY = transform.localPosition.y;
@@ -111,6 +113,7 @@ public class Roulette : MonoBehaviour {
 		ResetChargedTile();
 
 		spinPack = SpinPackIcon.Create();
+		m_freeOffer = FreeOffer.Create();
 		InitSpecialOffer();
 		spinsBar.Init(UserState.CurrentPlayer.SpinsMax);
 		spinButtonUI.OnMouseDownEvent += OnSpinButtonDown;
@@ -184,6 +187,9 @@ public class Roulette : MonoBehaviour {
 		spinsBar.gameObject.SetActive(true);
 		settings.Show();
 		spinPack.Show();
+		if (m_freeOffer != null) {
+			m_freeOffer.Show();
+		}
 
 		if (specialOffer != null) {
 			// The offer object is active on the wheel only, as SpecialOffer.Create makes it.
@@ -505,6 +511,9 @@ public class Roulette : MonoBehaviour {
 		spinButtonUI.gameObject.SetActive(false);
 		spinsBar.gameObject.SetActive(false);
 		settings.Hide();
+		if (m_freeOffer != null) {
+			m_freeOffer.Hide();
+		}
 
 		// An icon or offer left active while not visible would show itself again from its own
 		// Update, on another screen.
