@@ -27,7 +27,10 @@ public static class Host {
             boot.version = "1.0";
         });
         Engine.RegisterScene("planet", () => {
-            new GameObject("Camera").AddComponent<Camera>().tag = "MainCamera";
+            Camera world = new GameObject("Camera").AddComponent<Camera>();
+            world.tag = "MainCamera";
+            // SpriteGlow renders the attack targets' glow through it with its blur.
+            world.gameObject.AddComponent<UnityStandardAssets.ImageEffects.Blur>();
             Camera ui = new GameObject("UICamera").AddComponent<Camera>();
             ui.orthographic = true;
             new GameObject("UIPerspectiveCamera").AddComponent<Camera>();

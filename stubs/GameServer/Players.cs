@@ -12,7 +12,11 @@ namespace GameServer {
             bool created = call.Player == null;
             if (created) call.Player = NewPlayer(call.Now);
             Console.WriteLine((created ? "new player " : "player ") + call.Player.Id + " platform=" + call["platform"] + " clientVersion=" + call["clientVersion"]);
-            return new JsonObject { ["userToken"] = call.Player.Token, ["gameConfig"] = gameConfig.DeepClone() };
+            var data = new JsonObject { ["userToken"] = call.Player.Token, ["gameConfig"] = gameConfig.DeepClone() };
+            // A steal or attack that the client still has under way starts again from what the spin sent.
+            var game = call.Player.MiniGame;
+            if (game != null && call["is" + game["prizeType"] + "InProgress"] == "true") data["restore" + game["prizeType"] + "Data"] = game.DeepClone();
+            return data;
         }
 
         // A disconnected player keeps no Facebook id.

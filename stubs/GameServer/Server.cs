@@ -61,6 +61,7 @@ namespace GameServer {
             endpoints["facebook/set_connected"] = SetFBConnected;
             endpoints["update_tutorial_state"] = UpdateTutorialState;
             AddWheel();
+            AddTargets();
             AddAnalytics();
         }
 

@@ -61,15 +61,16 @@ namespace UnityEngine {
             return root;
         }
 
-        // A script is "TypeName" or { "type": "TypeName", "property": value, ... }.
+        // A script is "TypeName" or { "type": "TypeName", "property": value, ... }; UnityEngine.Transform sets the
+        // object's own transform (a vector is { "x": .., "y": .., "z": .. }).
         static void AddScript(GameObject go, JsonElement script) {
             string typeName = script.ValueKind == JsonValueKind.String ? script.GetString() : script.GetProperty("type").GetString();
             Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName)).First(t => t != null);
-            Component c = go.AddComponent(type);
+            Component c = type == typeof(Transform) ? go.transform : go.AddComponent(type);
             if (script.ValueKind != JsonValueKind.Object) return;
             foreach (JsonProperty value in script.EnumerateObject().Where(p => p.Name != "type")) {
                 PropertyInfo p = type.GetProperty(value.Name);
-                p.SetValue(c, value.Value.Deserialize(p.PropertyType));
+                p.SetValue(c, value.Value.Deserialize(p.PropertyType, new JsonSerializerOptions { IncludeFields = true }));
             }
         }
     }
@@ -95,8 +96,10 @@ namespace UnityEngine {
             return go.transform;
         }
 
-        // Each null serialized field that holds a GameObject or a component gets a child named after it.
+        // Each null serialized field that holds a GameObject or a component gets a child named after it;
+        // a sprite renderer gets its art, a blank sprite named after its object.
         internal static void FillFields(Component c) {
+            if (c is SpriteRenderer r && r.sprite == null) r.sprite = new Sprite { name = c.name };
             if (depth > 6) return;
             depth++;
             try {
