@@ -19,7 +19,10 @@ public static class Host {
         Engine.Reset();
         PlayerPrefs.Reload();
         GameOps.apiURLPrefix = serverUrl ?? "http://localhost:9292/";
-        Engine.RegisterScene("preboot", () => new GameObject("PreBoot").AddComponent<PreBoot>());
+        Engine.RegisterScene("preboot", () => {
+            new GameObject("PreBoot").AddComponent<PreBoot>();
+            new GameObject("FPSCounter").AddComponent<FPSCounter>();   // keeps itself across scenes
+        });
         Engine.RegisterScene("boot", () => {
             BootManager boot = new GameObject("BootManager").AddComponent<BootManager>();
             boot.server = serverUrl == null ? ServerName.Local : ServerName.Custom;

@@ -1,6 +1,6 @@
 // The start: loads "preboot", runs frames in real time (60 a second) and reads typed commands from
-// standard input, one a line, until EOF. `--server URL` points the game at another server than
-// BootManager's local one.
+// standard input, one a line, until EOF, when the app goes to the background. `--server URL` points
+// the game at another server than BootManager's local one.
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
@@ -22,5 +22,6 @@ static class Program {
             }
             else Host.Run(Host.FrameTime, true);
         }
+        UnityEngine.Engine.Pause(true);   // the player leaves the app: it goes to the background
     }
 }

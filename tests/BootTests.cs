@@ -13,7 +13,7 @@ using Xunit;
 public class BootTests : IDisposable {
     GameServer.Server server;
 
-    void StartGame(GameServer.Server withServer, bool serverUp = true) {
+    internal void StartGame(GameServer.Server withServer, bool serverUp = true) {
         server = withServer;
         if (serverUp) server.Start();
         PlayerPrefs.FilePath = Path.GetTempFileName();
@@ -24,7 +24,7 @@ public class BootTests : IDisposable {
     public void Dispose() { server.Stop(); }
 
     // Runs frames until `show` holds the text, for at most the given real seconds.
-    static string ShowWhen(string text, double seconds) {
+    internal static string ShowWhen(string text, double seconds) {
         var clock = Stopwatch.StartNew();
         string screen = "";
         while (clock.Elapsed.TotalSeconds < seconds && !screen.Contains(text)) {

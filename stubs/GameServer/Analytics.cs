@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
+using System.Text;
 using System.Text.Json.Nodes;
 
 namespace GameServer {
@@ -23,12 +24,15 @@ namespace GameServer {
         }
 
         void AddAnalytics() {
-            // GameOps keeps user_id, install_date and config (its own remote config, which BootManager ignores). Sent uncompressed.
+            // GameOps keeps user_id, install_date and config (its own remote config, which BootManager ignores).
+            // Asked with compress=lzf, the reply is {compressed, data: base64 of the LZF-compressed reply}.
             analytics["v1/config"] = (f, _) => {
                 string user = Field(f, "user_id") ?? RandomNumberGenerator.GetHexString(12, true);
                 if (!installDates.ContainsKey(user)) installDates[user] = Now.ToString();
                 Console.WriteLine("analytics config user=" + user + " domain=" + Field(f, "domain") + " version=" + Field(f, "game_version"));
-                return new JsonObject { ["user_id"] = user, ["install_date"] = installDates[user], ["is_debug_mode"] = false, ["config"] = new JsonObject() };
+                var reply = new JsonObject { ["user_id"] = user, ["install_date"] = installDates[user], ["is_debug_mode"] = false, ["config"] = new JsonObject() };
+                if (Field(f, "compress") != "lzf") return reply;
+                return new JsonObject { ["compressed"] = "lzf", ["data"] = Convert.ToBase64String(Lzf(Encoding.UTF8.GetBytes(reply.ToJsonString(Json)))) };
             };
             // data = {uuid, domain, ..., events: [{event_type, date, ..., params}]}; GameOps only looks at the HTTP status.
             analytics["v2/events"] = (f, _) => {
@@ -68,6 +72,37 @@ namespace GameServer {
                 var rows = (scores ?? new Dictionary<string, int>()).Where(kv => wanted == null || wanted.Contains(kv.Key)).OrderByDescending(kv => kv.Value);
                 return new JsonArray(rows.Select(kv => (JsonNode)new JsonArray(kv.Key, kv.Value)).ToArray());
             };
+        }
+
+        // liblzf's format: runs of up to 32 literal bytes, and back-references of 3 to 264 bytes at most 8 KiB back,
+        // found through the last place each 3-byte sequence was seen.
+        static byte[] Lzf(byte[] input) {
+            var output = new List<byte>();
+            var literals = new List<byte>();
+            var seen = new Dictionary<int, int>();
+            void Flush() {
+                for (int at = 0; at < literals.Count; at += 32) {
+                    int n = Math.Min(32, literals.Count - at);
+                    output.Add((byte)(n - 1));
+                    output.AddRange(literals.GetRange(at, n));
+                }
+                literals.Clear();
+            }
+            for (int i = 0; i < input.Length;) {
+                int length = 0, from = 0, key = i + 2 < input.Length ? input[i] << 16 | input[i + 1] << 8 | input[i + 2] : -1;
+                if (key >= 0 && seen.TryGetValue(key, out from) && i - from <= 8192)
+                    while (length < 264 && i + length < input.Length && input[from + length] == input[i + length]) length++;
+                if (key >= 0) seen[key] = i;
+                if (length < 3) { literals.Add(input[i++]); continue; }
+                Flush();
+                int offset = i - from - 1;
+                output.Add((byte)(Math.Min(length - 2, 7) << 5 | offset >> 8));
+                if (length - 2 >= 7) output.Add((byte)(length - 9));
+                output.Add((byte)offset);
+                i += length;
+            }
+            Flush();
+            return output.ToArray();
         }
 
         static string Field(Dictionary<string, string> f, string key) => f.TryGetValue(key, out var v) ? v : null;

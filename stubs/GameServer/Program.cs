@@ -1,4 +1,5 @@
-// Stand-in game server: entry point. Listens on http://localhost:9292/ or on the port given with --port N.
+// Stand-in game server: entry point. Listens on http://localhost:9292/ or on the port given with --port N;
+// --fail and --delay choose faults (Faults.cs).
 using System;
 using System.Threading;
 
@@ -9,6 +10,7 @@ namespace GameServer {
             for (int i = 0; i + 1 < args.Length; i++)
                 if (args[i] == "--port") port = int.Parse(args[i + 1]);
             var server = new Server(port);
+            server.AddFaults(args);
             server.Start();
             Console.WriteLine("Game server listening on " + server.Url);
             Thread.Sleep(Timeout.Infinite);

@@ -132,6 +132,7 @@ namespace GameServer {
 
         // Checks the session, runs the endpoint and wraps its data with the player's whole userState.
         string Dispatch(string endpoint, Func<Call, JsonObject> handler, Dictionary<string, string> fields) {
+            if (Faulted(endpoint, fields) is string fault) return fault;
             var call = new Call { Fields = fields, Now = Now };
             string replyKey = call["userID"] + " " + call["userToken"] + " " + call["requestID"];
             lock (gate) {

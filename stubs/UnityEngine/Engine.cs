@@ -84,6 +84,11 @@ namespace UnityEngine {
             }
         }
 
+        /// <summary>Sends OnApplicationPause to every active component, as Unity does when the app leaves or comes back to the screen.</summary>
+        public static void Pause(bool paused) {
+            foreach (MonoBehaviour mb in Roots().SelectMany(r => r.GetComponentsInChildren<MonoBehaviour>()).ToList()) Call(mb, "OnApplicationPause", paused);
+        }
+
         internal static void ComponentAdded(Component c) {
             if (!(c is MonoBehaviour) || c.gameObject.isAsset || suppress > 0) return;
             if (c.gameObject.activeInHierarchy) Wake(c);

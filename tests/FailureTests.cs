@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using Xunit;
+
+// Analytics events, the reply to an exception and the network's failure paths, as the server's log and the screen show them.
+public class FailureTests : IDisposable {
+    readonly BootTests boot = new BootTests();
+    readonly TextWriter console = Console.Out;
+    readonly StringWriter log = new StringWriter();
+    readonly TextWriter serverLog;
+    const string HelperButton = "OnboardingHelper(Clone)/Canvas/Button";
+
+    public FailureTests() {
+        serverLog = TextWriter.Synchronized(log);
+        Console.SetOut(serverLog);
+    }
+
+    public void Dispose() {
+        Console.SetOut(console);
+        boot.Dispose();
+    }
+
+    // Runs frames until the condition holds, for at most the given real seconds.
+    static void RunUntil(Func<bool> done, double seconds) {
+        var clock = Stopwatch.StartNew();
+        while (clock.Elapsed.TotalSeconds < seconds && !done()) Host.Run(0.1f, false);
+        Assert.True(done());
+    }
+
+    // The fields of the last event of that type in the server's log, or null.
+    JsonObject Event(string type) {
+        string text;
+        lock (serverLog) text = log.ToString();
+        string line = text.Split('\n').LastOrDefault(l => l.StartsWith("event " + type + " "));
+        return line == null ? null : JsonNode.Parse(line.Substring(("event " + type + " ").Length)).AsObject();
+    }
+
+    [Fact]
+    public void EventsCarryThePlayersFieldsAndTheSessionEndIsSentOnTheNextStart() {
+        var server = new GameServer.Server(0);
+        boot.StartGame(server);
+        BootTests.ShowWhen("OnboardingHelper", 30);
+        RunUntil(() => Event("boot") != null, 10);
+
+        Assert.NotNull(Event("first_run"));
+        Assert.NotNull(Event("session_start"));
+        JsonObject bootEvent = Event("boot");
+        Assert.Equal(PlayerPrefs.GetString("userID"), (string)bootEvent["user_id"]);
+        Assert.Equal(1000, (int)bootEvent["gold_balance"]);
+        Assert.True((int)bootEvent["average_fps"] > 0);
+        Assert.Null(Event("session_end"));
+
+        Engine.Pause(true);
+        Host.Start(server.Url);
+        RunUntil(() => Event("session_end") != null, 20);
+        Assert.Equal("application", (string)Event("session_end")["sent_by"]);
+    }
+
+    class Faulty : MonoBehaviour {
+        void Update() { throw new InvalidOperationException("fault in game code"); }
+    }
+
+    [Fact]
+    public void AnExceptionIsReportedAndItsWhoopsMessageReboots() {
+        boot.StartGame(new GameServer.Server(0));
+        BootTests.ShowWhen("OnboardingHelper", 30);
+
+        new GameObject("Faulty").AddComponent<Faulty>();
+        BootTests.ShowWhen("Message(Clone)/Frame/Content/front = WHOOPS! SOMETHING WENT WRONG. PLEASE RESTART.", 10);
+        RunUntil(() => Event("error") != null && (string)Event("error")["error_type"] == "exception", 10);
+        Assert.Contains("fault\\ in\\ game\\ code", (string)Event("error")["error_message"]);
+
+        Host.Execute("tap Message(Clone)/Frame/Button", false);
+        BootTests.ShowWhen("BootContainer/Canvas/StatusMessage", 10);
+        string screen = BootTests.ShowWhen("OnboardingHelper", 30);
+        Assert.DoesNotContain("WHOOPS", screen);
+    }
+
+    [Fact]
+    public void ARequestInProcessIsRetriedWithTheSameRequestIDUnderTheSpinner() {
+        var server = new GameServer.Server(0);
+        var copies = new List<Dictionary<string, string>>();
+        server.Fault = (endpoint, fields) => {
+            if (endpoint != "update_tutorial_state") return null;
+            lock (copies) {
+                copies.Add(fields);
+                return copies.Count == 1 ? "request_in_process" : null;
+            }
+        };
+        boot.StartGame(server);
+        BootTests.ShowWhen("[button] UIRoot/" + HelperButton, 30);
+        Host.Execute("tap " + HelperButton, false);
+        RunUntil(() => Host.Find("Spinner") != null, 10);
+        RunUntil(() => Host.Find("Spinner") == null, 10);
+        Assert.Equal(2, copies.Count);
+        Assert.Equal(copies[0]["requestID"], copies[1]["requestID"]);
+        Assert.Equal(new[] { "0", "1" }, copies.Select(c => c["retryNumber"]));
+        Assert.DoesNotContain("Message(Clone)", Host.Show());
+    }
+
+    [Fact]
+    public void AGameConfigChangedReplyShowsItsMessageAndReboots() {
+        var server = new GameServer.Server(0);
+        server.Fault = (endpoint, _) => endpoint == "update_tutorial_state" ? "game_config_changed" : null;
+        boot.StartGame(server);
+        BootTests.ShowWhen("[button] UIRoot/" + HelperButton, 30);
+        Host.Execute("tap " + HelperButton, false);
+        BootTests.ShowWhen("Message(Clone)/Frame/Title/front = RESTART REQUIRED", 10);
+        Host.Execute("tap Message(Clone)/Frame/Button", false);
+        BootTests.ShowWhen("BootContainer/Canvas/StatusMessage", 10);
+        BootTests.ShowWhen("OnboardingHelper", 30);
+    }
+}
