@@ -33,7 +33,7 @@ public abstract class GameTest : IDisposable {
             config["newPlayer"]["tutorialState"][step] = true;
     }
 
-    public void Dispose() { server.Stop(); }
+    public virtual void Dispose() { server.Stop(); }
 
     // Runs frames until `show` holds the text, for at most the given real seconds.
     protected static string ShowWhen(string text, double seconds) {
