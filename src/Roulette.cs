@@ -391,6 +391,8 @@ public class Roulette : MonoBehaviour {
 		}
 
 		m_spinResult = response.ResponseData;
+		GameOpsUtils.ReportEvent("spin", "prize_index", m_spinResult.GetInt("prizeIndex"), "prize_type", m_spinResult.GetString("prizeType"),
+			"prize_amount", m_spinResult.ContainsKey("prizeAmount") ? m_spinResult.GetInt("prizeAmount") : 0);
 
 		// Saved at once, so a steal or attack that the program stops before is resumed at the
 		// next start.
