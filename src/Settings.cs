@@ -137,9 +137,8 @@ public class Settings : MonoBehaviour
             });
         });
 
-        // This toggle starts from the wrath and steal flag, not a general notification state,
-        // though its handler changes the general setting.
-        m_spinsFullToggle.isOn = UserState.CurrentPlayer.IsWrathStealNotificationsEnabled;
+        // This toggle shows and changes the general notification setting.
+        m_spinsFullToggle.isOn = UserState.CurrentPlayer.IsGeneralNotificationsEnabled;
         m_spinsFullToggle.onValueChanged.AddListener((bool state) =>
         {
             if (!m_isOpen)
