@@ -77,6 +77,7 @@ namespace UnityEngine {
         internal readonly List<Component> components = new List<Component>();
         internal bool isAsset;        // a prefab or a loaded resource: not in the scene, no lifecycle
         internal bool isPlaceholder;  // made by Resources.Load with no data: fills what is asked of it
+        internal HashSet<Type> absent; // scripts that the prefab data says this placeholder lacks
         bool active = true;
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
@@ -132,7 +133,7 @@ namespace UnityEngine {
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
         public Component GetComponent(Type type) {
             Component c = Find(type);
-            if (c == null && isPlaceholder && Placeholders.CanAdd(type)) c = AddComponent(type);
+            if (c == null && isPlaceholder && Placeholders.CanAdd(type) && !(absent?.Contains(type) ?? false)) c = AddComponent(type);
             return c;
         }
         public Component GetComponent(string type) { return components.FirstOrDefault(c => c.GetType().Name == type && !c.destroyed); }

@@ -1,6 +1,8 @@
 // Stand-in for UnityEngine.Resources and Object.Instantiate's copy. There is no art and no prefab
 // data: a load gives a blank placeholder named after the path's last part, carrying the scripts that
-// Resources/Prefabs.json lists for it (a sprite atlas is listed there as the names of its sprites);
+// Resources/Prefabs.json lists for it, with the field values given there (an entry "-Type" names a
+// script that the prefab lacks, which the placeholder must not make up; a sprite atlas is listed there
+// as the names of its sprites);
 // text assets are read from the Resources folder of the build.
 using System;
 using System.Collections;
@@ -56,10 +58,23 @@ namespace UnityEngine {
             if (Prefabs.TryGetValue(path, out JsonElement children) && children.ValueKind == JsonValueKind.Object)
                 foreach (JsonProperty child in children.EnumerateObject()) {
                     Transform t = child.Name == "" ? root.transform : root.transform.Find(child.Name);
-                    foreach (JsonElement script in child.Value.EnumerateArray())
-                        t.gameObject.AddComponent(AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(script.GetString())).First(type => type != null));
+                    foreach (JsonElement script in child.Value.EnumerateArray()) AddScript(t.gameObject, script);
                 }
             return root;
+        }
+
+        // A script is "TypeName" or { "type": "TypeName", "field": value, ... } (a prefab's serialized values).
+        static void AddScript(GameObject go, JsonElement script) {
+            bool values = script.ValueKind == JsonValueKind.Object;
+            string typeName = values ? script.GetProperty("type").GetString() : script.GetString();
+            Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName.TrimStart('-'))).First(t => t != null);
+            if (typeName[0] == '-') { (go.absent ??= new HashSet<Type>()).Add(type); return; }
+            Component c = go.AddComponent(type);
+            if (values)
+                foreach (JsonProperty value in script.EnumerateObject().Where(p => p.Name != "type")) {
+                    FieldInfo f = type.GetField(value.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                    f.SetValue(c, value.Value.Deserialize(f.FieldType, new JsonSerializerOptions { IncludeFields = true }));
+                }
         }
     }
 
@@ -156,7 +171,7 @@ namespace UnityEngine {
         }
 
         static GameObject CopyTree(GameObject source, Dictionary<Object, Object> map) {
-            var go = new GameObject(source.name, false, source.isPlaceholder) { layer = source.layer, tag = source.tag };
+            var go = new GameObject(source.name, false, source.isPlaceholder) { layer = source.layer, tag = source.tag, absent = source.absent };
             go.SetActive(source.activeSelf);
             map[source] = go;
             Transform from = source.transform, to = go.transform;
