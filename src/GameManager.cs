@@ -30,7 +30,7 @@ public class GameManager : MonoBehaviour
     List<GameObject> stealTransitionClouds = new List<GameObject>();
     List<GameObject> attackTransitionClouds = new List<GameObject>();
     public bool isInboxShown;
-    bool isLoginDialogShown;
+    public bool isLoginDialogShown;
     bool isNewFriendsPopupShown;
     bool isGetFreeSpinsShown;
     public bool isSyranorPurchasesAnimationShown;
@@ -290,8 +290,7 @@ public class GameManager : MonoBehaviour
         {
             Singleton<ErrorHandler>.Instance.IncrementCounter(DebugInfoCounter.session_start_fb_connect_popup);
             UIManager.Instance.ShowLoginDialog(true);
-            // isLoginDialogShown is not set here; ShouldShowLoginDialog stays false only through
-            // the player's own flag, which this code does not set.
+            // ShowLoginDialog sets isLoginDialogShown, so the dialog shows once a session.
             roulette.spinButtonUI.Release();
         }
         else if (ShouldShowNewFriendsPopup())

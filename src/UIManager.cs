@@ -623,7 +623,7 @@ public class UIManager : MonoBehaviour
 	        });
 
 	        PushPopupUI(popup.gameObject);
-	        GameManager.Instance.isInboxShown = true;
+	        GameManager.Instance.isLoginDialogShown = true;
 	    }
 	    // If not a FB device - just show enter name dialog:
 	    else if (allowNameDialog)

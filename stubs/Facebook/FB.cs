@@ -70,10 +70,16 @@ namespace Facebook.Unity {
             AccessToken.CurrentAccessToken = null;
         }
 
-        /// <summary>Picture queries answer with a blank texture of the asked size; any other query with an empty data list.</summary>
+        /// <summary>The stand-in user's friends who do not play yet.</summary>
+        static readonly string[] InvitableFriends = { "Dana Reed", "Lou Marsh" };
+
+        /// <summary>Picture queries answer with a blank texture of the asked size; /me/invitable_friends with InvitableFriends
+        /// (without picture URLs); any other query with an empty data list.</summary>
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback) {
             Debug.Log("[FB] API " + method + " " + query);
             Answer(callback, () => {
+                if (query.StartsWith("/me/invitable_friends")) return new Result { RawResult = "{\"data\":[" + string.Join(",", InvitableFriends.Select((name, i) =>
+                    "{\"id\":\"2000000000" + i + "\",\"name\":\"" + name + "\",\"picture\":{\"data\":{\"is_silhouette\":true}}}")) + "]}" };
                 if (!query.Contains("/picture")) return new Result { RawResult = "{\"data\":[]}" };
                 int Size(string name) { Match m = Regex.Match(query, name + "=(\\d+)"); return m.Success ? int.Parse(m.Groups[1].Value) : 50; }
                 return new Result { RawResult = "", Texture = new Texture2D(Size("width"), Size("height")) };

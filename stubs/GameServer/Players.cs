@@ -15,12 +15,6 @@ namespace GameServer {
             return new JsonObject { ["userToken"] = call.Player.Token, ["gameConfig"] = gameConfig.DeepClone() };
         }
 
-        // A disconnected player keeps no Facebook id.
-        JsonObject SetFBConnected(Call call) {
-            if (!bool.Parse(call["state"])) call.Player.State.Remove("fbUserID");
-            return null;
-        }
-
         // A finished tutorial step, kept under the client's own key (the value is sent as "True").
         JsonObject UpdateTutorialState(Call call) {
             call.Player.State["tutorialState"][call["stateName"]] = bool.Parse(call["value"]);

@@ -57,9 +57,9 @@ namespace GameServer {
             listener.Prefixes.Add(Url);
             endpoints["initialize"] = Initialize;
             endpoints["ping"] = c => new JsonObject();
-            endpoints["facebook/set_connected"] = SetFBConnected;
             endpoints["update_tutorial_state"] = UpdateTutorialState;
             AddAnalytics();
+            AddFriends();
         }
 
         static int FreePort() {
