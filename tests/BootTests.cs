@@ -13,7 +13,7 @@ using Xunit;
 public class BootTests : IDisposable {
     GameServer.Server server;
 
-    void StartGame(GameServer.Server withServer, bool serverUp = true) {
+    internal void StartGame(GameServer.Server withServer, bool serverUp = true) {
         server = withServer;
         if (serverUp) server.Start();
         PlayerPrefs.FilePath = Path.GetTempFileName();
@@ -24,7 +24,7 @@ public class BootTests : IDisposable {
     public void Dispose() { server.Stop(); }
 
     // Runs frames until `show` holds the text, for at most the given real seconds.
-    static string ShowWhen(string text, double seconds) {
+    internal static string ShowWhen(string text, double seconds) {
         var clock = Stopwatch.StartNew();
         string screen = "";
         while (clock.Elapsed.TotalSeconds < seconds && !screen.Contains(text)) {
@@ -45,15 +45,21 @@ public class BootTests : IDisposable {
         Assert.False(string.IsNullOrEmpty(PlayerPrefs.GetString("userToken")));
     }
 
-    [Fact]
-    public void PlayerPastTheTutorialBootsToTheWheel() {
+    // A server whose new players have done the tutorial steps (and the given change to newPlayer).
+    internal static GameServer.Server PastTheTutorial(Action<JsonNode> newPlayer = null) {
         string file = Path.Combine(AppContext.BaseDirectory, "gameConfig.json");
         var config = JsonNode.Parse(File.ReadAllText(file), null, new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip });
         foreach (string step in new[] { "firstIslandPopupShown", "shopHighlighted", "wheelButtonHighlighted" })
             config["newPlayer"]["tutorialState"][step] = true;
+        newPlayer?.Invoke(config["newPlayer"]);
         string variant = Path.GetTempFileName();
         File.WriteAllText(variant, config.ToJsonString());
-        StartGame(new GameServer.Server(0, variant));
+        return new GameServer.Server(0, variant);
+    }
+
+    [Fact]
+    public void PlayerPastTheTutorialBootsToTheWheel() {
+        StartGame(PastTheTutorial());
 
         string screen = ShowWhen("Roulette/spinsBar/Canvas/SpinsCount = 50", 30);
         Assert.Contains("GoldBar/Text/front = 1,000", screen);
