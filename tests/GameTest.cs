@@ -47,5 +47,9 @@ public abstract class GameTest : IDisposable {
         return screen;
     }
 
-    protected static void Tap(string path) { Assert.Equal("", Host.Execute("tap " + path, false)); }
+    // A tap, then half a second of frames.
+    protected static void Tap(string path) {
+        Assert.Equal("", Host.Execute("tap " + path, false));
+        Host.Run(0.5f, false);
+    }
 }

@@ -14,7 +14,8 @@ public class MiniGameTests : GameTest {
         var weights = new JsonArray(0, 0, 0, 0, 0, 0, 0, 0);
         weights[tile] = 1;
         config["server"]["tileWeights"] = weights;
-        config["server"]["bots"] = new JsonArray(new JsonObject { ["userName"] = "Hera", ["goldBalance"] = 20000, ["zoneLevel"] = 2 });
+        config["server"]["ownPlayers"] = new JsonArray(new JsonObject {
+            ["userName"] = "Hera", ["island"] = "Greek", ["leaderboardGold"] = 0, ["goldBalance"] = 20000, ["zoneLevel"] = 2 });
     }
 
     // Every strike does 9: the first breaks the bronze piggy (health 5), the second the other two (10 and 15).

@@ -30,27 +30,18 @@ namespace GameServer {
             var s = call.Player.State;
             int state = int.Parse(call["state"]);
             s["likePopupState"] = state;
-            var reward = gameConfig["likeUsReward"];
             bool gotReward = state == -1 && s["likeUsRewardGiven"] == null;
-            if (gotReward) {
-                s["likeUsRewardGiven"] = true;
-                Give(s, (string)reward["type"], Int(reward, "amount"));
-            }
-            return new JsonObject { ["gotReward"] = gotReward, ["productType"] = (string)reward["type"], ["productAmount"] = Int(reward, "amount") };
+            if (gotReward) s["likeUsRewardGiven"] = true;
+            var reply = Grant(call.Player, gameConfig["likeUsReward"], gotReward ? 1 : 0);
+            reply["gotReward"] = gotReward;
+            return reply;
         }
 
         // A code from the server's config gives its prize; the client shows an unknown code's refusal as an error.
         JsonObject ConsumeCoupon(Call call) {
             var coupon = serverConfig["coupons"][call["code"] ?? ""];
             if (coupon == null) throw new Refusal("invalid_coupon");
-            Give(call.Player.State, (string)coupon["productType"], Int(coupon, "productAmount"));
-            return (JsonObject)coupon.DeepClone();
-        }
-
-        // A prize of a PrizeType added to the balances.
-        static void Give(JsonObject s, string prizeType, int amount) {
-            string balance = prizeType switch { "Gold" => "goldBalance", "Spins" => "spinsBalance", "SpinsPack" => "spinPacks", _ => "shields" };
-            s[balance] = Int(s, balance) + amount;
+            return Grant(call.Player, coupon, 1);
         }
     }
 }

@@ -58,12 +58,12 @@ namespace GameServer {
             listener.Prefixes.Add(Url);
             endpoints["initialize"] = Initialize;
             endpoints["ping"] = c => new JsonObject();
-            endpoints["facebook/set_connected"] = SetFBConnected;
             endpoints["update_tutorial_state"] = UpdateTutorialState;
             AddWheel();
             AddTargets();
             AddFlags();
             AddAnalytics();
+            AddFriends();
         }
 
         static int FreePort() {

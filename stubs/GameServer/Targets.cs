@@ -33,7 +33,8 @@ namespace GameServer {
             s["counters"]["StealsCompleted"] = Int(s["counters"], "StealsCompleted") + 1;
             s["counters"]["GoldStolenByUser"] = Int(s["counters"], "GoldStolenByUser") + collected;
 
-            if (players.TryGetValue((string)game["target"]["id"], out Player target)) {
+            var target = Known((string)game["target"]["id"]);
+            if (target != null) {
                 target.State["goldBalance"] = Math.Max(0, Int(target.State, "goldBalance") - stolen);
                 ToInbox(target, call.Player, "stealMessage", stolen);
             }
@@ -46,7 +47,8 @@ namespace GameServer {
             var game = EndMiniGame(call.Player, "Attack");
             var s = call.Player.State;
             bool succeeded = true;
-            if (players.TryGetValue((string)game["target"]["id"], out Player target)) {
+            var target = Known((string)game["target"]["id"]);
+            if (target != null) {
                 succeeded = Int(target.State, "shields") == 0;
                 if (succeeded) target.State["islands"].AsArray().Last()["damagedZones"].AsArray().Add(call["zoneName"]);
                 else target.State["shields"] = Int(target.State, "shields") - 1;
@@ -68,8 +70,8 @@ namespace GameServer {
         }
 
         // What the target sees in its inbox at its next start.
-        static void ToInbox(Player target, Player from, string messageType, int goldStolen) {
-            target.State["inboxMessages"].AsArray().Add(new JsonObject {
+        void ToInbox(Player target, Player from, string messageType, int goldStolen) {
+            RecordInboxMessage(target.Id, new JsonObject {
                 ["messageType"] = messageType, ["userName"] = (string)from.State["userName"], ["goldStolen"] = goldStolen,
                 ["currIsland"] = (string)from.State["islands"].AsArray().Last()["name"], ["fbUserID"] = (string)from.State["fbUserID"] ?? "" });
         }

@@ -5,8 +5,6 @@ using System.Text.Json.Nodes;
 
 namespace GameServer {
     public partial class Server {
-        bool botsMade;
-
         void AddWheel() {
             endpoints["spin_roulette"] = SpinRoulette;
             endpoints["use_spin_pack"] = UseSpinPack;
@@ -55,19 +53,9 @@ namespace GameServer {
             return prize;
         }
 
-        // Another player to steal from or attack (for an attack, one with a built zone that is not damaged); the
-        // server's own players from its config join the first time one is needed.
+        // A friend to steal from or attack (for an attack, one with a built zone that is not damaged, when there is one).
         Player PickTarget(Call call, bool needsBuilding) {
-            if (!botsMade) {
-                botsMade = true;
-                foreach (var bot in serverConfig["bots"].AsArray()) {
-                    var state = NewPlayer(call.Now).State;
-                    state["userName"] = (string)bot["userName"];
-                    state["goldBalance"] = Int(bot, "goldBalance");
-                    foreach (var zone in state["islands"][0]["zones"].AsObject().ToList()) state["islands"][0]["zones"][zone.Key] = Int(bot, "zoneLevel");
-                }
-            }
-            var others = players.Values.Where(p => p != call.Player).ToList();
+            var others = Friends(call.Player);
             var fitting = others.Where(p => !needsBuilding || AttackableZones(p).Any()).ToList();
             if (fitting.Count > 0) others = fitting;
             return others[Random.Shared.Next(others.Count)];

@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.Resources and Object.Instantiate's copy. There is no art and no prefab
 // data: a load gives a blank placeholder named after the path's last part, carrying the scripts that
-// Resources/Prefabs.json lists for it, with a value where a job needs one (a sprite atlas is listed
-// there as the names of its sprites); text assets are read from the Resources folder of the build.
+// Resources/Prefabs.json lists for it, with the values given there (an entry "-Type" names a script
+// that the prefab lacks, which the placeholder must not make up; a sprite atlas is listed there as the
+// names of its sprites); text assets are read from the Resources folder of the build.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -61,17 +62,21 @@ namespace UnityEngine {
             return root;
         }
 
-        // A script is "TypeName" or { "type": "TypeName", "property": value, ... }; UnityEngine.Transform sets the
-        // object's own transform (a vector is { "x": .., "y": .., "z": .. }).
+        // A script is "TypeName" or { "type": "TypeName", "member": value, ... } (a prefab's serialized field or
+        // property values; UnityEngine.Transform sets the object's own, a vector is { "x": .., "y": .., "z": .. }).
         static void AddScript(GameObject go, JsonElement script) {
-            string typeName = script.ValueKind == JsonValueKind.String ? script.GetString() : script.GetProperty("type").GetString();
-            Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName)).First(t => t != null);
+            bool values = script.ValueKind == JsonValueKind.Object;
+            string typeName = values ? script.GetProperty("type").GetString() : script.GetString();
+            Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName.TrimStart('-'))).First(t => t != null);
+            if (typeName[0] == '-') { (go.absent ??= new HashSet<Type>()).Add(type); return; }
             Component c = type == typeof(Transform) ? go.transform : go.AddComponent(type);
-            if (script.ValueKind != JsonValueKind.Object) return;
-            foreach (JsonProperty value in script.EnumerateObject().Where(p => p.Name != "type")) {
-                PropertyInfo p = type.GetProperty(value.Name);
-                p.SetValue(c, value.Value.Deserialize(p.PropertyType, new JsonSerializerOptions { IncludeFields = true }));
-            }
+            var options = new JsonSerializerOptions { IncludeFields = true };
+            if (values)
+                foreach (JsonProperty value in script.EnumerateObject().Where(p => p.Name != "type")) {
+                    FieldInfo f = type.GetField(value.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                    if (f != null) f.SetValue(c, value.Value.Deserialize(f.FieldType, options));
+                    else type.GetProperty(value.Name).SetValue(c, value.Value.Deserialize(type.GetProperty(value.Name).PropertyType, options));
+                }
         }
     }
 
@@ -170,7 +175,7 @@ namespace UnityEngine {
         }
 
         static GameObject CopyTree(GameObject source, Dictionary<Object, Object> map) {
-            var go = new GameObject(source.name, false, source.isPlaceholder) { layer = source.layer, tag = source.tag };
+            var go = new GameObject(source.name, false, source.isPlaceholder) { layer = source.layer, tag = source.tag, absent = source.absent };
             go.SetActive(source.activeSelf);
             map[source] = go;
             Transform from = source.transform, to = go.transform;
