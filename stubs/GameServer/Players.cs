@@ -11,7 +11,7 @@ namespace GameServer {
         JsonObject Initialize(Call call) {
             bool created = call.Player == null;
             if (created) call.Player = NewPlayer(call.Now);
-            Console.WriteLine((created ? "new player " : "player ") + call.Player.Id + " platform=" + call["platform"] + " clientVersion=" + call["clientVersion"]);
+            Console.WriteLine((created ? "new player " : "player ") + call.Player.Id + " platform=" + call["platform"] + " clientVersion=" + call["clientVersion"] + " pushToken=" + call["pushNotificationsToken"]);
             var data = new JsonObject { ["userToken"] = call.Player.Token, ["gameConfig"] = gameConfig.DeepClone() };
             // A steal or attack that the client still has under way starts again from what the spin sent.
             var game = call.Player.MiniGame;
