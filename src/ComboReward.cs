@@ -551,15 +551,14 @@ public class ComboReward : MonoBehaviour
 
     private void ShowUpgrade(UpgradeType upgradeType)
     {
-        // Only three upgrade types get a name. ChargedTile and any other type fall through with an
-        // empty name, and that empty name is then used for both the localization key and the asset
-        // path.
+        // Each upgrade type's name is used for both the localization key and the asset path; the
+        // charged tile's upgrade is the Greedy Time level-up.
         var upgradeName = string.Empty;
         if (upgradeType == UpgradeType.RouletteGoldTiles)
         {
             upgradeName = "Wheel";
         }
-        else if (upgradeType == UpgradeType.GreedyTime)
+        else if (upgradeType == UpgradeType.ChargedTile)
         {
             upgradeName = "Greedy Time";
         }

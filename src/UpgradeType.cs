@@ -4,6 +4,5 @@
 public enum UpgradeType {
 	RouletteGoldTiles,
 	StealMinMaxGold,
-	ChargedTile,
-	GreedyTime
+	ChargedTile
 }
