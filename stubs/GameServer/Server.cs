@@ -62,6 +62,7 @@ namespace GameServer {
             endpoints["update_tutorial_state"] = UpdateTutorialState;
             AddWheel();
             AddAnalytics();
+            AddIslands();
         }
 
         static int FreePort() {

@@ -95,8 +95,10 @@ namespace UnityEngine {
             return go.transform;
         }
 
-        // Each null serialized field that holds a GameObject or a component gets a child named after it.
+        // Each null serialized field that holds a GameObject or a component gets a child named after it;
+        // a sprite renderer gets its art, a blank sprite named after its object.
         internal static void FillFields(Component c) {
+            if (c is SpriteRenderer r && r.sprite == null) r.sprite = new Sprite { name = c.name };
             if (depth > 6) return;
             depth++;
             try {
