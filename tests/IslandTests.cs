@@ -1,0 +1,124 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using Xunit;
+
+// The islands: the side bar between the wheel and the island, the island shop's upgrades, the move to the
+// next island and the map.
+public class IslandTests : GameTest {
+    // Past the tutorial with this gold, and no rate-us or like-us prompt after a purchase.
+    static Action<JsonNode> Builder(int gold, int spinCount = 0) {
+        return config => {
+            PastTheTutorial(config);
+            config["newPlayer"]["goldBalance"] = gold;
+            config["newPlayer"]["spinCount"] = spinCount;
+            config["newPlayer"]["isNeverShowRatePopup"] = true;
+            config["newPlayer"]["likePopupState"] = -1;
+        };
+    }
+
+    // Runs frames until the condition holds, for at most the given real seconds.
+    static void Until(Func<bool> condition, double seconds) {
+        var clock = Stopwatch.StartNew();
+        while (clock.Elapsed.TotalSeconds < seconds && !condition()) Host.Run(0.1f, false);
+        Assert.True(condition());
+    }
+
+    static void GoFromTheWheelToTheIsland() {
+        ShowWhen("[button] Roulette/spinButtonUI", 30);
+        Tap("NavButton_Island");
+        ShowWhen("[button] UIRoot/IslandShop(Clone)/m_btn", 10);
+    }
+
+    // Opens the shop and taps its last item, the last zone of zonesOrder that the player can act on.
+    static void TapTheLastItem() {
+        Tap("IslandShop(Clone)/m_btn");
+        Host.Run(1f, false);
+        Tap("IslandShopItem(Clone)/Button");
+    }
+
+    static void BuyTheLastItem() {
+        int bought = UserState.CurrentPlayer.buildingsPurchased;
+        TapTheLastItem();
+        Until(() => UserState.CurrentPlayer.buildingsPurchased > bought, 10);
+        Host.Run(1f, false);
+    }
+
+    [Fact]
+    public void BuyingAZoneLowersTheGoldAndTheShopShowsItsNextPrice() {
+        StartGame(Builder(1000));
+        GoFromTheWheelToTheIsland();
+
+        BuyTheLastItem();
+        string screen = ShowWhen("GoldBar/Text/front = 800", 10);
+        Assert.Contains("IslandShopItem(Clone)/Prices/Active = 400", screen);
+        Assert.DoesNotContain("IslandShopItem(Clone)/Prices/Active = 200", screen);
+        Assert.Equal(1, UserState.CurrentPlayer.currIsland.UpgradeLevels[ZoneType.FrontLeft]);
+    }
+
+    [Fact]
+    public void AnItemThePlayerCannotAffordBuysNothingAndOpensTheGoldShop() {
+        StartGame(Builder(150, spinCount: 1));
+        GoFromTheWheelToTheIsland();
+
+        TapTheLastItem();
+        ShowWhen("GoldPopupShop/Frame/Title/front = GOLD SHOP", 5);
+        Host.Run(2f, false);
+        Assert.Equal(150, UserState.CurrentPlayer.goldBalance);
+        Assert.Equal(0, UserState.CurrentPlayer.currIsland.UpgradesPurchased);
+    }
+
+    [Fact]
+    public void CompletingTheIslandMovesToTheNextWithItsRewardAndTheMapShowsBoth() {
+        StartGame(Builder(20070));
+        GoFromTheWheelToTheIsland();
+        for (int i = 0; i < 20; i++) BuyTheLastItem();
+
+        ShowWhen("A NEW ISLAND IS WAITING", 40);
+        ShowWhen("[button] UIRoot/OnboardingHelper(Clone)/Canvas/Button", 5);
+        Tap("OnboardingHelper(Clone)/Canvas/Button");
+        string screen = ShowWhen("IslandShopItem(Clone)/Prices/Active = 1,000", 10);
+        Assert.Contains("Islands/Egypt(Clone)/PlayerUI(Clone)/Canvas/Text/front = YOUR ISLAND", screen);
+        Assert.Equal(new[] { "Greek", "Egypt" }, UserState.CurrentPlayer.islandHistory.Select(i => i.islandName));
+        Assert.Equal(3, UserState.CurrentPlayer.spinPacks);
+
+        // On the island a scroll item opens the map; there the locked island only shakes its lock.
+        Transform[] items = MapManager.Instance.scrollRect.content.Cast<Transform>().Where(t => t.name == "IslandScrollItem(Clone)").ToArray();
+        Tap("IslandScrollItem(Clone)");
+        Until(() => GameManager.Instance.currentScreen == ScreenType.Map, 5);
+        Assert.Equal(new[] { "Greek", "Egypt", "Viking" }, MapManager.Instance.transform.Find("Islands").Cast<Transform>().Select(t => t.name.Replace("(Clone)", "")));
+        Assert.Equal("Egypt(Clone)", MapManager.Instance.HomeIslandIndicator.transform.parent.name);
+        items[2].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        Host.Run(2f, false);
+        Assert.Equal(ScreenType.Map, GameManager.Instance.currentScreen);
+
+        items[1].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+        ShowWhen("[button] UIRoot/IslandShop(Clone)/m_btn", 10);
+        Assert.Equal(ScreenType.Island, GameManager.Instance.currentScreen);
+    }
+
+    [Fact]
+    public void TheSideBarGoesBetweenTheWheelAndTheIslandAndTheBackKeyClosesTheShopThenGoesBack() {
+        StartGame(Builder(1000));
+        GoFromTheWheelToTheIsland();
+        Tap("NavButton_Wheel");
+        ShowWhen("[button] Roulette/spinButtonUI", 10);
+        Assert.Equal(ScreenType.Wheel, GameManager.Instance.currentScreen);
+
+        Tap("NavButton_Island");
+        ShowWhen("[button] UIRoot/IslandShop(Clone)/m_btn", 10);
+        Tap("IslandShop(Clone)/m_btn");
+        Host.Run(1f, false);
+        Assert.True(GameManager.Instance.islandView.IslandShop.IsOpen);
+        Host.Execute("key escape", false);
+        Host.Run(1f, false);
+        Assert.False(GameManager.Instance.islandView.IslandShop.IsOpen);
+        Assert.Equal(ScreenType.Island, GameManager.Instance.currentScreen);
+
+        Host.Execute("key escape", false);
+        ShowWhen("[button] Roulette/spinButtonUI", 10);
+        Assert.Equal(ScreenType.Wheel, GameManager.Instance.currentScreen);
+    }
+}
