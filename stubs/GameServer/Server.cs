@@ -64,6 +64,7 @@ namespace GameServer {
             AddFlags();
             AddAnalytics();
             AddFriends();
+            AddIslands();
         }
 
         static int FreePort() {
