@@ -90,6 +90,20 @@ public class IslandTests : GameTest {
         Until(() => GameManager.Instance.currentScreen == ScreenType.Map, 5);
         Assert.Equal(new[] { "Greek", "Egypt", "Viking" }, MapManager.Instance.transform.Find("Islands").Cast<Transform>().Select(t => t.name.Replace("(Clone)", "")));
         Assert.Equal("Egypt(Clone)", MapManager.Instance.HomeIslandIndicator.transform.parent.name);
+
+        // A drag to the left moves the view on toward the next island.
+        Host.Run(1f, false);
+        float viewX = Camera.main.transform.position.x;
+        Input.mousePosition = new Vector3(800, 900);
+        Input.MouseDown = Input.MouseHeld = true;
+        for (int i = 0; i < 10; i++) {
+            Host.Run(Host.FrameTime, false);
+            Input.mousePosition -= new Vector3(40, 0);
+        }
+        Input.MouseHeld = false;
+        Input.MouseUp = true;
+        Host.Run(Host.FrameTime, false);
+        Assert.True(Camera.main.transform.position.x > viewX + 1);
         items[2].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         Host.Run(2f, false);
         Assert.Equal(ScreenType.Map, GameManager.Instance.currentScreen);
