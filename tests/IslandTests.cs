@@ -114,6 +114,27 @@ public class IslandTests : GameTest {
     }
 
     [Fact]
+    public void AnIslandRewardWithAWheelUpgradeOpensAChestAndTheWheelThenShowsTheUpgradedGold() {
+        StartGame(c => {
+            Builder(20070)(c);
+            c["server"]["islandRewards"]["Greek"] = new JsonObject { ["gold"] = 5000, ["upgrades"] = new JsonArray("RouletteGoldTiles") };
+        });
+        GoFromTheWheelToTheIsland();
+        for (int i = 0; i < 20; i++) BuyTheLastItem();
+
+        ShowWhen("[button] UIRoot/ComboReward(Clone)", 40);
+        Tap("ComboReward(Clone)");
+        ShowWhen("ComboReward(Clone)/Canvas/UpgradeName/front = WHEEL", 10);
+        Until(() => Host.Find("ComboReward(Clone)") == null, 30);
+        ShowWhen("GoldBar/Text/front = 5,000", 10);
+        ShowWhen("A NEW ISLAND IS WAITING", 10); // the popups after the chest go on
+
+        Tap("NavButton_Wheel");
+        ShowWhen("Roulette/Wheel/Tiles/Tile0/PrizeValue = 400", 10);
+        Assert.False(ComboReward.ShouldDisplayWheelUpgradeSequence());
+    }
+
+    [Fact]
     public void TheSideBarGoesBetweenTheWheelAndTheIslandAndTheBackKeyClosesTheShopThenGoesBack() {
         StartGame(Builder(1000));
         GoFromTheWheelToTheIsland();

@@ -1,0 +1,70 @@
+using DarkTonic.MasterAudio;
+using Xunit;
+
+// The wheel's settings panel (sound and notification toggles, the coupon) and the tutorial's steps.
+public class SettingsTests : GameTest {
+    void OpenSettings() {
+        StartGame(PastTheTutorial);
+        ShowWhen("[button] Roulette/spinButtonUI", 30);
+        Tap("settings/m_openBtn");
+    }
+
+    [Fact]
+    public void MusicToggleMutesTheMusicBusForGoodAndANotificationToggleWaitsForTheServer() {
+        OpenSettings();
+        Tap("settings/m_musicToggle");
+        Assert.True(MasterAudio.GrabBusByName("MUSIC").isMuted);
+        Assert.False(MasterAudio.GrabBusByName("FX").isMuted);
+
+        Host.Execute("tap settings/m_attackAndStealToggle", false);
+        Assert.Contains("[toggle off, not interactable] UIRoot/settings/m_attackAndStealToggle", Host.Show());
+        ShowWhen("[toggle off] UIRoot/settings/m_attackAndStealToggle", 10);
+        Assert.False(UserState.CurrentPlayer.IsWrathStealNotificationsEnabled);
+
+        // A new start, with the bus as a new process has it.
+        MasterAudio.UnmuteBus("MUSIC");
+        Host.Start(server.Url);
+        string screen = ShowWhen("[button] Roulette/spinButtonUI", 30);
+        Assert.True(MasterAudio.GrabBusByName("MUSIC").isMuted);
+        Assert.Contains("[toggle off] UIRoot/settings/m_musicToggle", screen);
+        Assert.Contains("[toggle off] UIRoot/settings/m_attackAndStealToggle", screen);
+        Assert.Contains("[toggle on] UIRoot/settings/m_spinsFullToggle", screen);
+    }
+
+    [Fact]
+    public void CouponNeedsACodeAndAKnownOneGivesItsPrizeWhileAnUnknownOneShowsTheError() {
+        OpenSettings();
+        Tap("settings/m_couponCodeBtn");
+        ShowWhen("[button, not interactable] UIRoot/PopupsRoot/ConsumeCoupon/Frame/Button", 5);
+
+        Host.Execute("type ConsumeCoupon/Canvas/Frame/InputField NOPE", false);
+        Tap("ConsumeCoupon/Frame/Button");
+        ShowWhen("[button, not interactable] UIRoot/PopupsRoot/ConsumeCoupon/Frame/Button", 5);
+        Assert.NotNull(Host.Find("ConsumeCoupon/Canvas/Frame/ErrorText"));
+
+        Host.Execute("type ConsumeCoupon/Canvas/Frame/InputField WELCOME", false);
+        Assert.Null(Host.Find("ConsumeCoupon/Canvas/Frame/ErrorText"));
+        Tap("ConsumeCoupon/Frame/Button");
+        string screen = ShowWhen("GoldBar/Text/front = 6,000", 10);
+        Assert.DoesNotContain("ConsumeCoupon", screen);
+    }
+
+    [Fact]
+    public void TutorialStepsTakeANewPlayerFromTheIslandToTheWheelAndStayDone() {
+        StartGame();
+        ShowWhen("[button] UIRoot/OnboardingHelper(Clone)/Canvas/Button", 30);
+        Tap("OnboardingHelper(Clone)/Canvas/Button");
+        ShowWhen("IslandShopItem(Clone)/Prices/Active = 200", 10);
+        Tap("IslandShopItem(Clone)/Button");
+        ShowWhen("OnboardingHelper(Clone)/Canvas/TextBubble/Text/front = NOW GO TO THE WHEEL AND SPIN TO WIN MORE GOLD!", 10);
+        Host.Run(1f, false); // the helper takes taps after a second
+        Tap("OnboardingHelper(Clone)/Canvas/Button");
+        ShowWhen("[button] UIRoot/NavigationSideBar(Clone)/Canvas/NavButton_Wheel", 10);
+        Tap("NavButton_Wheel");
+        ShowWhen("[button] Roulette/spinButtonUI", 10);
+
+        Host.Start(server.Url);
+        string screen = ShowWhen("[button] Roulette/spinButtonUI", 30);
+        Assert.DoesNotContain("OnboardingHelper", screen);
+    }
+}
