@@ -247,10 +247,33 @@ public static class FacebookConnect
 
 	public static void ConsumePurchase(string productID, string signedRequest, string paymentID, string developerPayload, string purchaseToken, UnityAction<string, NetworkResponse> callback = null)
 	{
-		
+		Singleton<NetworkManager>.Instance.ConsumeFBPurchase(productID, signedRequest, paymentID, developerPayload, response =>
+		{
+			if (callback != null)
+				callback(productID, response);
+		});
 	}
+	/// <summary>
+	/// A payment that did not go through reaches the callback as a failed reply, so the waiting UI
+	/// is released; a paid one is granted by the server.
+	/// </summary>
 	public static void PayWithProductId(string productID, UnityAction<string, NetworkResponse> callback = null)
 	{
-		
+		FB.Canvas.PayWithProductId(productID, callback: result =>
+		{
+			if (!string.IsNullOrEmpty(result.Error) || result.Cancelled)
+			{
+				Debug.Log("[FacebookConnect]: payment of " + productID + " not made: " + result.RawResult);
+				JSONObject failure = new JSONObject();
+				failure.Add("success", false);
+				failure.Add("reason", NetworkRequestFailureReason.FB_PURCHASE_ERROR);
+				if (callback != null)
+					callback(productID, new NetworkResponse(failure));
+				return;
+			}
+
+			JSONObject payment = JSONObject.Parse(result.RawResult);
+			ConsumePurchase(productID, payment.GetString("signed_request"), payment.GetString("payment_id"), payment.GetString("developer_payload"), payment.GetString("purchase_token"), callback);
+		});
 	}
 }

@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using Boomlagoon.JSON;
 using UnityEngine;
 using UnityEngine.Purchasing;
 
@@ -14,10 +16,10 @@ public class Purchaser : Singleton<Purchaser>, IStoreListener {
 	public event Action<string> PurchaseFailed;
 
 	/// <summary>
-	/// The stores exist only on the phones; web and desktop builds sell through other channels.
+	/// The web build sells through Facebook or Syranor instead, as the callers do.
 	/// </summary>
 	public static bool IsSupported {
-		get { return Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer; }
+		get { return Application.platform != RuntimePlatform.WebGLPlayer; }
 	}
 
 	public bool IsInitialized {
@@ -87,9 +89,26 @@ public class Purchaser : Singleton<Purchaser>, IStoreListener {
 			if (PurchaseCompleteWithResponse != null) {
 				PurchaseCompleteWithResponse(productId, response);
 			}
+			else if (response.IsSuccessful) {
+				SetRestored(productId, response.ResponseData);
+			}
 		});
 
 		return PurchaseProcessingResult.Pending;
+	}
+
+	/// <summary>
+	/// A purchase that no one is waiting for was left unfinished by an earlier session and handed
+	/// on again by the store; its reward is shown at the next popup.
+	/// </summary>
+	private static void SetRestored(string productId, JSONObject data) {
+		if (data.ContainsKey("reward")) {
+			SpecialOffer.SetRestoredReward(data.GetObject("reward"));
+		}
+		else {
+			global::ProductType productType = (global::ProductType)Enum.Parse(typeof(global::ProductType), data.GetString("productType"));
+			IAPStoreItemBehaviour.SetRestoredProduct(productType, data.GetInt("productAmount"), Array.IndexOf(GameConfig.Instance.storeItems.Keys.ToArray(), productId));
+		}
 	}
 
 	public void OnPurchaseFailed(Product product, PurchaseFailureReason failureReason) {

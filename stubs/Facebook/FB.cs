@@ -1,4 +1,5 @@
-// Stand-in for the Facebook SDK for Unity (Facebook.Unity): init, log-in as a local stand-in user, Graph API and app requests, no network.
+// Stand-in for the Facebook SDK for Unity (Facebook.Unity): init, log-in as a local stand-in user, Graph API and app requests, no network;
+// its payment dialog answers unpaid.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,8 +19,9 @@ namespace Facebook.Unity {
     public interface ILoginResult : IResult { AccessToken AccessToken { get; } }
     public interface IGraphResult : IResult { Texture2D Texture { get; } }
     public interface IAppRequestResult : IResult { }
+    public interface IPayResult : IResult { }
 
-    class Result : ILoginResult, IGraphResult, IAppRequestResult {
+    class Result : ILoginResult, IGraphResult, IAppRequestResult, IPayResult {
         public string Error { get; set; }
         public bool Cancelled { get; set; }
         public string RawResult { get; set; }
@@ -85,6 +87,14 @@ namespace Facebook.Unity {
             Debug.Log("[FB] AppRequest \"" + title + "\": \"" + message + "\" to [" + string.Join(",", recipients) + "] data " + data);
             Answer(callback, () => new Result { RawResult = "{\"request\":\"" + (++nextRequest + 900000000000L) + "\",\"to\":["
                 + string.Join(",", recipients.Select(r => "\"" + r + "\"")) + "]}" });
+        }
+
+        public static class Canvas {
+            /// <summary>The payment dialog: the stand-in user cancels every order (Facebook's error 1383010).</summary>
+            public static void PayWithProductId(string productId, string action = "purchaseiap", FacebookDelegate<IPayResult> callback = null) {
+                Debug.Log("[FB] Canvas.PayWithProductId " + productId + " " + action);
+                Answer(callback, () => new Result { Cancelled = true, RawResult = "{\"error_code\":1383010,\"error_message\":\"User canceled the order\"}" });
+            }
         }
 
         // Answers on the main thread in the next frame, as the SDK does; before Init the call fails with an error.

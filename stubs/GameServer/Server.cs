@@ -63,6 +63,7 @@ namespace GameServer {
             AddWheel();
             AddTargets();
             AddAnalytics();
+            AddStore();
         }
 
         static int FreePort() {

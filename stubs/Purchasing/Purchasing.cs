@@ -1,4 +1,5 @@
 // Stand-in for Unity IAP (UnityEngine.Purchasing) that answers unpaid: products are listed with prices, and a purchase fails as declined unless a test sets StandInStore.Paid.
+// A paid purchase not yet confirmed is handed on again at the next initialize, as the stores do after a restart.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -80,20 +81,24 @@ namespace UnityEngine.Purchasing {
     }
 
     public static class UnityPurchasing {
-        /// <summary>Answers the listener in the next frame, as the store would, with every product listed.</summary>
+        /// <summary>Answers the listener in the next frame, as the store would, with every product listed, then hands on the unfinished purchases.</summary>
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder) {
             var store = new StandInStore(listener, builder.definitions);
             Debug.Log("UnityPurchasing: initialize " + builder.definitions.Count + " products");
             Engine.Post(() => {
                 if (store.products.all.Length == 0) listener.OnInitializeFailed(InitializationFailureReason.NoProductsAvailable);
-                else listener.OnInitialized(store, store);
+                else {
+                    listener.OnInitialized(store, store);
+                    store.HandOnUnfinished();
+                }
             });
         }
     }
 
     /// <summary>
     /// The store: every product costs Price in US dollars. A purchase is declined (PaymentDeclined)
-    /// unless a test sets Paid; a paid one goes to ProcessPurchase with a receipt.
+    /// unless a test sets Paid; a paid one goes to ProcessPurchase with a receipt and stays unfinished until it is
+    /// confirmed, kept with the player's store account (past the app's end) by product id with its receipt.
     /// </summary>
     public class StandInStore : IStoreController, IExtensionProvider {
         public static bool Paid;
@@ -103,7 +108,7 @@ namespace UnityEngine.Purchasing {
 
         readonly IStoreListener listener;
         readonly ProductCollection collection;
-        readonly HashSet<Product> pending = new HashSet<Product>();
+        static readonly Dictionary<string, string> unfinished = new Dictionary<string, string>();
 
         internal StandInStore(IStoreListener listener, List<ProductDefinition> definitions) {
             this.listener = listener;
@@ -120,7 +125,7 @@ namespace UnityEngine.Purchasing {
                     Debug.Log("UnityPurchasing: product unavailable");
                     listener.OnPurchaseFailed(product, PurchaseFailureReason.ProductUnavailable);
                 }
-                else if (pending.Contains(product)) {
+                else if (unfinished.ContainsKey(product.definition.id)) {
                     listener.OnPurchaseFailed(product, PurchaseFailureReason.ExistingPurchasePending);
                 }
                 else if (!Paid) {
@@ -131,13 +136,26 @@ namespace UnityEngine.Purchasing {
                     product.transactionID = Guid.NewGuid().ToString("N");
                     product.receipt = "{\"Store\":\"StandInStore\",\"TransactionID\":\"" + product.transactionID + "\",\"Payload\":\"paid\"}";
                     Debug.Log("UnityPurchasing: purchase of " + product.definition.id + " paid");
-                    if (listener.ProcessPurchase(new PurchaseEventArgs(product)) == PurchaseProcessingResult.Pending) pending.Add(product);
+                    unfinished[product.definition.id] = product.receipt;
+                    Process(product);
                 }
             });
         }
 
+        internal void HandOnUnfinished() {
+            foreach (Product product in collection.all.Where(p => unfinished.ContainsKey(p.definition.id))) {
+                product.receipt = unfinished[product.definition.id];
+                Debug.Log("UnityPurchasing: unfinished purchase of " + product.definition.id);
+                Process(product);
+            }
+        }
+
+        void Process(Product product) {
+            if (listener.ProcessPurchase(new PurchaseEventArgs(product)) == PurchaseProcessingResult.Complete) unfinished.Remove(product.definition.id);
+        }
+
         public void ConfirmPendingPurchase(Product product) {
-            if (pending.Remove(product)) Debug.Log("UnityPurchasing: purchase of " + product.definition.id + " confirmed");
+            if (unfinished.Remove(product.definition.id)) Debug.Log("UnityPurchasing: purchase of " + product.definition.id + " confirmed");
         }
     }
 }

@@ -1,0 +1,115 @@
+// Stand-in game server: the store (purchased, the prices sent at initialize, the web portals' purchases), the
+// special offer and the video reward with its cooldown.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace GameServer {
+    public partial class Server {
+        readonly HashSet<string> consumedPurchases = new HashSet<string>();
+
+        void AddStore() {
+            var initialize = endpoints["initialize"];
+            endpoints["initialize"] = c => InitializeStore(c, initialize);
+            endpoints["purchased"] = c => Consume(c, "store " + TransactionID(c["receipt"]), c["productID"]);
+            endpoints["facebook/consume_purchase"] = c => Consume(c, "facebook " + c["paymentID"], c["productID"]);
+            endpoints["consume_syranor_purchases"] = ConsumeSyranorPurchases;
+            endpoints["set_special_offer_shown"] = SetSpecialOfferShown;
+            endpoints["get_video_reward"] = c => GiveVideoReward(c, c["productID"]);
+        }
+
+        // Adds to initialize: the store's prices, a new player's special offer (it lasts specialOfferDuration seconds)
+        // and the reward of an ad watched at lostVideoRewardTime whose reply never came, unless it was given since.
+        JsonObject InitializeStore(Call call, Func<Call, JsonObject> initialize) {
+            bool created = call.Player == null;
+            var data = initialize(call);
+            var s = call.Player.State;
+            if (created && s["specialOffer"]["id"] != null) s["specialOffer"]["expire_at"] = (int)call.Now + Int(serverConfig, "specialOfferDuration");
+            var prices = new JsonObject();
+            foreach (var item in gameConfig["storeItems"].AsObject()) {
+                double usd = item.Value["priceUSD"].GetValue<double>();
+                prices[item.Key] = new JsonObject { ["priceUSD"] = usd, ["localizedPriceString"] = "$" + usd.ToString("0.00", CultureInfo.InvariantCulture) };
+            }
+            data["iapStoreExtraData"] = prices;
+            string lost = call["lostVideoRewardID"];
+            if (lost != null && Int(s["canWatchRewardedVideoTimes"], lost) <= long.Parse(call["lostVideoRewardTime"]))
+                data["rewarded_extra_data"] = GiveVideoReward(call, lost);
+            return data;
+        }
+
+        // The store's receipt (JSON) names its transaction.
+        static string TransactionID(string receipt) {
+            string id = null;
+            try { id = (string)JsonNode.Parse(receipt ?? "")["TransactionID"]; } catch (Exception) { }
+            return id ?? throw new Refusal("invalid_receipt");
+        }
+
+        // A paid purchase, granted once: a pack's reply is its productType and productAmount, a bundle's its reward.
+        JsonObject Consume(Call call, string purchase, string productId) {
+            var product = gameConfig["storeItems"][productId ?? ""] ?? throw new Refusal("unknown_product");
+            if (!consumedPurchases.Add(purchase)) throw new Refusal("purchase_already_consumed");
+            var reward = new JsonObject();
+            if (Grant(call.Player.State, product, reward)) return new JsonObject { ["reward"] = reward };
+            return new JsonObject { ["productType"] = (string)product["productType"], ["productAmount"] = Int(product, "amount") };
+        }
+
+        // Gives a product (a bundle: each of its items, and it ends the player's special offer), adding it to reward;
+        // true for a bundle.
+        static bool Grant(JsonObject s, JsonNode product, JsonObject reward) {
+            var items = product["items"].AsArray();
+            foreach (var item in items.Count > 0 ? items : new JsonArray(product.DeepClone())) Give(s, reward, (string)item["productType"], Int(item, "amount"));
+            if (items.Count > 0) s["specialOffer"] = new JsonObject();
+            return items.Count > 0;
+        }
+
+        // Adds an amount to the player's balances and to a reward object (keys as the client's ComboReward reads
+        // them); an upgrade raises the level that the player's special offer names.
+        static void Give(JsonObject s, JsonObject reward, string type, int amount) {
+            if (type == "Upgrades") {
+                string upgrade = (string)s["specialOffer"]["upgradeType"];
+                if (upgrade == null) return;
+                s["active" + upgrade] = Int(s, "active" + upgrade) + amount;
+                reward["upgrades"] ??= new JsonArray();
+                for (int i = 0; i < amount; i++) reward["upgrades"].AsArray().Add(upgrade);
+                return;
+            }
+            var (balance, key) = type switch {
+                "Gold" => ("goldBalance", "gold"), "Spins" => ("spinsBalance", "spins"), "SpinsPack" => ("spinPacks", "spinPacks"),
+                _ => throw new Refusal("unknown_product")
+            };
+            s[balance] = Int(s, balance) + amount;
+            reward[key] = Int(reward, key) + amount;
+        }
+
+        // The portal's purchases still to collect (syranorPendingPurchases: product ids), given as one reward.
+        JsonObject ConsumeSyranorPurchases(Call call) {
+            var s = call.Player.State;
+            var reward = new JsonObject();
+            bool haveSpecialOffer = false;
+            foreach (var productId in s["syranorPendingPurchases"]?.AsArray().ToList() ?? new List<JsonNode>())
+                haveSpecialOffer |= Grant(s, gameConfig["storeItems"][(string)productId], reward);
+            s["syranorPendingPurchases"] = new JsonArray();
+            s["syranorPendingPurchasesAmount"] = 0;
+            return new JsonObject { ["haveSpecialOffer"] = haveSpecialOffer, ["reward"] = reward };
+        }
+
+        JsonObject SetSpecialOfferShown(Call call) {
+            if (call.Player.State["specialOffer"]["id"] != null) call.Player.State["specialOffer"]["is_shown"] = true;
+            return null;
+        }
+
+        // The config's reward for watching the ad (server.videoRewards), then its cooldown.
+        JsonObject GiveVideoReward(Call call, string productId) {
+            var config = serverConfig["videoRewards"][productId ?? ""] ?? throw new Refusal("unknown_product");
+            var times = call.Player.State["canWatchRewardedVideoTimes"];
+            if (Int(times, productId) > call.Now) throw new Refusal("video_reward_in_cooldown");
+            string type = (string)config["productType"];
+            int amount = Int(config, "productAmount");
+            Give(call.Player.State, new JsonObject(), type, amount);
+            times[productId] = (int)call.Now + Int(config, "cooldown");
+            return new JsonObject { ["productType"] = type, ["productAmount"] = amount };
+        }
+    }
+}
