@@ -120,8 +120,7 @@ namespace GameServer {
         static JsonObject Grant(Player p, JsonNode reward, int count) {
             string type = (string)reward["type"];
             int amount = count * Int(reward, "amount");
-            string key = type switch { "Gold" => "goldBalance", "Spins" => "spinsBalance", "SpinsPack" => "spinPacks", "Shield" => "shields", _ => throw new Refusal("unknown_prize") };
-            p.State[key] = Int(p.State, key) + amount;
+            Give(p.State, new JsonObject(), type, amount);
             return new JsonObject { ["productType"] = type, ["productAmount"] = amount };
         }
 

@@ -65,6 +65,7 @@ namespace GameServer {
             AddAnalytics();
             AddFriends();
             AddIslands();
+            AddStore();
         }
 
         static int FreePort() {
