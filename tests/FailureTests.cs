@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -24,13 +23,6 @@ public class FailureTests : GameTest {
         base.Dispose();
     }
 
-    // Runs frames until the condition holds, for at most the given real seconds.
-    static void RunUntil(Func<bool> done, double seconds) {
-        var clock = Stopwatch.StartNew();
-        while (clock.Elapsed.TotalSeconds < seconds && !done()) Host.Run(0.1f, false);
-        Assert.True(done());
-    }
-
     // The fields of the last event of that type in the server's log, or null.
     JsonObject Event(string type) {
         string text;
@@ -43,7 +35,7 @@ public class FailureTests : GameTest {
     public void EventsCarryThePlayersFieldsAndTheSessionEndIsSentOnTheNextStart() {
         StartGame();
         ShowWhen("OnboardingHelper", 30);
-        RunUntil(() => Event("boot") != null, 10);
+        Until(() => Event("boot") != null, 10);
 
         Assert.NotNull(Event("first_run"));
         Assert.NotNull(Event("session_start"));
@@ -55,7 +47,7 @@ public class FailureTests : GameTest {
 
         Engine.Pause(true);
         Host.Start(server.Url);
-        RunUntil(() => Event("session_end") != null, 20);
+        Until(() => Event("session_end") != null, 20);
         Assert.Equal("application", (string)Event("session_end")["sent_by"]);
     }
 
@@ -70,7 +62,7 @@ public class FailureTests : GameTest {
 
         new GameObject("Faulty").AddComponent<Faulty>();
         ShowWhen("Message(Clone)/Frame/Content/front = WHOOPS! SOMETHING WENT WRONG. PLEASE RESTART.", 10);
-        RunUntil(() => Event("error") != null && (string)Event("error")["error_type"] == "exception", 10);
+        Until(() => Event("error") != null && (string)Event("error")["error_type"] == "exception", 10);
         Assert.Contains("fault\\ in\\ game\\ code", (string)Event("error")["error_message"]);
 
         Tap("Message(Clone)/Frame/Button");
@@ -92,8 +84,8 @@ public class FailureTests : GameTest {
         };
         ShowWhen("[button] UIRoot/" + HelperButton, 30);
         Tap(HelperButton);
-        RunUntil(() => Host.Find("Spinner") != null, 10);
-        RunUntil(() => Host.Find("Spinner") == null, 10);
+        Until(() => Host.Find("Spinner") != null, 10);
+        Until(() => Host.Find("Spinner") == null, 10);
         Assert.Equal(2, copies.Count);
         Assert.Equal(copies[0]["requestID"], copies[1]["requestID"]);
         Assert.Equal(new[] { "0", "1" }, copies.Select(c => c["retryNumber"]));

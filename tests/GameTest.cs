@@ -47,6 +47,13 @@ public abstract class GameTest : IDisposable {
         return screen;
     }
 
+    // Runs frames until the condition holds, for at most the given real seconds.
+    protected static void Until(Func<bool> condition, double seconds) {
+        var clock = Stopwatch.StartNew();
+        while (clock.Elapsed.TotalSeconds < seconds && !condition()) Host.Run(0.1f, false);
+        Assert.True(condition());
+    }
+
     // A tap, then half a second of frames.
     protected static void Tap(string path) {
         Assert.Equal("", Host.Execute("tap " + path, false));

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Linq;
 using System.Text.Json.Nodes;
 using UnityEngine;
@@ -17,13 +16,6 @@ public class IslandTests : GameTest {
             config["newPlayer"]["isNeverShowRatePopup"] = true;
             config["newPlayer"]["likePopupState"] = -1;
         };
-    }
-
-    // Runs frames until the condition holds, for at most the given real seconds.
-    static void Until(Func<bool> condition, double seconds) {
-        var clock = Stopwatch.StartNew();
-        while (clock.Elapsed.TotalSeconds < seconds && !condition()) Host.Run(0.1f, false);
-        Assert.True(condition());
     }
 
     static void GoFromTheWheelToTheIsland() {
