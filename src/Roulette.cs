@@ -145,7 +145,7 @@ public class Roulette : MonoBehaviour {
 		}
 
 		// The refilled spins come with the server's next reply.
-		if (player.spinsBalance < player.SpinsMax && player.spinsRefillTime > 0 && player.spinsRefillTime <= GameState.Instance.EstimatedServerTime && player.spinsRefillTime != m_pingedRefillTime) {
+		if (player.spinsBalance < player.SpinsMax && player.spinsRefillTime > 0 && player.spinsRefillTime < GameState.Instance.EstimatedServerTime && player.spinsRefillTime != m_pingedRefillTime) {
 			m_pingedRefillTime = player.spinsRefillTime;
 			Singleton<NetworkManager>.Instance.PingServer();
 		}
