@@ -93,6 +93,13 @@ public class Roulette : MonoBehaviour {
 	}
 
 	/// <summary>
+	/// The state of a wheel that nothing is using: it can spin, or it has no spins left.
+	/// </summary>
+	private static State NotBusyState {
+		get { return UserState.CurrentPlayer.spinsBalance > 0 ? State.Idle : State.NoSpins; }
+	}
+
+	/// <summary>
 	/// Runs once, from GameManager.Awake: sets up the tiles from the game config with the charged
 	/// tile, makes the spin pack icon, the free offer and the special offer, fills the spins bar and
 	/// hooks the spin button. The wheel's UI stays hidden until the wheel is shown.
@@ -118,7 +125,7 @@ public class Roulette : MonoBehaviour {
 		spinsBar.Init(UserState.CurrentPlayer.SpinsMax);
 		spinButtonUI.OnMouseDownEvent += OnSpinButtonDown;
 
-		m_state = UserState.CurrentPlayer.spinsBalance > 0 ? State.Idle : State.NoSpins;
+		m_state = NotBusyState;
 
 		HideWheelUI();
 	}
@@ -141,7 +148,7 @@ public class Roulette : MonoBehaviour {
 			: -1;
 
 		if (notBusy) {
-			m_state = player.spinsBalance > 0 ? State.Idle : State.NoSpins;
+			m_state = NotBusyState;
 		}
 
 		// The refilled spins come with the server's next reply.
@@ -342,7 +349,7 @@ public class Roulette : MonoBehaviour {
 	/// when a mini-game was resumed at start, go back to their place.
 	/// </summary>
 	public void HandleReturnFromMiniGame() {
-		m_state = UserState.CurrentPlayer.spinsBalance > 0 ? State.Idle : State.NoSpins;
+		m_state = NotBusyState;
 
 		Transform clouds = GameManager.Instance.backgroundClouds.transform;
 		clouds.localPosition = new Vector3(clouds.localPosition.x, 0f, clouds.localPosition.z);
@@ -384,7 +391,7 @@ public class Roulette : MonoBehaviour {
 			m_speed = 0;
 			m_pointer.StopFakeHitAnimation();
 			m_pointer.EnableMotor();
-			m_state = UserState.CurrentPlayer.spinsBalance > 0 ? State.Idle : State.NoSpins;
+			m_state = NotBusyState;
 			UIManager.Instance.EnableAutomaticUIUpdates();
 			spinButtonUI.Release();
 			return;
@@ -493,7 +500,7 @@ public class Roulette : MonoBehaviour {
 	/// button spins once more.
 	/// </summary>
 	private void FinishSpin() {
-		m_state = UserState.CurrentPlayer.spinsBalance > 0 ? State.Idle : State.NoSpins;
+		m_state = NotBusyState;
 		UIManager.Instance.EnableAutomaticUIUpdates();
 		GameManager.Instance.ShowNextPopup();
 

@@ -75,7 +75,10 @@ namespace UnityEngine {
                 foreach (JsonProperty value in script.EnumerateObject().Where(p => p.Name != "type")) {
                     FieldInfo f = type.GetField(value.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
                     if (f != null) f.SetValue(c, value.Value.Deserialize(f.FieldType, options));
-                    else type.GetProperty(value.Name).SetValue(c, value.Value.Deserialize(type.GetProperty(value.Name).PropertyType, options));
+                    else {
+                        PropertyInfo p = type.GetProperty(value.Name);
+                        p.SetValue(c, value.Value.Deserialize(p.PropertyType, options));
+                    }
                 }
         }
     }
