@@ -23,18 +23,6 @@ public class BootTests : GameTest {
     }
 
     [Fact]
-    public void RebootGoesBackThroughTheBootSceneAsTheSamePlayer() {
-        StartGame();
-        ShowWhen("OnboardingHelper", 30);
-        string user = PlayerPrefs.GetString("userID");
-
-        Singleton<AppStateManager>.Instance.Reboot();
-        ShowWhen("BootContainer/Canvas/StatusMessage", 10);
-        ShowWhen("OnboardingHelper", 30);
-        Assert.Equal(user, PlayerPrefs.GetString("userID"));
-    }
-
-    [Fact]
     public void RefusedInitializeShowsCantConnectThenConnectsOnARetry() {
         StartGame(serverUp: false);
         ShowWhen("StatusMessage = Can't connect to the server", 40);

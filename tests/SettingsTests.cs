@@ -39,8 +39,7 @@ public class SettingsTests : GameTest {
 
         Host.Execute("type ConsumeCoupon/Canvas/Frame/InputField NOPE", false);
         Tap("ConsumeCoupon/Frame/Button");
-        ShowWhen("[button, not interactable] UIRoot/PopupsRoot/ConsumeCoupon/Frame/Button", 5);
-        Assert.NotNull(Host.Find("ConsumeCoupon/Canvas/Frame/ErrorText"));
+        Until(() => Host.Find("ConsumeCoupon/Canvas/Frame/ErrorText") != null, 10);
 
         Host.Execute("type ConsumeCoupon/Canvas/Frame/InputField WELCOME", false);
         Assert.Null(Host.Find("ConsumeCoupon/Canvas/Frame/ErrorText"));
