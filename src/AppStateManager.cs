@@ -55,12 +55,16 @@ public class AppStateManager : Singleton<AppStateManager> {
 	}
 
 	/// <summary>
-	/// Coming back to the app reboots it, unless it is still on the boot screen or rebootOnResume
-	/// was turned off before leaving.
+	/// Leaving the game schedules its local notifications. Coming back to the app reboots it, unless
+	/// it is still on the boot screen or rebootOnResume was turned off before leaving.
 	/// </summary>
 	void OnApplicationPause(bool pauseStatus) {
 		if (pauseStatus) {
 			m_paused = true;
+
+			if (!IsInBootScreen) {
+				ScheduleNotifications();
+			}
 		}
 		else if (m_paused) {
 			m_paused = false;
@@ -69,5 +73,22 @@ public class AppStateManager : Singleton<AppStateManager> {
 				Reboot();
 			}
 		}
+	}
+
+	/// <summary>
+	/// The spins' notification comes when the last refill fills them (only while they are below the
+	/// full count); the come-back one a day later.
+	/// </summary>
+	private void ScheduleNotifications() {
+		UserState player = UserState.CurrentPlayer;
+		GameConfig config = GameConfig.Instance;
+		if (player.spinsBalance < player.SpinsMax) {
+			int refills = (player.SpinsMax - player.spinsBalance + config.spinsRefillAmount - 1) / config.spinsRefillAmount;
+			int delay = player.spinsRefillTime - GameState.Instance.EstimatedServerTime + (refills - 1) * config.spinsRefillInterval;
+			Singleton<PushNotifications>.Instance.ScheduleNotification(PushNotifications.SPINS_REFILL_ID,
+				Localize.Get("spins_full_notification_title"), Localize.Get("spins_full_notification_body"), Mathf.Max(0, delay));
+		}
+		Singleton<PushNotifications>.Instance.ScheduleNotification(PushNotifications.COME_BACK_24H_ID,
+			Localize.Get("come_back_notification_title"), Localize.Get("come_back_notification_body"), 24 * 3600);
 	}
 }

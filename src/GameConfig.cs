@@ -37,6 +37,8 @@ public class GameConfig {
 	public List<RouletteTileState> rouletteTiles = new List<RouletteTileState>();
 	public List<int> spinsMaxes = new List<int>();
 	public int spinsRefillAmount;
+	// Seconds between two refills.
+	public int spinsRefillInterval;
 	// Divides the glory points, so it is never 0.
 	public int rouletteChargedTileGlory = 1;
 
@@ -105,6 +107,7 @@ public class GameConfig {
 		}
 		spinsMaxes = ReadInts(json.GetArray("spinsMaxes"));
 		spinsRefillAmount = json.GetInt("spinsRefillAmount");
+		spinsRefillInterval = json.GetInt("spinsRefillInterval");
 		rouletteChargedTileGlory = json.GetInt("rouletteChargedTileGlory");
 
 		stealPrizeRatios = ReadFloats(json.GetArray("stealPrizeRatios"));

@@ -72,6 +72,16 @@ public class FailureTests : GameTest {
     }
 
     [Fact]
+    public void AnObsoleteClientAtBootShowsTheUpdatePopupAndReportsItsButton() {
+        StartGame();
+        server.Fault = (endpoint, _) => endpoint == "initialize" ? "client_obsolete" : null;
+        string screen = ShowWhen("BootContainer/UpdateMessage/Canvas/Frame/Button/Text/front = UPDATE", 30);
+        Assert.Contains("UpdateMessage/Canvas/Frame/Content/front = A NEW VERSION IS OUT. PLEASE UPDATE THE GAME.", screen);
+        Tap("UpdateMessage/Canvas/Frame/Button");
+        Until(() => Event("update_client_clicked") != null, 10);
+    }
+
+    [Fact]
     public void ARequestInProcessIsRetriedWithTheSameRequestIDUnderTheSpinner() {
         StartGame();
         var copies = new List<Dictionary<string, string>>();

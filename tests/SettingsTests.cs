@@ -1,4 +1,7 @@
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using DarkTonic.MasterAudio;
+using UnityEngine;
 using Xunit;
 
 // The wheel's settings panel (sound and notification toggles, the coupon) and the tutorial's steps.
@@ -32,6 +35,22 @@ public class SettingsTests : GameTest {
     }
 
     [Fact]
+    public void LeavingTheGameSchedulesTheSpinsFullNotificationForTheLastRefillAndTheComeBackOne() {
+        StartGame(c => { PastTheTutorial(c); c["newPlayer"]["spinsBalance"] = 40; });
+        ShowWhen("Roulette/spinsBar/Canvas/SpinsCount = 40", 30);
+        var log = new List<string>();
+        Application.LogCallback keep = (text, _, _) => log.Add(text);
+        Application.logMessageReceived += keep;
+        Engine.Pause(true);
+        Application.logMessageReceived -= keep;
+
+        // Two refills of 5 fill the 50: the next one's time, then one more interval of 600 s.
+        Match spins = Regex.Match(string.Join("\n", log), @"scheduled #1 in (\d+) s: ""Spins are full""");
+        Assert.InRange(int.Parse(spins.Groups[1].Value), 1170, 1200);
+        Assert.Contains(log, l => l.Contains("scheduled #2 in 86400 s: \"Come back\""));
+    }
+
+    [Fact]
     public void CouponNeedsACodeAndAKnownOneGivesItsPrizeWhileAnUnknownOneShowsTheError() {
         OpenSettings();
         Tap("settings/m_couponCodeBtn");
@@ -39,7 +58,7 @@ public class SettingsTests : GameTest {
 
         Host.Execute("type ConsumeCoupon/Canvas/Frame/InputField NOPE", false);
         Tap("ConsumeCoupon/Frame/Button");
-        Until(() => Host.Find("ConsumeCoupon/Canvas/Frame/ErrorText") != null, 10);
+        ShowWhen("ConsumeCoupon/Canvas/Frame/ErrorText/front = THIS CODE IS NOT VALID", 10);
 
         Host.Execute("type ConsumeCoupon/Canvas/Frame/InputField WELCOME", false);
         Assert.Null(Host.Find("ConsumeCoupon/Canvas/Frame/ErrorText"));

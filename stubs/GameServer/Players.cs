@@ -50,7 +50,7 @@ namespace GameServer {
         void Refresh(Player player, long now) {
             var s = player.State;
             int max = gameConfig["spinsMaxes"][Int(s, "boosterLevel")].GetValue<int>();
-            int spins = Int(s, "spinsBalance"), interval = Int(serverConfig, "spinsRefillInterval");
+            int spins = Int(s, "spinsBalance"), interval = Int(gameConfig, "spinsRefillInterval");
             long next = Int(s, "spinsRefillTime");
             if (spins < max && next <= 0) next = now + interval;
             while (spins < max && next <= now) { spins = Math.Min(max, spins + Int(gameConfig, "spinsRefillAmount")); next += interval; }

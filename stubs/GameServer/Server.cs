@@ -105,12 +105,12 @@ namespace GameServer {
                 } else { status = 404; body = Envelope(false, "unknown_endpoint", null).ToJsonString(Json); }
             } catch (Exception e) {
                 Console.Error.WriteLine("error " + ctx.Request.Url.AbsolutePath + ": " + e);
-                status = 500; body = Envelope(false, "server_exception", null).ToJsonString(Json);
+                status = 500; body = "Internal Server Error";
             }
             try {
                 byte[] bytes = Encoding.UTF8.GetBytes(body);
                 ctx.Response.StatusCode = status;
-                ctx.Response.ContentType = "application/json; charset=utf-8";
+                ctx.Response.ContentType = status == 500 ? "text/plain; charset=utf-8" : "application/json; charset=utf-8";
                 ctx.Response.ContentLength64 = bytes.Length;
                 ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
                 ctx.Response.Close();
