@@ -78,6 +78,10 @@ public static class Host {
                 Frame();
                 return "";
             case "tap": return Press(arg, 0, realTime);
+            case "drag": {
+                float[] v = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(Seconds).ToArray();
+                return v.Length != 5 ? "drag X1 Y1 X2 Y2 SECONDS\n" : Drag(new Vector3(v[0], v[1]), new Vector3(v[2], v[3]), v[4], realTime);
+            }
             case "hold": {
                 int space = arg.LastIndexOf(' ');
                 return space < 0 ? "hold PATH SECONDS\n" : Press(arg.Substring(0, space), Seconds(arg.Substring(space + 1)), realTime);
@@ -101,9 +105,11 @@ public static class Host {
         return Engine.Roots().Where(r => r.activeInHierarchy).SelectMany(r => r.GetComponentsInChildren<Transform>());
     }
 
-    /// <summary>The active object whose path ends with path (the last in scene order when several do).</summary>
+    /// <summary>The active object whose path ends with path (the last in scene order when several do; PATH#N: the Nth, from 1).</summary>
     public static GameObject Find(string path) {
-        return Active().LastOrDefault(t => ("/" + PathOf(t)).EndsWith("/" + path))?.gameObject;
+        string[] parts = path.Split('#');
+        IEnumerable<Transform> found = Active().Where(t => ("/" + PathOf(t)).EndsWith("/" + parts[0]));
+        return (parts.Length > 1 && int.TryParse(parts[1], out int n) ? found.ElementAtOrDefault(n - 1) : found.LastOrDefault())?.gameObject;
     }
 
     // For `type PATH TEXT`: the longest leading words that name an object; the rest is the text.
@@ -132,6 +138,20 @@ public static class Host {
         Input.MouseUp = true;
         Send<IPointerUpHandler>(target, h => h.OnPointerUp(data), "OnMouseUp");
         if (target.activeInHierarchy) Send<IPointerClickHandler>(target, h => h.OnPointerClick(data), "OnMouseUpAsButton");
+        Frame();
+        return "";
+    }
+
+    // A touch pressed at from (screen pixels), moved evenly to `to` over the seconds and released there.
+    static string Drag(Vector3 from, Vector3 to, float seconds, bool realTime) {
+        int frames = Mathf.Max(1, Mathf.RoundToInt(seconds / FrameTime));
+        Input.MouseDown = Input.MouseHeld = true;
+        for (int i = 0; i <= frames; i++) {
+            Input.mousePosition = Vector3.Lerp(from, to, (float)i / frames);
+            Run(FrameTime, realTime);
+        }
+        Input.MouseHeld = false;
+        Input.MouseUp = true;
         Frame();
         return "";
     }

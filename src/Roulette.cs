@@ -211,10 +211,15 @@ public class Roulette : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Leaving the wheel: its own UI goes away. Safe to call again when already disabled.
+	/// Leaving the wheel: its own UI goes away. Safe to call again when already disabled. A spin
+	/// left midway ends when the wheel is shown again; the bars meanwhile show the balances that
+	/// its reply brought.
 	/// </summary>
 	public void Disable() {
 		HideWheelUI();
+		if (m_state != State.Idle && m_state != State.NoSpins) {
+			UIManager.Instance.EnableAutomaticUIUpdates();
+		}
 	}
 
 	public void GoFromWheelToShop(bool onlyEnvironment) {

@@ -86,15 +86,7 @@ public class IslandTests : GameTest {
         // A drag to the left moves the view on toward the next island.
         Host.Run(1f, false);
         float viewX = Camera.main.transform.position.x;
-        Input.mousePosition = new Vector3(800, 900);
-        Input.MouseDown = Input.MouseHeld = true;
-        for (int i = 0; i < 10; i++) {
-            Host.Run(Host.FrameTime, false);
-            Input.mousePosition -= new Vector3(40, 0);
-        }
-        Input.MouseHeld = false;
-        Input.MouseUp = true;
-        Host.Run(Host.FrameTime, false);
+        Assert.Equal("", Host.Execute("drag 800 900 400 900 0.17", false));
         Assert.True(Camera.main.transform.position.x > viewX + 1);
         items[2].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         Host.Run(2f, false);
@@ -124,6 +116,15 @@ public class IslandTests : GameTest {
         Tap("NavButton_Wheel");
         ShowWhen("Roulette/Wheel/Tiles/Tile0/PrizeValue = 400", 10);
         Assert.False(ComboReward.ShouldDisplayWheelUpgradeSequence());
+    }
+
+    [Fact]
+    public void TheBackKeyAfterTheFirstMoveFromTheWheelGoesBackToTheWheel() {
+        StartGame(Builder(1000));
+        GoFromTheWheelToTheIsland();
+        Until(() => UIManager.Instance.IsUIInteractionsEnabled, 5);
+        Host.Execute("key escape", false);
+        ShowWhen("[button] Roulette/spinButtonUI", 10);
     }
 
     [Fact]

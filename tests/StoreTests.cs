@@ -48,6 +48,16 @@ public class StoreTests : GameTest {
     }
 
     [Fact]
+    public void TheBackKeyClosesTheGoldShop() {
+        StartGame(PastTheTutorial);
+        ShowWhen("[button] " + PlusGold, 30);
+        Tap(PlusGold);
+        ShowWhen("GoldPopupShop/Frame/Title/front = GOLD SHOP", 5);
+        Host.Execute("key escape", false);
+        Assert.DoesNotContain("GoldPopupShop", After(1));
+    }
+
+    [Fact]
     public void APurchaseLeftUnfinishedWhenTheAppEndsIsGrantedAndShownAtTheNextStart() {
         StartGame(PastTheTutorial);
         ShowWhen("[button] " + PlusGold, 30);

@@ -29,6 +29,18 @@ public class WheelTests : GameTest {
     }
 
     [Fact]
+    public void LeavingTheWheelMidSpinShowsTheWonBalancesOnTheIsland() {
+        StartGame(OnlyTheFirstTileWins);
+        ShowWhen("[button] Roulette/spinButtonUI", 30);
+
+        Tap("Roulette/spinButtonUI");
+        Tap("NavButton_Island");
+        ShowWhen("GoldBar/Text/front = 1,200", 10);
+        ShowWhen("NavButton_Wheel/Badge/Text/front = 49", 5);
+        Assert.NotEqual(Roulette.State.Idle, GameManager.Instance.roulette.state);   // the spin waits for the wheel
+    }
+
+    [Fact]
     public void WithNoSpinsTheWelcomeGiftComesOnceThenASpinPackGivesItsSpins() {
         StartGame(c => NoSpins(c, 0, false));
         ShowWhen("[button] Roulette/spinButtonUI", 30);

@@ -165,15 +165,18 @@ namespace UnityEngine {
 
     public class RuntimeAnimatorController : Object { }
 
-    // The current state, always played through: there are no clips.
+    // The current state: a placeholder clip of one second, played from when the animator was made
+    // (past 1 once it has played its length).
     public struct AnimatorStateInfo {
-        public float normalizedTime { get; internal set; }
+        internal float played;
+        public float normalizedTime { get { return played / length; } }
         public float length { get { return 1f; } }
     }
 
-    // Keeps the controller and parameters the scripts set; there are no clips to play.
+    // Keeps the controller and parameters the scripts set; its state plays a placeholder clip.
     public class Animator : Behaviour {
         readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
+        readonly float madeAt = Time.time;
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1f;
         public void SetTrigger(string name) { parameters[name] = true; }
@@ -185,7 +188,7 @@ namespace UnityEngine {
         public void Play(string stateName, int layer, float normalizedTime) { }
         public void Rebind() { parameters.Clear(); }
         public void StopPlayback() { }
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) { return new AnimatorStateInfo { normalizedTime = 1f }; }
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) { return new AnimatorStateInfo { played = Time.time - madeAt }; }
     }
 
     // Plays for its duration, and is alive until its last particles' lifetime has passed.
