@@ -84,14 +84,18 @@ public class BootManager : MonoBehaviour {
 	public static string SyranorSessionID = null;
 	public static bool IsFB = false;
 	/// <summary>
-	/// Boot restarts from GameOps only when this list has no pending JS responses left.
+	/// Boot restarts from GameOps only when this list has no pending JS responses left. The web page
+	/// sends each one once, at the first boot, so the list outlives a reboot.
 	/// </summary>
-	List<BootJSResponse> m_jsResponseBeforeInitialize = new List<BootJSResponse>();
+	static List<BootJSResponse> m_jsResponseBeforeInitialize = new List<BootJSResponse>() { BootJSResponse.IsFB, BootJSResponse.SyranorInit };
 	
 	void Awake() {
 		Singleton<ErrorHandler>.Instance.Init();
 
 		bootState = BootState.GameOpsReadyToConnect;
+		if (Application.platform == RuntimePlatform.WebGLPlayer && m_jsResponseBeforeInitialize.Count > 0) {
+			bootState = BootState.WaitingForJSResponses;
+		}
 
 		Instance = this;
 

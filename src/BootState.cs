@@ -7,5 +7,6 @@ public enum BootState {
 	ServerReadyToConnect = 1,
 	ServerConnecting = 2,
 	ServerErrorOccured = 3,
+	WaitingForJSResponses = 4,
 	Done = 5
 }

@@ -16,10 +16,11 @@ public class Purchaser : Singleton<Purchaser>, IStoreListener {
 	public event Action<string> PurchaseFailed;
 
 	/// <summary>
-	/// The web build sells through Facebook or Syranor instead, as the callers do.
+	/// The store lists the products wherever the game runs; on the web build the callers then sell
+	/// them through Facebook or Syranor.
 	/// </summary>
 	public static bool IsSupported {
-		get { return Application.platform != RuntimePlatform.WebGLPlayer; }
+		get { return true; }
 	}
 
 	public bool IsInitialized {
@@ -77,14 +78,17 @@ public class Purchaser : Singleton<Purchaser>, IStoreListener {
 	}
 
 	/// <summary>
-	/// The purchase stays pending with the store until the server has answered it.
+	/// The purchase stays pending with the store until the server has answered it for good: a server
+	/// exception may pass on a retry, so the store hands that purchase on again at the next start.
 	/// </summary>
 	public PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs e) {
 		Product product = e.purchasedProduct;
 		string productId = product.definition.id;
 
 		Singleton<NetworkManager>.Instance.Purchased(product, (NetworkResponse response) => {
-			m_storeController.ConfirmPendingPurchase(product);
+			if (response.IsSuccessful || response.FailureReason != NetworkRequestFailureReason.SERVER_EXCEPTION) {
+				m_storeController.ConfirmPendingPurchase(product);
+			}
 
 			if (PurchaseCompleteWithResponse != null) {
 				PurchaseCompleteWithResponse(productId, response);

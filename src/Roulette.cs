@@ -203,7 +203,7 @@ public class Roulette : MonoBehaviour {
 			specialOffer.gameObject.SetActive(true);
 			specialOffer.Show();
 
-			if (specialOffer.displaySpecialOfferBubbleOnShow) {
+			if (specialOffer.displaySpecialOfferBubbleOnShow || GameManager.Instance.ShouldShowSpecialOfferBubble()) {
 				specialOffer.displaySpecialOfferBubbleOnShow = false;
 				specialOffer.ShowSpecialOfferBubble();
 			}

@@ -52,12 +52,12 @@ public class StoreTests : GameTest {
         StartGame(PastTheTutorial);
         ShowWhen("[button] " + PlusGold, 30);
         StandInStore.Paid = true;
-        server.Fault = (endpoint, _) => endpoint == "purchased" ? "invalid_json" : null;
+        server.Fault = (endpoint, _) => endpoint == "purchased" ? "500" : null;
 
         Tap(PlusGold);
         ShowWhen("GoldPopupShop/Frame/gold_60000", 5);
         Tap("GoldPopupShop/Frame/gold_60000");
-        After(1);
+        Until(() => !Host.Show().Contains("GoldPopupShop"), 10);   // the server's exception has come back
         server.Fault = null;
         Engine.Pause(true);
         Host.Start(server.Url);
@@ -67,16 +67,43 @@ public class StoreTests : GameTest {
     }
 
     [Fact]
+    public void OnTheWebBuildAPortalPurchaseIsCollectedIntoTheGoldBar() {
+        StartGame(PastTheTutorial);
+        Application.platform = RuntimePlatform.WebGLPlayer;
+        Host.Run(1, false);   // boot waits for the page
+        BootManager.Instance.SetIsFB("false");
+        BootManager.Instance.SyranorInitDone("true!@!syranor_user_1!@!session_key!@!session_1");
+        ShowWhen("[button] " + PlusGold, 30);
+
+        Tap(PlusGold);
+        Tap("GoldPopupShop/Frame/gold_10000");
+        ShowWhen("SyranorPurchaseInProcessPopup/Frame/Text/front = YOUR PURCHASE IS BEING PROCESSED", 5);
+        server.RecordPortalPurchase(PlayerPrefs.GetString("userID"), "gold_10000");
+        ShowWhen("[button] UIRoot/PopupsRoot/SyranorPurchasesPopup/Frame/Button", 10);
+        Tap("SyranorPurchasesPopup/Frame/Button");
+        ShowWhen("GoldBar/Text/front = 11,000", 10);
+    }
+
+    [Fact]
     public void TheSpecialOfferOpensOnceWithItsContentsAndCountdownAndAPaidOneOpensTheComboChest() {
         StartGame(WithSpecialOffer);
+        bool shownOnServer = false;   // a reply has brought the server's state with the offer shown
+        Application.LogCallback reply = (text, _, _) => shownOnServer |= text.Contains("\"is_shown\":true");
+        Application.logMessageReceived += reply;
         string screen = ShowWhen("SpecialOffer(Clone)/m_endsInText/front = ENDS IN 1D 23H", 30);
         screen = ShowWhen("[button, not interactable] UIRoot/SpecialOffer(Clone)/m_openBtn", 5);
         Assert.Contains("SpecialOffer(Clone)/m_text/front = 100 SPINS\\n+\\n20,000 GOLD\\n+\\nWHEEL LEVEL UP", screen);
+        Until(() => shownOnServer, 5);
+        Application.logMessageReceived -= reply;
 
         Engine.Pause(true);
         Host.Start(server.Url);
         ShowWhen("SpecialOffer(Clone)/m_endsInText/front = ENDS IN 1D 23H", 30);
         Assert.Contains("[button] UIRoot/SpecialOffer(Clone)/m_openBtn", After(3));
+        Tap("NavButton_Island");
+        ShowWhen("[button] UIRoot/IslandShop(Clone)/m_btn", 10);
+        Tap("NavButton_Wheel");   // its buttons shown again, the wheel shows the offer's bubble
+        Until(() => Host.Find("SpecialOffer(Clone)/m_specialOfferBubble") != null, 5);
 
         StandInStore.Paid = true;
         Tap("SpecialOffer(Clone)/m_openBtn");

@@ -9,12 +9,17 @@ using System.Text.Json.Nodes;
 namespace GameServer {
     public partial class Server {
         readonly HashSet<string> consumedPurchases = new HashSet<string>();
+        // The web portals' payments that a test's own call recorded: Facebook's as "paymentID productID", Syranor's as
+        // product ids by player id.
+        readonly HashSet<string> facebookPayments = new HashSet<string>();
+        readonly Dictionary<string, List<string>> syranorPurchases = new Dictionary<string, List<string>>();
 
         void AddStore() {
             var initialize = endpoints["initialize"];
             endpoints["initialize"] = c => InitializeStore(c, initialize);
             endpoints["purchased"] = c => Consume(c, "store " + TransactionID(c["receipt"]), c["productID"]);
-            endpoints["facebook/consume_purchase"] = c => Consume(c, "facebook " + c["paymentID"], c["productID"]);
+            endpoints["facebook/consume_purchase"] = c => facebookPayments.Contains(c["paymentID"] + " " + c["productID"])
+                ? Consume(c, "facebook " + c["paymentID"], c["productID"]) : throw new Refusal("fb_purchase_error");
             endpoints["consume_syranor_purchases"] = ConsumeSyranorPurchases;
             endpoints["set_special_offer_shown"] = SetSpecialOfferShown;
             endpoints["get_video_reward"] = c => GiveVideoReward(c, c["productID"]);
@@ -39,11 +44,25 @@ namespace GameServer {
             return data;
         }
 
-        // The store's receipt (JSON) names its transaction.
+        // The store's receipt for a paid purchase (JSON, as the store stand-in writes it) names its transaction.
         static string TransactionID(string receipt) {
-            string id = null;
-            try { id = (string)JsonNode.Parse(receipt ?? "")["TransactionID"]; } catch (Exception) { }
-            return id ?? throw new Refusal("invalid_receipt");
+            try {
+                var r = JsonNode.Parse(receipt);
+                string id = (string)r["TransactionID"];
+                if ((string)r["Store"] == "StandInStore" && (string)r["Payload"] == "paid" && Guid.TryParseExact(id, "N", out _)) return id;
+            } catch (Exception) { }
+            throw new Refusal("invalid_receipt");
+        }
+
+        /// <summary>A test's own call: the player paid for the product on the web page, on Syranor (it waits for
+        /// consume_syranor_purchases) or, with its paymentID, on Facebook (granted once at facebook/consume_purchase).</summary>
+        public void RecordPortalPurchase(string playerId, string productId, string facebookPaymentId = null) {
+            lock (gate) {
+                if (facebookPaymentId != null) { facebookPayments.Add(facebookPaymentId + " " + productId); return; }
+                var pending = syranorPurchases[playerId] = syranorPurchases.GetValueOrDefault(playerId) ?? new List<string>();
+                pending.Add(productId);
+                players[playerId].State["syranorPendingPurchasesAmount"] = pending.Count;
+            }
         }
 
         // A paid purchase, granted once: a pack's reply is its productType and productAmount, a bundle's its reward.
@@ -83,14 +102,14 @@ namespace GameServer {
             reward[key] = Int(reward, key) + amount;
         }
 
-        // The portal's purchases still to collect (syranorPendingPurchases: product ids), given as one reward.
+        // The portal's purchases still to collect (recorded by a test), given as one reward.
         JsonObject ConsumeSyranorPurchases(Call call) {
             var s = call.Player.State;
             var reward = new JsonObject();
             bool haveSpecialOffer = false;
-            foreach (var productId in s["syranorPendingPurchases"]?.AsArray().ToList() ?? new List<JsonNode>())
-                haveSpecialOffer |= Grant(s, gameConfig["storeItems"][(string)productId], reward);
-            s["syranorPendingPurchases"] = new JsonArray();
+            foreach (var productId in syranorPurchases.GetValueOrDefault(call.Player.Id) ?? new List<string>())
+                haveSpecialOffer |= Grant(s, gameConfig["storeItems"][productId], reward);
+            syranorPurchases.Remove(call.Player.Id);
             s["syranorPendingPurchasesAmount"] = 0;
             return new JsonObject { ["haveSpecialOffer"] = haveSpecialOffer, ["reward"] = reward };
         }

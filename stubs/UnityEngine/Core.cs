@@ -66,7 +66,9 @@ namespace UnityEngine {
             catch (Exception e) { Console.Error.WriteLine("[Exception] in log handler: " + e); }
             finally { raising = false; }
         }
-        public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
+        static Application() { Engine.Resetting += () => { platform = RuntimePlatform.LinuxPlayer; }; }
+        /// <summary>This machine's player; a test may set the web build's (WebGLPlayer) after the start.</summary>
+        public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
         public static bool isPlaying { get { return true; } }
         public static bool isWebPlayer { get { return false; } }
         public static int targetFrameRate { get; set; } = -1;
