@@ -102,6 +102,22 @@ public class FriendsTests : GameTest {
     }
 
     [Fact]
+    public void FacebookLoginFromTheDialogIsKeptOverARestartAndTheDialogIsNotOfferedAgain() {
+        StartOnTheWheel(p => p["spinCount"] = 100);
+        ShowWhen("FBConnect/Canvas/Frame/Text/front = 50 FREE SPINS", 10);
+        Tap("FBConnect/Frame/Button");
+        ShowWhen("SpinPackIcon(Clone)/m_amountText = x2", 10);
+
+        Host.Start(server.Url);
+        ShowWhen(Wheel, 30);
+        Host.Run(5, false);
+        string screen = Host.Show();
+        Assert.Contains("[toggle on] UIRoot/settings/m_fbConnectToggle", screen);
+        Assert.Contains("[button] UIRoot/NavigationSideBar(Clone)/Canvas/NavButton_Friends", screen);
+        Assert.DoesNotContain("FBConnect/Canvas/Frame", screen);
+    }
+
+    [Fact]
     public void NameOfTwoLettersIsRefusedAndOneOfFiveIsSavedAndShownOnTheLeaderboard() {
         // A player who has spun twice the wheel's SpinsMax is offered Facebook; declining it asks for a name.
         StartOnTheWheel(p => p["spinCount"] = 100);

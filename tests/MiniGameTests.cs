@@ -87,4 +87,18 @@ public class MiniGameTests : GameTest {
         Assert.Contains("GloryBar/Text/front = 40", screen);
         ShowWhen("Roulette/spinsBar/Canvas/SpinsCount = 99", 10);
     }
+
+    [Fact]
+    public void AttackAfterEveryZoneOfTheOnlyOtherPlayerIsDamagedHasAZoneToHit() {
+        StartGame(c => {
+            EverySpinWins(c, 7);
+            c["server"]["attackGlory"] = 0;
+        });
+        foreach (string zone in new[] { "BackLeft", "BackRight", "FrontRight", "FrontLeft", "BackLeft" }) {
+            ShowWhen("[button] Roulette/spinButtonUI", 30);
+            Tap("Roulette/spinButtonUI");
+            ShowWhen("AttackMiniGame/PlayerUI(Clone)/Canvas/Text/front = HERA'S ISLAND", 30);
+            TapUntil("Island/Zones/" + zone, "[button] Roulette/spinButtonUI", 30);
+        }
+    }
 }

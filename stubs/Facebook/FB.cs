@@ -37,8 +37,14 @@ namespace Facebook.Unity {
     }
 
     public static class FB {
-        /// <summary>The local stand-in user that every log-in answers with.</summary>
-        const string UserId = "10000000001";
+        /// <summary>The local stand-in user that every log-in on this device answers with: an id made once, kept in PlayerPrefs
+        /// with the login, which Init restores until LogOut (the SDK keeps its access token on the device).</summary>
+        static string UserId {
+            get {
+                if (!PlayerPrefs.HasKey("FBStandInUserId")) PlayerPrefs.SetString("FBStandInUserId", System.Random.Shared.NextInt64(10000000000, 100000000000).ToString());
+                return PlayerPrefs.GetString("FBStandInUserId");
+            }
+        }
         static int nextRequest;
 
         static FB() { Engine.Resetting += () => { IsInitialized = false; AccessToken.CurrentAccessToken = null; }; }
@@ -50,6 +56,7 @@ namespace Facebook.Unity {
             Debug.Log("[FB] Init");
             Engine.Post(() => {
                 IsInitialized = true;
+                if (PlayerPrefs.HasKey("FBAccessToken")) AccessToken.CurrentAccessToken = new AccessToken(UserId, PlayerPrefs.GetString("FBAccessToken"));
                 if (onInitComplete != null) onInitComplete();
             });
         }
@@ -62,6 +69,7 @@ namespace Facebook.Unity {
             Answer(callback, () => {
                 var token = new AccessToken(UserId, "standin-token-" + UserId);
                 AccessToken.CurrentAccessToken = token;
+                PlayerPrefs.SetString("FBAccessToken", token.TokenString);
                 return new Result { AccessToken = token, RawResult = "{\"user_id\":\"" + UserId + "\",\"access_token\":\"" + token.TokenString
                     + "\",\"granted_permissions\":\"" + granted + "\",\"declined_permissions\":\"\"}" };
             });
@@ -70,6 +78,7 @@ namespace Facebook.Unity {
         public static void LogOut() {
             Debug.Log("[FB] LogOut");
             AccessToken.CurrentAccessToken = null;
+            PlayerPrefs.DeleteKey("FBAccessToken");
         }
 
         /// <summary>The stand-in user's friends who do not play yet.</summary>

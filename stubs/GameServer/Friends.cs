@@ -1,6 +1,6 @@
 // Stand-in game server: friends and the leaderboard, gifts, Facebook, new friends, the player's name, referrals and the inbox.
-// A player's friends, and the targets of steals and attacks, are the other players the server knows, or its own few
-// (server.ownPlayers) while the player is alone.
+// A player's friends, and the targets of steals and attacks, are the other players the server knows and its own few
+// (server.ownPlayers).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -31,9 +31,7 @@ namespace GameServer {
         Player Known(string id) => players.GetValueOrDefault(id) ?? ownPlayers?.Find(p => p.Id == id);
 
         List<Player> Friends(Player me) {
-            var others = players.Values.Where(p => p != me).ToList();
-            if (others.Count > 0) return others;
-            return ownPlayers ??= serverConfig["ownPlayers"].AsArray().Select((o, i) => {
+            ownPlayers ??= serverConfig["ownPlayers"].AsArray().Select((o, i) => {
                 var state = (JsonObject)newPlayer.DeepClone();
                 state["id"] = "own" + i;
                 state["userName"] = o["userName"].DeepClone();
@@ -44,6 +42,7 @@ namespace GameServer {
                 state["islands"] = new JsonArray(island);
                 return new Player { Id = "own" + i, State = state };
             }).ToList();
+            return players.Values.Where(p => p != me).Concat(ownPlayers).ToList();
         }
 
         JsonArray FbFriendIds(Player me) =>
@@ -105,6 +104,7 @@ namespace GameServer {
             }
             var me = call.Player;
             me.State["fbUserID"] = fbId;
+            me.State["loginDialogShown"] = true;
             me.State["fbFriendIds"] = FbFriendIds(me);
             if (owner != null) return new JsonObject { ["isRewardGiven"] = false };
             fbOwners[fbId] = me.Id;

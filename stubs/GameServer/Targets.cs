@@ -30,6 +30,7 @@ namespace GameServer {
                     stolen += (int)Math.Round(targetGold * gameConfig["stealPrizeRatios"][i].GetValue<double>());
             int collected = (int)Math.Round(stolen * gameConfig["stealBonusMultipliers"][Int(s, "activeStealBonusMultiplier")].GetValue<double>());
             s["goldBalance"] = Int(s, "goldBalance") + collected;
+            s["leaderboardGold"] = Int(s, "leaderboardGold") + collected;
             s["counters"]["StealsCompleted"] = Int(s["counters"], "StealsCompleted") + 1;
             s["counters"]["GoldStolenByUser"] = Int(s["counters"], "GoldStolenByUser") + collected;
 

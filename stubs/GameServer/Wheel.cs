@@ -33,6 +33,7 @@ namespace GameServer {
                     if (prize["prizeAmounts"] != null) prize["prizeAmount"] = prize["prizeAmounts"][Int(s, "activeRouletteGoldTiles")].GetValue<int>();
                     s["goldBalance"] = Int(s, "goldBalance") + Int(prize, "prizeAmount");
                     s["counters"]["GoldFromWheel"] = Int(s["counters"], "GoldFromWheel") + Int(prize, "prizeAmount");
+                    s["leaderboardGold"] = Int(s, "leaderboardGold") + Int(prize, "prizeAmount");
                     break;
                 case "Spins":
                     s["spinsBalance"] = Int(s, "spinsBalance") + Int(prize, "prizeAmount");
@@ -53,12 +54,15 @@ namespace GameServer {
             return prize;
         }
 
-        // A friend to steal from or attack (for an attack, one with a built zone that is not damaged, when there is one).
+        // A friend to steal from or attack (for an attack, one with a built zone that is not damaged; when none has one,
+        // one of the server's own players has its damage repaired).
         Player PickTarget(Call call, bool needsBuilding) {
-            var others = Friends(call.Player);
-            var fitting = others.Where(p => !needsBuilding || AttackableZones(p).Any()).ToList();
-            if (fitting.Count > 0) others = fitting;
-            return others[Random.Shared.Next(others.Count)];
+            var fitting = Friends(call.Player).Where(p => !needsBuilding || AttackableZones(p).Any()).ToList();
+            if (fitting.Count == 0) {
+                fitting.Add(ownPlayers[Random.Shared.Next(ownPlayers.Count)]);
+                fitting[0].State["islands"].AsArray().Last()["damagedZones"] = new JsonArray();
+            }
+            return fitting[Random.Shared.Next(fitting.Count)];
         }
 
         // Zones of the current island with a level above 0 and no damage.
