@@ -39,12 +39,11 @@ namespace GameServer {
         readonly Dictionary<string, Player> players = new Dictionary<string, Player>();
         readonly Dictionary<string, string> replies = new Dictionary<string, string>(); // "userID userToken requestID" -> reply sent
         readonly Dictionary<string, Func<Call, JsonObject>> endpoints = new Dictionary<string, Func<Call, JsonObject>>();
-        readonly Dictionary<string, Func<Dictionary<string, string>, string, JsonNode>> analytics = new Dictionary<string, Func<Dictionary<string, string>, string, JsonNode>>();
+        readonly Dictionary<string, Func<Dictionary<string, string>, JsonNode>> analytics = new Dictionary<string, Func<Dictionary<string, string>, JsonNode>>();
 
         internal static readonly JsonSerializerOptions Json = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
         public int Port { get; }
         public string Url => "http://localhost:" + Port + "/";
-        public JsonObject GameConfig => (JsonObject)gameConfig.DeepClone();
 
         // Port 0 picks a free port (read it from Port); configPath defaults to gameConfig.json beside the assembly.
         public Server(int port, string configPath = null) {
@@ -98,9 +97,9 @@ namespace GameServer {
                 var fields = ReadFields(ctx.Request);
                 string path = ctx.Request.Url.AbsolutePath.Trim('/');
                 if (endpoints.TryGetValue(path, out var handler)) body = Dispatch(path, handler, fields);
-                else if (FindAnalytics(path, out var a, out string rest)) {
+                else if (analytics.TryGetValue(path, out var a)) {
                     JsonNode reply;
-                    lock (gate) reply = a(fields, rest);
+                    lock (gate) reply = a(fields);
                     body = reply.ToJsonString(Json);
                 } else { status = 404; body = Envelope(false, "unknown_endpoint", null).ToJsonString(Json); }
             } catch (Exception e) {

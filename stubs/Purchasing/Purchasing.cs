@@ -51,7 +51,6 @@ namespace UnityEngine.Purchasing {
     public interface IStoreController {
         ProductCollection products { get; }
         void InitiatePurchase(Product product);
-        void InitiatePurchase(string productId);
         void ConfirmPendingPurchase(Product product);
     }
 
@@ -116,8 +115,6 @@ namespace UnityEngine.Purchasing {
         }
 
         public ProductCollection products { get { return collection; } }
-
-        public void InitiatePurchase(string productId) { InitiatePurchase(collection.WithID(productId)); }
 
         public void InitiatePurchase(Product product) {
             Engine.Post(() => {

@@ -3,19 +3,14 @@ using System;
 using UnityEngine.SocialPlatforms;
 
 namespace UnityEngine.SocialPlatforms {
-    public interface IUserProfile {
-        string userName { get; }
-        string id { get; }
-    }
+    public interface IUserProfile { }
 
     public interface ILocalUser : IUserProfile {
         void Authenticate(Action<bool> callback);
-        bool authenticated { get; }
     }
 
     class LocalUser : ILocalUser {
         public bool authenticated { get; internal set; }
-        public string userName { get { return authenticated ? "Stand-in Player" : ""; } }
         public string id { get { return authenticated ? "g00000000001" : "0"; } }
 
         /// <summary>Answers true on the main thread; from then on the user is signed in.</summary>

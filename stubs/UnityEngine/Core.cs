@@ -35,15 +35,11 @@ namespace UnityEngine {
     public static class Debug {
         public static bool isDebugBuild { get { return true; } }
         public static void Log(object message) { Write(LogType.Log, message); }
-        public static void Log(object message, Object context) { Write(LogType.Log, message); }
         public static void LogWarning(object message) { Write(LogType.Warning, message); }
-        public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
         public static void LogError(object message) { Write(LogType.Error, message); }
-        public static void LogError(object message, Object context) { Write(LogType.Error, message); }
         public static void LogException(Exception exception) {
             Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
         }
-        public static void LogException(Exception exception, Object context) { LogException(exception); }
 
         static void Write(LogType type, object message, string stackTrace = null) {
             string text = message == null ? "Null" : message.ToString();
@@ -73,7 +69,6 @@ namespace UnityEngine {
         public static bool isWebPlayer { get { return false; } }
         public static int targetFrameRate { get; set; } = -1;
         public static string absoluteURL { get { return ""; } }
-        public static string version { get { return "1.0"; } }
         public static void OpenURL(string url) { Debug.Log("Application.OpenURL " + url); }
         public static void ExternalCall(string functionName, params object[] args) { Debug.Log("Application.ExternalCall " + functionName); }
         public static void ExternalEval(string script) { Debug.Log("Application.ExternalEval " + script); }
@@ -100,15 +95,10 @@ namespace UnityEngine {
 
         static void Set(string key, object value) { Values[key] = JsonSerializer.SerializeToElement(value); Save(); }
         public static void SetInt(string key, int value) { Set(key, value); }
-        public static void SetFloat(string key, float value) { Set(key, value); }
         public static void SetString(string key, string value) { Set(key, value ?? ""); }
         public static int GetInt(string key) { return GetInt(key, 0); }
         public static int GetInt(string key, int defaultValue) {
             return Values.TryGetValue(key, out JsonElement v) && v.ValueKind == JsonValueKind.Number && v.TryGetInt32(out int i) ? i : defaultValue;
-        }
-        public static float GetFloat(string key) { return GetFloat(key, 0f); }
-        public static float GetFloat(string key, float defaultValue) {
-            return Values.TryGetValue(key, out JsonElement v) && v.ValueKind == JsonValueKind.Number ? v.GetSingle() : defaultValue;
         }
         public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string defaultValue) {
@@ -159,7 +149,6 @@ namespace UnityEngine {
     public class AndroidJavaObject : IDisposable {
         public AndroidJavaObject(string className, params object[] args) { throw new Exception("AndroidJavaObject: not on Android (" + className + ")"); }
         public T Call<T>(string method, params object[] args) { throw new Exception("AndroidJavaObject: not on Android"); }
-        public void Call(string method, params object[] args) { throw new Exception("AndroidJavaObject: not on Android"); }
         public T GetStatic<T>(string field) { throw new Exception("AndroidJavaObject: not on Android"); }
         public T CallStatic<T>(string method, params object[] args) { throw new Exception("AndroidJavaObject: not on Android"); }
         public void Dispose() { }
@@ -170,17 +159,6 @@ namespace UnityEngine {
 
     public class YieldInstruction { }
     public class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForSeconds : YieldInstruction {
-        internal readonly float seconds;
-        internal float until;
-        public WaitForSeconds(float seconds) { this.seconds = seconds; }
-    }
-    public class WaitForSecondsRealtime : CustomYieldInstruction {
-        internal readonly float seconds;
-        internal float until;
-        public WaitForSecondsRealtime(float time) { seconds = time; }
-        public override bool keepWaiting { get { return Time.realtimeSinceStartup < until; } }
-    }
     public abstract class CustomYieldInstruction : System.Collections.IEnumerator {
         public abstract bool keepWaiting { get; }
         public object Current { get { return null; } }

@@ -184,8 +184,6 @@ namespace UnityEngine {
             if (w is WaitForEndOfFrame) return endOfFrame;
             if (endOfFrame) return false;
             if (w == null) return co.steppedFrame < Time.frameCount;
-            if (w is WaitForSeconds ws) return Time.time >= ws.until;
-            if (w is WaitForSecondsRealtime wr) return Time.realtimeSinceStartup >= wr.until;
             if (w is Coroutine other) return other.done;
             if (w is CustomYieldInstruction cy) return !cy.keepWaiting;
             return true;
@@ -200,8 +198,6 @@ namespace UnityEngine {
                 if (!moved) { if (co.stack.Count > 0) co.stack.Pop(); co.waitingOn = null; continue; }
                 object y = top.Current;
                 if (y is IEnumerator nested) { co.stack.Push(nested); continue; }
-                if (y is WaitForSeconds ws) ws.until = Time.time + ws.seconds;
-                if (y is WaitForSecondsRealtime wr) wr.until = Time.realtimeSinceStartup + wr.seconds;
                 co.waitingOn = y;
                 co.steppedFrame = Time.frameCount;
                 return;

@@ -6,7 +6,6 @@ namespace UnityEngine.Events {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     public abstract class UnityEventBase { }
 
@@ -19,5 +18,4 @@ namespace UnityEngine.Events {
 
     [Serializable] public class UnityEvent : UnityEventOf<UnityAction> { public void Invoke() { Each(a => a()); } }
     [Serializable] public class UnityEvent<T0> : UnityEventOf<UnityAction<T0>> { public void Invoke(T0 arg0) { Each(a => a(arg0)); } }
-    [Serializable] public class UnityEvent<T0, T1> : UnityEventOf<UnityAction<T0, T1>> { public void Invoke(T0 arg0, T1 arg1) { Each(a => a(arg0, arg1)); } }
 }

@@ -40,19 +40,12 @@ namespace UnityEngine {
         }
 
         public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
-        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Instantiate((Object)original, parent); }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Instantiate((Object)original, position, rotation); }
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) {
             Object clone = Instantiate(original);
             Transform t = (clone as GameObject)?.transform ?? (clone as Component)?.transform;
             if (t != null) { t.position = position; t.rotation = rotation; }
             return clone;
-        }
-        public static Object Instantiate(Object original, Transform parent) {
-            return Instantiate(original, parent, false);
-        }
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) {
-            return Cloner.Clone(original, parent, instantiateInWorldSpace);
         }
         public static Object Instantiate(Object original) {
             if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
@@ -107,7 +100,6 @@ namespace UnityEngine {
         public bool activeInHierarchy {
             get { return active && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
         }
-        public bool CompareTag(string t) { return tag == t; }
 
         public void SetActive(bool value) {
             if (active == value) return;
@@ -136,7 +128,6 @@ namespace UnityEngine {
             if (c == null && isPlaceholder && Placeholders.CanAdd(type) && !(absent?.Contains(type) ?? false)) c = AddComponent(type);
             return c;
         }
-        public Component GetComponent(string type) { return components.FirstOrDefault(c => c.GetType().Name == type && !c.destroyed); }
         public T[] GetComponents<T>() { return components.Where(c => c is T && !c.destroyed).Cast<T>().ToArray(); }
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
         public T GetComponentInChildren<T>(bool includeInactive) {
@@ -154,13 +145,6 @@ namespace UnityEngine {
             if (!includeInactive && !go.activeInHierarchy && !go.isAsset) return;
             found.AddRange(go.GetComponents<T>());
             foreach (Transform child in go.transform.children.ToList()) Collect(child.gameObject, includeInactive, found);
-        }
-        public T GetComponentInParent<T>() {
-            for (Transform t = transform; t != null; t = t.parent) {
-                T c = t.gameObject.GetComponents<T>().FirstOrDefault();
-                if (c != null) return c;
-            }
-            return default(T);
         }
 
 
@@ -185,14 +169,11 @@ namespace UnityEngine {
         public string tag { get { return attachedTo.tag; } set { attachedTo.tag = value; } }
         public bool CompareTag(string t) { return attachedTo.tag == t; }
         public T GetComponent<T>() { return attachedTo.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return attachedTo.GetComponent(type); }
-        public Component GetComponent(string type) { return attachedTo.GetComponent(type); }
         public T[] GetComponents<T>() { return attachedTo.GetComponents<T>(); }
         public T GetComponentInChildren<T>() { return attachedTo.GetComponentInChildren<T>(); }
         public T GetComponentInChildren<T>(bool includeInactive) { return attachedTo.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>() { return attachedTo.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return attachedTo.GetComponentsInChildren<T>(includeInactive); }
-        public T GetComponentInParent<T>() { return attachedTo.GetComponentInParent<T>(); }
     }
 
     public class Behaviour : Component {

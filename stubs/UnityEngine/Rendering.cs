@@ -18,7 +18,6 @@ namespace UnityEngine {
         public Shader shader { get; set; }
         public void SetFloat(string name, float value) { properties[name] = value; }
         public float GetFloat(string name) { return properties.TryGetValue(name, out object v) && v is float f ? f : 0f; }
-        public void SetInt(string name, int value) { SetFloat(name, value); }
         public void SetColor(string name, Color value) { properties[name] = value; }
         public void SetTexture(string name, Texture value) { properties[name] = value; }
     }
@@ -49,7 +48,6 @@ namespace UnityEngine {
         public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
         public static RenderTexture active { get; set; }
         public static RenderTexture GetTemporary(int width, int height) { return new RenderTexture(width, height, 0); }
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer) { return new RenderTexture(width, height, depthBuffer); }
         public static void ReleaseTemporary(RenderTexture temp) { }
     }
 
@@ -82,9 +80,7 @@ namespace UnityEngine {
         }
     }
 
-    public class Font : Object {
-        public int fontSize { get; set; } = 16;
-    }
+    public class Font : Object { }
 
     public class Renderer : Component {
         Material own;
@@ -97,14 +93,12 @@ namespace UnityEngine {
         public int sortingOrder { get; set; }
         public string sortingLayerName { get; set; } = "Default";
         public int sortingLayerID { get; set; }
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
         public virtual Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
     }
 
     public class SpriteRenderer : Renderer {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public Vector2 size { get; set; } = Vector2.one;
     }
     public class MeshRenderer : Renderer { }
 
@@ -116,7 +110,6 @@ namespace UnityEngine {
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
         public float fieldOfView { get; set; } = 60f;
-        public float depth { get; set; }
         public int cullingMask { get; set; } = -1;
         public CameraClearFlags clearFlags { get; set; }
         public Color backgroundColor { get; set; }
@@ -152,14 +145,12 @@ namespace UnityEngine {
 
     public class Canvas : Behaviour {
         public Camera worldCamera { get; set; }
-        public float planeDistance { get; set; } = 100f;
         public int sortingOrder { get; set; }
         public string sortingLayerName { get; set; } = "Default";
         public int sortingLayerID { get; set; }
     }
 
     public class CanvasGroup : Behaviour {
-        public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
     }
 
@@ -178,14 +169,9 @@ namespace UnityEngine {
         readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
         readonly float madeAt = Time.time;
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-        public float speed { get; set; } = 1f;
         public void SetTrigger(string name) { parameters[name] = true; }
         public void SetBool(string name, bool value) { parameters[name] = value; }
-        public bool GetBool(string name) { return parameters.TryGetValue(name, out object v) && v is bool b && b; }
-        public void SetFloat(string name, float value) { parameters[name] = value; }
         public void Play(string stateName) { }
-        public void Play(string stateName, int layer) { }
-        public void Play(string stateName, int layer, float normalizedTime) { }
         public void Rebind() { parameters.Clear(); }
         public void StopPlayback() { }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) { return new AnimatorStateInfo { played = Time.time - madeAt }; }
@@ -216,7 +202,6 @@ namespace UnityEngine {
         public float duration { get; set; } = 1f;
         public float startSize { get; set; } = 1f;
         public float startLifetime { get; set; } = 1f;
-        public bool isPlaying { get { return Time.time < emitUntil; } }
         public void Play() { emitUntil = Time.time + duration; aliveUntil = emitUntil + startLifetime; }
         public void Stop() { emitUntil = Time.time; aliveUntil = Mathf.Min(aliveUntil, Time.time + startLifetime); }
         public bool IsAlive() { return Time.time < aliveUntil; }

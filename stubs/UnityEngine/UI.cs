@@ -9,11 +9,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.EventSystems {
     public class UIBehaviour : MonoBehaviour {
-        protected virtual void Awake() { }
         protected virtual void OnEnable() { }
-        protected virtual void Start() { }
-        protected virtual void OnDisable() { }
-        protected virtual void OnDestroy() { }
         public virtual bool IsActive() { return isActiveAndEnabled; }
     }
 
@@ -22,7 +18,6 @@ namespace UnityEngine.EventSystems {
     }
     public class PointerEventData : BaseEventData {
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-        public Vector2 position { get; set; }
         public GameObject pointerPress { get; set; }
     }
 
@@ -75,9 +70,7 @@ namespace UnityEngine.UI {
 
     public class Graphic : UIBehaviour {
         public virtual Color color { get; set; } = Color.white;
-        public virtual Material material { get; set; }
         public RectTransform rectTransform { get { return (RectTransform)transform; } }
-        public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
         public void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) {
             color = useAlpha ? targetColor : new Color(targetColor.r, targetColor.g, targetColor.b, color.a);
         }
@@ -86,13 +79,7 @@ namespace UnityEngine.UI {
     public class MaskableGraphic : Graphic { }
 
     public class Image : MaskableGraphic {
-        public enum Type { Simple, Sliced, Tiled, Filled }
         public Sprite sprite { get; set; }
-        public Type type { get; set; }
-    }
-
-    public class RawImage : MaskableGraphic {
-        public Texture texture { get; set; }
     }
 
     public class Text : MaskableGraphic, ILayoutElement {
@@ -108,7 +95,6 @@ namespace UnityEngine.UI {
     public class Shadow : UIBehaviour {
         public Color effectColor { get; set; } = new Color(0, 0, 0, 0.5f);
     }
-    public class Outline : Shadow { }
 
     public struct ColorBlock {
         public Color normalColor, highlightedColor, pressedColor, disabledColor;
@@ -127,7 +113,6 @@ namespace UnityEngine.UI {
             set { isInteractable = value; DoStateTransition(value ? SelectionState.Normal : SelectionState.Disabled, false); }
         }
         public Graphic targetGraphic { get; set; }
-        public Image image { get { return targetGraphic as Image; } set { targetGraphic = value; } }
         public Transition transition { get; set; } = Transition.ColorTint;
         public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
         public virtual bool IsInteractable() { return isInteractable && GetComponentsInParent().All(g => g.interactable); }
@@ -178,20 +163,17 @@ namespace UnityEngine.UI {
         [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
         [SerializeField] RectTransform m_Content;
         public RectTransform content { get { return m_Content; } set { m_Content = value; } }
-        public Vector2 velocity { get; set; }
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
     }
 
     public class LayoutGroup : UIBehaviour {
         public RectOffset padding { get; set; } = new RectOffset();
-        public float spacing { get; set; }
     }
     public class HorizontalLayoutGroup : LayoutGroup { }
-    public class VerticalLayoutGroup : LayoutGroup { }
 }
 
 namespace UnityEngine {
-    public class RectOffset { public int left, right, top, bottom; }
+    public class RectOffset { public int right; }
 
     public class TextGenerationSettings {
         public Font font;
