@@ -529,21 +529,25 @@ public class GameOps : MonoBehaviour
 			_status = GameOpsStatus.UNINITIALIZED;
 			error ("Error loading config: " + w.error + " - " + w.text);
 			
-			// A new random 12-character user id is written on every failed load, replacing any id
-			// from an earlier launch.
-			_gameOpsData.Add("userId", GenerateRandomString(12));
-			persistData();
-			_userId = _gameOpsData["userId"].Str;
-		}else
-		{
-			log("Executing " + _deferredReportEvents.Count + " deferred event report calls");
-			foreach (var action in _deferredReportEvents)
+			// Only a device with no user id yet gets a new random 12-character one; an id from an
+			// earlier launch is kept.
+			if(_userId == null)
 			{
-				action();
+				_gameOpsData.Add("userId", GenerateRandomString(12));
+				persistData();
+				_userId = _gameOpsData["userId"].Str;
 			}
-			_deferredReportEvents.Clear();
-			log("clearing _deferredReportEvents");
 		}
+
+		// After a failed load the status is UNINITIALIZED, so the deferred events are queued
+		// locally and go out after the next successful load.
+		log("Executing " + _deferredReportEvents.Count + " deferred event report calls");
+		foreach (var action in _deferredReportEvents)
+		{
+			action();
+		}
+		_deferredReportEvents.Clear();
+		log("clearing _deferredReportEvents");
 		
 		// init IAP
 		Type usingInAppPurchase = Type.GetType("GameOpsExtras.InAppPurchase");
@@ -815,7 +819,7 @@ public class GameOps : MonoBehaviour
 		{
 			// Move times in seconds with two decimals, e.g. 1534 ms becomes "1.53". The list
 			// clears after each level.
-			defaultParams.AddRange(new object[] {"moves_duration", string.Join(",", _movesDuration.ConvertAll(new Converter<double, string>(delegate(double x) { return Math.Round(x/1000, 2).ToString(); })).ToArray())});
+			defaultParams.AddRange(new object[] {"moves_duration", string.Join(",", _movesDuration.ConvertAll(new Converter<double, string>(delegate(double x) { return Math.Round(x/1000, 2).ToString(System.Globalization.CultureInfo.InvariantCulture); })).ToArray())});
 			_movesDuration.Clear();
 		}
 		
@@ -930,8 +934,9 @@ public class GameOps : MonoBehaviour
 		JSONObject eventObject = new JSONObject();
 		eventObject.Add("event_type", eventType);
 		// The format is local time plus the hour part of the UTC offset followed by a literal
-		// "00", e.g. "2024-01-05 9:03:07 +0200" for UTC+2. Half-hour offsets lose their minutes.
-		eventObject.Add("date", DateTime.Now.ToString("yyyy-MM-dd H:mm:ss zz00"));
+		// "00", e.g. "2024-01-05 9:03:07 +0200" for UTC+2, whatever the device's culture. Half-hour
+		// offsets lose their minutes.
+		eventObject.Add("date", DateTime.Now.ToString("yyyy-MM-dd H:mm:ss zz00", System.Globalization.CultureInfo.InvariantCulture));
 		// Lifetime play time in seconds: the stored total at init plus the running session timer.
 		// For example, 3600 stored plus 125000 ms gives 3725. If no session timer exists,
 		// sampleTimer returns -1, which adds int(-0.001) = 0.
@@ -1256,8 +1261,8 @@ public class GameOps : MonoBehaviour
 	private IEnumerator setUserEmail(string email)
 	{
 		JSONObject gameOpsData;
-		// Email is written into the stored data, but _gameOpsData in memory is not updated, so the
-		// next persistData overwrites this value.
+		// Email is written into the stored data and, once Init has run, into _gameOpsData in
+		// memory, so the next persistData keeps it and later config requests send it.
 		if(PlayerPrefs.HasKey("GameOps"))
 		{
 			gameOpsData = JSONObject.Parse(PlayerPrefs.GetString("GameOps"));
@@ -1268,6 +1273,10 @@ public class GameOps : MonoBehaviour
 		}
 		gameOpsData.Add("userEmail", email);
 		PlayerPrefs.SetString("GameOps", gameOpsData.ToString());
+		if(_gameOpsData != null)
+		{
+			_gameOpsData.Add("userEmail", email);
+		}
 
 		WWWForm request = new WWWForm();
 		request.AddField("domain", _domain);

@@ -694,7 +694,8 @@ public class NetworkManager : Singleton<NetworkManager> {
         }
       }
 
-      bool skipGameCallback = false;
+      // A request kept pending for a retry (on the boot screen too) calls back only with its final reply.
+      bool skipGameCallback = !shouldRetry;
 
       // the network manager can take over the callbacks restart the app and not
       // call the callback method anymore -> done if user data or config changed wqhile the

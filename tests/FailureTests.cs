@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -31,6 +32,11 @@ public class FailureTests : GameTest {
         return line == null ? null : JsonNode.Parse(line.Substring(("event " + type + " ").Length)).AsObject();
     }
 
+    // The server's log lines that start with the text.
+    string[] Lines(string start) {
+        lock (serverLog) return log.ToString().Split('\n').Where(l => l.StartsWith(start)).ToArray();
+    }
+
     [Fact]
     public void EventsCarryThePlayersFieldsAndTheSessionEndIsSentOnTheNextStart() {
         StartGame();
@@ -49,6 +55,19 @@ public class FailureTests : GameTest {
         Host.Start(server.Url);
         Until(() => Event("session_end") != null, 20);
         Assert.Equal("application", (string)Event("session_end")["sent_by"]);
+    }
+
+    [Fact]
+    public void AStartWithoutTheAnalyticsServiceKeepsItsUserIdAndItsEventsGoOutAtTheNextStart() {
+        StartGame();
+        Until(() => Lines("event session_start ").Length == 1, 30);
+        Host.Start(server.Url);
+        GameOps.apiURLPrefix = "http://localhost:1/"; // nothing listens there
+        Until(() => PlayerPrefs.HasKey("GameOps-UnsentEvents:0"), 10);
+
+        Host.Start(server.Url);
+        Until(() => Lines("event session_start ").Length == 3, 30);
+        Assert.Single(Lines("analytics config user=").Distinct());
     }
 
     class Faulty : MonoBehaviour {
@@ -100,6 +119,17 @@ public class FailureTests : GameTest {
         Assert.Equal(copies[0]["requestID"], copies[1]["requestID"]);
         Assert.Equal(new[] { "0", "1" }, copies.Select(c => c["retryNumber"]));
         Assert.DoesNotContain("Message(Clone)", Host.Show());
+    }
+
+    [Fact]
+    public void ARequestInProcessAtBootCallsBootBackOnlyWithItsRetrysReply() {
+        StartGame();
+        int initializes = 0;
+        server.Fault = (endpoint, _) => endpoint == "initialize" && Interlocked.Increment(ref initializes) == 1 ? "request_in_process" : null;
+        ShowWhen("OnboardingHelper", 30);
+        Until(() => Event("boot") != null, 10);
+        Assert.Equal("True", (string)Event("boot")["success"]);
+        Assert.Single(Lines("event boot "));
     }
 
     [Fact]
