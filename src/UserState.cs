@@ -386,8 +386,9 @@ public class UserState {
         else {
             // Falls back to the first island when no island's minimum version is met.
             lastAvailableIslandCache = GameConfig.Instance.islandOrder[0];
-            // The version string must parse as a float, otherwise this throws.
-            var clientVersion = float.Parse(BootManager.ClientVersion);
+            // The version string must parse as a float, otherwise this throws. It is read with a
+            // dot as the decimal separator whatever the device's culture.
+            var clientVersion = float.Parse(BootManager.ClientVersion, System.Globalization.CultureInfo.InvariantCulture);
             int i = 1;
             // Walks islands in configured order and keeps the last one whose minimum version is at
             // or below this client. The walk stops after MaxIslandAvailableNumber() entries. With

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text.Json.Nodes;
 using UnityEngine;
@@ -116,6 +117,19 @@ public class IslandTests : GameTest {
         Tap("NavButton_Wheel");
         ShowWhen("Roulette/Wheel/Tiles/Tile0/PrizeValue = 400", 10);
         Assert.False(ComboReward.ShouldDisplayWheelUpgradeSequence());
+    }
+
+    [Fact]
+    public void AnIslandForALaterVersionIsNotAvailableOnADeviceWithADecimalComma() {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try {
+            StartGame(c => c["gameConfig"]["islandMinVersion"]["Viking"] = 2.0);
+            ShowWhen("OnboardingHelper", 30);
+            Assert.Equal("Egypt", UserState.CurrentPlayer.lastAvailableIsland());
+        } finally {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]
