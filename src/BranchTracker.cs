@@ -93,11 +93,11 @@ public class BranchTracker : MonoBehaviour
 				if (!string.IsNullOrEmpty(cleanText))
 				{
 					JSONObject obj = JSONObject.Parse(cleanText);
-					if(obj.GetInt("error") > 0)
+					if(obj != null && obj.GetInt("error") > 0)
 					{
 						Debug.LogError("Branch - got error from syranor: " + obj.GetString("message"));
 					}
-					else if(obj.ContainsKey("userid") && obj.ContainsKey("sessionid") && obj.ContainsKey("sessionkey") )
+					else if(obj != null && obj.ContainsKey("userid") && obj.ContainsKey("sessionid") && obj.ContainsKey("sessionkey") )
 					{
 						m_conversionDataDictionary = universalObject.metadata;
 

@@ -179,8 +179,8 @@ public class FreeOffer : MonoBehaviour
 		// In order not to show an animation on top of another visible animation, we want to hide this animation until the user completes the video
 		Hide(false);
 
-		// Stops the app from rebooting when it resumes after the ad returns; the listener turns
-		// this back on.
+		// Stops the app from rebooting when it resumes after the ad returns; the listener, or the
+		// check below when the ad is gone, turns this back on.
 		Singleton<AppStateManager>.Instance.rebootOnResume = false;
 
 		// For pausing audio during the Heyzap video
@@ -269,6 +269,8 @@ public class FreeOffer : MonoBehaviour
 				else
 				{
 					OnAnimationEnd();
+
+					Singleton<AppStateManager>.Instance.rebootOnResume = true;
 				}
 			}, false);
 	}

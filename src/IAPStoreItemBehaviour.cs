@@ -170,7 +170,10 @@ public class IAPStoreItemBehaviour : MonoBehaviour
 			// faster server pings pick up the result.
 			Singleton<NetworkManager>.Instance.SetPingInterval(GameConfig.Instance.serverPingIntervalWhenWaitingForSyranorPurchase);
 			SyranorPurchaseInProcess.Show();
-			m_purchaseCompleteCallback();
+			if (m_purchaseCompleteCallback != null)
+			{
+				m_purchaseCompleteCallback();
+			}
 
 			Application.ExternalCall("SyranorWrapper.purchasePackage", iapStoreItem.ProductID);
 		}
