@@ -43,6 +43,10 @@ public class LeaderboardFriend : MonoBehaviour
 	/// write to it.
 	/// </summary>
 	private bool destroyed = false;
+	/// <summary>
+	/// The picture download of an invite row, disposed in OnDestroy when the row goes first.
+	/// </summary>
+	private WWW m_imageWWW;
 
 	private Dictionary<string, Sprite> m_spriteAtlas = new Dictionary<string, Sprite>();
 	
@@ -155,13 +159,21 @@ public class LeaderboardFriend : MonoBehaviour
 		// The 150x150 size is only a starting size; LoadImageIntoTexture resizes the texture to
 		// the downloaded image.
 		Texture2D texture = new Texture2D(150,150);
-		var www = new WWW(url);
+		var www = m_imageWWW = new WWW(url);
 		
 		yield return www;
 		
+		// A failed download (a 404, no network) keeps the icon the row already has.
+		if (!string.IsNullOrEmpty(www.error))
+		{
+			www.Dispose();
+			m_imageWWW = null;
+			yield break;
+		}
+		
 		www.LoadImageIntoTexture(texture);
 		www.Dispose();
-		www = null;
+		www = m_imageWWW = null;
 		
 		m_playerIcon.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
 	}
@@ -196,7 +208,10 @@ public class LeaderboardFriend : MonoBehaviour
 			m_buttonImg.sprite = m_spriteAtlas["accept_btn"];
 			if (grayscaleComponent != null)
 			{
+				// Destroy waits for the end of the frame, so the reference is dropped for the text
+				// toggle below.
 				Destroy(grayscaleComponent);
+				grayscaleComponent = null;
 			}
 			
 			m_button.interactable = true;
@@ -208,6 +223,7 @@ public class LeaderboardFriend : MonoBehaviour
 			if (grayscaleComponent != null)
 			{
 				Destroy(grayscaleComponent);
+				grayscaleComponent = null;
 			}
 			
 			m_button.interactable = true;
@@ -219,6 +235,7 @@ public class LeaderboardFriend : MonoBehaviour
 			if (grayscaleComponent != null)
 			{
 				Destroy(grayscaleComponent);
+				grayscaleComponent = null;
 			}
 			
 			m_button.interactable = true;
@@ -250,6 +267,7 @@ public class LeaderboardFriend : MonoBehaviour
 	{
 		// Stays disabled until the server answers; the callback then recomputes the state.
 		m_button.interactable = false;
+		bool wasGiftReceivePending = m_isGiftReceivePending;
 		
 		if (m_isGiftReceivePending)
 		{
@@ -270,8 +288,21 @@ public class LeaderboardFriend : MonoBehaviour
 		
 		Singleton<NetworkManager>.Instance.AcceptAndSendGift(m_userState.userID, delegate(NetworkResponse response)
 															 {
-			// Records the send time so the cooldown starts over from now.
-			m_giftSentTime = GameState.Instance.EstimatedServerTime;
+			// The row is gone when the leaderboard was shown again before the reply.
+			if (destroyed)
+			{
+				return;
+			}
+			// A success records the send time so the cooldown starts over from now; a failure keeps
+			// the gift not accepted pending, so the button offers it again.
+			if (response.IsSuccessful)
+			{
+				m_giftSentTime = GameState.Instance.EstimatedServerTime;
+			}
+			else
+			{
+				m_isGiftReceivePending = wasGiftReceivePending;
+			}
 			SetButtonState();
 		});
 	}
@@ -279,5 +310,9 @@ public class LeaderboardFriend : MonoBehaviour
 	void OnDestroy()
 	{
 		destroyed = true;
+		if (m_imageWWW != null)
+		{
+			m_imageWWW.Dispose();
+		}
 	}
 }

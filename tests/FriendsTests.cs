@@ -64,8 +64,28 @@ public class FriendsTests : GameTest {
         ShowWhen("NavButton_Friends/Badge/Text/front = 1", 10); // the server's own friend sent one back
         Tap("NavButton_Friends");
         ShowWhen("LeaderboardItemFriend(Clone)/m_buttonActiveText/front = ACCEPT GIFT", 10);
+        server.Fault = (endpoint, _) => endpoint == "accept_and_send_gift" ? "friend_not_found" : null;
+        Tap(FriendRowButton); // refused: the gift stays pending and the button offers it again
+        Until(() => !Host.Show().Contains("[button, not interactable] UIRoot/Leaderboard(Clone)/m_scrollContent/" + FriendRowButton), 10);
+        Assert.Contains("LeaderboardItemFriend(Clone)/m_buttonActiveText/front = ACCEPT GIFT", Host.Show());
+        server.Fault = null;
         Tap(FriendRowButton);
         ShowWhen("NavButton_Wheel/Badge/Text/front = 51", 10);
+    }
+
+    [Fact]
+    public void LeaderboardShownAgainBeforeItsRepliesListsEachFriendOnce() {
+        StartOnTheWheel();
+        ConnectInSettings();
+        server.Fault = (endpoint, _) => endpoint == "get_friends_leaderboard" ? "2s" : null;
+        Tap("NavButton_Friends");
+        Host.Run(1, false);
+        Tap("Leaderboard(Clone)/m_closeButton");
+        Host.Run(1, false);
+        Tap("NavButton_Friends");
+        ShowWhen("LeaderboardItemFriend(Clone)/m_playerName/front = PTOLEMY", 10);
+        Host.Run(2, true); // the other request's reply is in too
+        Assert.Single(Host.Show().Split('\n'), line => line.EndsWith("LeaderboardItemFriend(Clone)/m_playerName/front = PTOLEMY"));
     }
 
     [Fact]
