@@ -32,6 +32,7 @@ public class Leaderboard : MonoBehaviour {
 	private List<GameObject> m_friendsItems = new List<GameObject>();
 	private List<GameObject> m_globalItems = new List<GameObject>();
 	private bool m_onAutoMove;
+	private int m_initCount;
 
 	/// <summary>
 	/// Returns null for this one platform combination, so callers must handle a missing
@@ -131,8 +132,10 @@ public class Leaderboard : MonoBehaviour {
 		m_overlayUI.Show(true);
 
 		// Two requests are joined through these flags. Whichever callback finishes second calls
-		// initItems. When the player is not logged in there is nothing to invite, so that side
-		// counts as finished from the start.
+		// initItems, unless Init has run again since (the panel shown again before the replies).
+		// When the player is not logged in there is nothing to invite, so that side counts as
+		// finished from the start.
+		int initNumber = ++m_initCount;
 		bool getInviteableDone = !FB.IsLoggedIn;
 		bool getFriendsDone = false;
 
@@ -152,7 +155,7 @@ public class Leaderboard : MonoBehaviour {
 			FacebookConnect.GetInviteableFriends(delegate(JSONArray inviteableFriendsResponse) {
 				inviteableFriends = inviteableFriendsResponse;
 				getInviteableDone = true;
-				if (getFriendsDone) {
+				if (getFriendsDone && initNumber == m_initCount) {
 					initItems(globalLeaderboardArray, friendsLeaderboardArray, friendGiftsReceivePending, friendGiftsSentPending, friendGiftsSentTimes, selfRankingPosition, inviteableFriends);
 				}
 			});
@@ -168,7 +171,7 @@ public class Leaderboard : MonoBehaviour {
 			selfRankingPosition = response.ResponseData.GetInt("selfRankingPosition");
 
 			getFriendsDone = true;
-			if (getInviteableDone) {
+			if (getInviteableDone && initNumber == m_initCount) {
 				initItems(globalLeaderboardArray, friendsLeaderboardArray, friendGiftsReceivePending, friendGiftsSentPending, friendGiftsSentTimes, selfRankingPosition, inviteableFriends);
 			}
 		});
@@ -241,7 +244,7 @@ public class Leaderboard : MonoBehaviour {
 
 					// Shortens the name to the first word plus the initial of the last word, so
 					// "Ana Maria Lopez" becomes "Ana L". A single word is kept whole.
-					string[] name = userState.userName.Split(new char[] {' '});
+					string[] name = userState.userName.Trim().Split(new char[] {' '});
 					string reducedName = name.Length == 1 ? name[0] : string.Format("{0} {1}", name[0], name[name.Length - 1][0]);
 					podiumFriend.transform.Find("PlayerName").GetComponent<KZText>().text = reducedName;
 
