@@ -36,6 +36,7 @@ public class Inbox : MonoBehaviour
 	private bool destroyed = false;
 	
 	private int readyMessagesCount;
+	private int initCount;
 
 	void Awake()
 	{
@@ -69,14 +70,15 @@ public class Inbox : MonoBehaviour
 
 	public void Init(List<JSONObject> messages)
 	{
-		// Init may run again on the same panel, so rows from the previous call are destroyed first
-		// and the ready counter is reset.
+		// Init may run again on the same panel, so rows from the previous call are destroyed first,
+		// the ready counter is reset and the previous call's picture callbacks are ignored.
 		foreach (var item in m_items)
 		{
 			Utils.Destroy(item);
 		}
 		m_items.Clear();
 		readyMessagesCount = 0;
+		int thisInit = ++initCount;
 
 		m_overlayUI.Show(true);
 		
@@ -137,11 +139,11 @@ public class Inbox : MonoBehaviour
 			
 			string fbUserID = message.GetString("fbUserID");
 			if (!string.IsNullOrEmpty (fbUserID)) {
-				// The callback may arrive after this panel is gone, so it checks destroyed before
-				// touching any UI.
+				// The callback may arrive after this panel is gone or after Init has run again, so it
+				// checks both before touching any UI or the ready counter.
 				Singleton<FacebookTextureCache>.Instance.GetPicture(fbUserID, delegate(Texture2D texture)
 				{
-					if (!destroyed) {
+					if (!destroyed && thisInit == initCount) {
 						if (texture!=null)
 						{
 							// Builds a sprite from the whole texture with a centred pivot; a null
