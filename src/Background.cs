@@ -35,6 +35,8 @@ public class Background : MonoBehaviour {
         }
         foreach (var key in backgrounds.Keys) {
             var sprite = backgrounds[key].GetComponent<SpriteRenderer>();
+            // A fade from an earlier switch still running is stopped, so its end does not undo this one.
+            sprite.DOKill();
             if (key == name) {
                 sprite.gameObject.SetActive(true);
                 // A zero duration switches instantly without tweens.

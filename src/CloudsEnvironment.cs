@@ -76,7 +76,7 @@ public class CloudsEnvironment : MonoBehaviour {
         cloud.transform.localScale = new Vector3(UnityEngine.Random.Range(0.75f, 1f) * scale, scale, 1f);
         cloud.transform.localPosition = new Vector3(-cloudInitPosX, posY, 0f);
 
-	    cloud.transform.DOMoveX(cloudInitPosX, UnityEngine.Random.Range (minCloudTravelDuration, maxCloudTravelDuration))
+	    cloud.transform.DOLocalMoveX(cloudInitPosX, UnityEngine.Random.Range (minCloudTravelDuration, maxCloudTravelDuration))
 	        .SetEase(Ease.Linear);
 	}
 }

@@ -10,6 +10,7 @@ public class IslandShop : MonoBehaviour
 {
     private bool m_isVisible;
     private bool m_isOpen;
+    private Tween m_deactivateCall;
 
     [SerializeField] private GameObject m_frame;
     [SerializeField] private Image m_badge;
@@ -155,6 +156,7 @@ public class IslandShop : MonoBehaviour
 
     public void Show(bool animate = true)
     {
+        Utils.DestroyTween(m_deactivateCall);
         // The non-animated path skips the m_isVisible guard and the badge refresh, and snaps
         // straight to the resting position.
         if (!animate)
@@ -203,8 +205,8 @@ public class IslandShop : MonoBehaviour
         SetArrows();
 
         // This runs 0.01 s after the 0.7 s slide. It is not bound to the transform, so ClearTweens
-        // does not cancel it. A Show inside that window is still followed by deactivation.
-        DOVirtual.DelayedCall(0.71f, () => { gameObject.SetActive(false); });
+        // does not cancel it; a Show inside that window does.
+        m_deactivateCall = DOVirtual.DelayedCall(0.71f, () => { gameObject.SetActive(false); });
     }
 
     public void Open()

@@ -124,6 +124,8 @@ public class NavigationSideBar : MonoBehaviour
 		if (visible)
 		{
 			visible = false;
+			// Stops any running show tween before sliding out.
+			transform.DOKill(false);
 			
 			if (animate)
 			{

@@ -98,8 +98,8 @@ public class ProgressBar : MonoBehaviour
             }
         }
 
-        // The label is rebuilt only when the integer value changes, so tweens that move the float
-        // fill do not reformat text each frame.
+        // The label is rebuilt only when the integer value (or MaxValue) changes, so tweens that
+        // move the float fill do not reformat text each frame.
         if (valueText != null && value != currTextValue)
         {
             currTextValue = value;
@@ -122,6 +122,8 @@ public class ProgressBar : MonoBehaviour
         set
         {
             maxValue = value;
+            // The label shows the maximum too, so it is rebuilt at the next update.
+            currTextValue = -1;
         }
         get
         {

@@ -73,7 +73,7 @@ public class ResourceBar : MonoBehaviour
 			visible = true;
 
 			content.DOKill();
-			content.DOLocalMoveX(showPositionX, 0.7f).SetEase(Ease.OutCubic);
+			content.DOMoveX(showPositionX, 0.7f).SetEase(Ease.OutCubic);
 		}
 	}
 

@@ -262,6 +262,7 @@ public class Settings : MonoBehaviour
     Vector3 openButtonShowPosition;
     bool m_isVisible;
     bool m_isOpen;
+    Tween m_deactivateCall;
 
     public void Hide()
     {
@@ -276,16 +277,16 @@ public class Settings : MonoBehaviour
             // Closing at half speed lets the panel shut before the button slides off after 0.3
             // seconds.
             Close(0.5f);
-            m_openBtn.transform.DOMove(openButtonHidePosition, 0.3f).SetDelay(0.3f);
+            m_openBtn.transform.DOLocalMove(openButtonHidePosition, 0.3f).SetDelay(0.3f);
         }
         else
         {
-            m_openBtn.transform.DOMove(openButtonHidePosition, 0.3f);
+            m_openBtn.transform.DOLocalMove(openButtonHidePosition, 0.3f);
         }
 
         // Deactivated after 0.4 seconds, when the closed-panel slide is done; the open-panel
-        // slide, delayed 0.3, is cut short by this.
-        DOVirtual.DelayedCall(0.4f, () => { gameObject.SetActive(false); });
+        // slide, delayed 0.3, is cut short by this. A Show before then cancels it.
+        m_deactivateCall = DOVirtual.DelayedCall(0.4f, () => { gameObject.SetActive(false); });
     }
 
     public void Show()
@@ -296,8 +297,9 @@ public class Settings : MonoBehaviour
         }
 
         m_isVisible = true;
+        Utils.DestroyTween(m_deactivateCall);
         // Activated before the slide starts, since the tween needs the object live to show.
         gameObject.SetActive(true);
-        m_openBtn.transform.DOMove(openButtonShowPosition, 0.7f).SetEase(Ease.OutCubic);
+        m_openBtn.transform.DOLocalMove(openButtonShowPosition, 0.7f).SetEase(Ease.OutCubic);
     }
 }

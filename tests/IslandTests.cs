@@ -149,4 +149,65 @@ public class IslandTests : GameTest {
         ShowWhen("[button] Roulette/spinButtonUI", 10);
         Assert.Equal(ScreenType.Wheel, GameManager.Instance.currentScreen);
     }
+
+    [Fact]
+    public void AQuickHideThenShowLeavesTheShopAndTheBarsWhereTheLastCallPutsThem() {
+        StartGame(Builder(1000));
+        GoFromTheWheelToTheIsland();
+        Host.Run(1f, false);
+        Transform content = UIManager.Instance.resourceBar.transform.Find("Canvas/Content");
+        float shownX = content.position.x;
+        GameObject.Find("UIRoot").transform.position = Vector3.right; // the UI root off the world origin
+        UIManager.Instance.resourceBar.Hide(false);
+        UIManager.Instance.resourceBar.Show();
+
+        NavigationSideBar bar = UIManager.Instance.navigationBar;
+        bar.Hide(false);
+        float hiddenX = bar.transform.position.x;
+        bar.Show();
+        Host.Run(0.1f, false);
+        bar.Hide(true);
+
+        IslandShop shop = GameManager.Instance.islandView.IslandShop;
+        shop.Hide();
+        Host.Run(0.3f, false);
+        shop.Show();
+        Host.Run(1f, false);
+        Assert.True(shop.gameObject.activeSelf);
+        Assert.Equal(hiddenX, bar.transform.position.x, 2);
+        Assert.Equal(shownX, content.position.x, 2);
+    }
+
+    // The screens' backdrop and clouds, and a bar's label with its total, on objects of their own.
+    [Fact]
+    public void ABackgroundSwitchedBackMidFadeStaysTheCloudsCrossTheirParentAndABarsTotalFollowsItsMaximum() {
+        StartGame(Builder(1000));
+        ShowWhen("[button] Roulette/spinButtonUI", 30);
+        var backdrop = new GameObject("Backdrop");
+        foreach (string name in new[] { "Default", "Map" })
+            new GameObject(name).AddComponent<SpriteRenderer>().transform.parent = backdrop.transform;
+        backdrop.AddComponent<Background>();
+        Background.Switch("Map", 1f);
+        Host.Run(0.3f, false);
+        Background.Switch("Default", 1f);
+
+        var sky = new GameObject("Sky");
+        sky.transform.position = new Vector3(5, 0, 0);
+        var clouds = sky.AddComponent<CloudsEnvironment>();
+        clouds.cloudInitPosX = 10;
+        clouds.minCloudTravelDuration = clouds.maxCloudTravelDuration = 1;
+        clouds.minSpawnInterval = clouds.maxSpawnInterval = 100;
+
+        var health = AssetUtils.GetGameObject("Steal/HealthBar").GetComponent<ProgressBar>();
+        health.showTotal = true;
+        health.MaxValue = 10;
+        health.Value = 10;
+        Host.Run(0.1f, false);
+        health.MaxValue = 20;
+        Host.Run(1.5f, false);
+
+        Assert.True(backdrop.transform.Find("Default").gameObject.activeSelf);
+        Assert.All(sky.transform.Cast<Transform>(), cloud => Assert.Equal(10, cloud.localPosition.x, 2));
+        Assert.Equal("10/20", health.transform.Find("Text").GetComponent<KZText>().text);
+    }
 }

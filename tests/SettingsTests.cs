@@ -85,4 +85,21 @@ public class SettingsTests : GameTest {
         string screen = ShowWhen("[button] Roulette/spinButtonUI", 30);
         Assert.DoesNotContain("OnboardingHelper", screen);
     }
+
+    [Fact]
+    public void AQuickHideThenShowLeavesTheSettingsButtonShownInItsPlace() {
+        StartGame(PastTheTutorial);
+        ShowWhen("[button] Roulette/spinButtonUI", 30);
+        Host.Run(1f, false);
+        Settings settings = GameManager.Instance.roulette.settings;
+        Transform button = settings.transform.Find("m_openBtn");
+        float shownX = button.localPosition.x;
+        GameObject.Find("UIRoot").transform.position = Vector3.right; // the UI root off the world origin
+        settings.Hide();
+        Host.Run(0.2f, false);
+        settings.Show();
+        Host.Run(1f, false);
+        Assert.True(settings.gameObject.activeSelf);
+        Assert.Equal(shownX, button.localPosition.x, 2);
+    }
 }
