@@ -116,7 +116,7 @@ public class KZText : MonoBehaviour
 
                 // Preferred width times world X scale, plus 5 per character, divided by 100: 200
                 // at scale 1 with 4 characters gives 2.2.
-                return (tg.GetPreferredWidth(text, settings) * transform.lossyScale.x + 5 * text.Length) * 0.01f;
+                return (tg.GetPreferredWidth(fallback.text, settings) * transform.lossyScale.x + 5 * fallback.text.Length) * 0.01f;
             }
             else
             {

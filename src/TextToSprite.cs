@@ -17,7 +17,7 @@ public static class TextToSprite
     public static void InitTmpRenderTexture(Camera camera) {
         int tempRenderTextureHeight = (int)(camera.pixelHeight * 0.25f);
         int tempRenderTextureWidth = (int)(camera.pixelWidth * 0.25f);
-        tmpRenderTexture = RenderTexture.GetTemporary(tempRenderTextureHeight, tempRenderTextureWidth);
+        tmpRenderTexture = RenderTexture.GetTemporary(tempRenderTextureWidth, tempRenderTextureHeight);
     }
 
     public static void ReleaseTempRenderTexture() {
@@ -56,6 +56,7 @@ public static class TextToSprite
         //save original layer and switch layer for rendering shadow
         int effectCameraLayerIndex = LayerMask.NameToLayer(RenderLayerName);
         int originalLayerIndex = original.layer;
+        int originalCanvasLayerIndex = canvas.gameObject.layer;
         original.layer = effectCameraLayerIndex;
 		// The canvas is switched to the render layer too, so its content is drawn.
 		canvas.gameObject.layer = effectCameraLayerIndex;
@@ -108,7 +109,7 @@ public static class TextToSprite
 
         //switch back to original layer
         original.layer = originalLayerIndex;
-		canvas.gameObject.layer = originalLayerIndex;
+		canvas.gameObject.layer = originalCanvasLayerIndex;
 
 		foreach (Transform child in original.transform) {
 			child.gameObject.layer = originalLayerIndex;

@@ -111,9 +111,7 @@ public class Utils : MonoBehaviour
 		var localScale = child.localScale;
 		child.parent = parent;
 		child.localPosition = localPosition;
-		// The saved local rotation is assigned to the world rotation, so the local rotation
-		// matches only when the parent has no rotation.
-		child.rotation = localRotation;
+		child.localRotation = localRotation;
 		child.localScale = localScale;
 	}
 	
