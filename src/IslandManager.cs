@@ -592,6 +592,7 @@ public class IslandManager : MonoBehaviour
                 damagedSpriteRenderer.sprite = buildingDamagedSprite;
                 damagedSpriteRenderer.sortingLayerName = primarySprite.sortingLayerName;
                 damagedSpriteRenderer.sortingOrder = primarySprite.sortingOrder;
+                damagedObj.AddComponent<ClippingAndGradients>();
 
                 var smoke = AssetUtils.GetGameObject("Island/SmokePS");
                 smoke.gameObject.name = "SmokePS";
