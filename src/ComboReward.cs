@@ -571,6 +571,7 @@ public class ComboReward : MonoBehaviour
         // upgrade.
         ++baseLevels[upgradeType];
         upgradeNameText.text = Localize.Get(upgradeName.ToLower().Replace(" ", "_"));
+        upgradeLevelText.text = baseLevels[upgradeType].ToString();
         GameObject upgrade = AssetUtils.GetGameObject(string.Format("UI/ComboUpgrade/ComboUpgrade_{0}", upgradeName));
         upgrade.transform.parent = container.transform;
         upgrade.transform.localPosition = Vector3.zero;

@@ -108,7 +108,8 @@ public class IslandTests : GameTest {
 
         ShowWhen("[button] UIRoot/ComboReward(Clone)", 40);
         Tap("ComboReward(Clone)");
-        ShowWhen("ComboReward(Clone)/Canvas/UpgradeName/front = WHEEL", 10);
+        string screen = ShowWhen("ComboReward(Clone)/Canvas/UpgradeName/front = WHEEL", 10);
+        Assert.Contains("ComboReward(Clone)/Canvas/UpgradeLevel/front = 1", screen);
         Until(() => Host.Find("ComboReward(Clone)") == null, 30);
         ShowWhen("GoldBar/Text/front = 5,000", 10);
         ShowWhen("A NEW ISLAND IS WAITING", 10); // the popups after the chest go on
