@@ -293,7 +293,7 @@ public class AttackBar : MonoBehaviour{
         // The looping sweep is killed so XPos stays frozen at the stop point while the sequence
         // reads it.
         posTweener.Kill();
-        Sequence posSequence = DOTween.Sequence();
+        Sequence posSequence = DOTween.Sequence().SetTarget(this);
         posSequence.AppendInterval(0.5f);
         // Only strong hits fade to the dark background first, adding 0.3 s before the attack is
         // launched.
@@ -347,7 +347,7 @@ public class AttackBar : MonoBehaviour{
         // At the end the marker eases back to 0, so Resume restarts the sweep from the empty
         // position.
         posSequence.AppendCallback(()=>{
-            DOTween.To(()=> XPos, x=> XPos = x, 0, 0.3f).OnUpdate(()=>{
+            DOTween.To(()=> XPos, x=> XPos = x, 0, 0.3f).SetTarget(this).OnUpdate(()=>{
                 
                 UpdatePosition();
             }).OnComplete(()=>{
@@ -358,9 +358,9 @@ public class AttackBar : MonoBehaviour{
     }
 
     void OnDisable(){
-        // The looping tweener is killed without completing, so a disabled bar does not jump XPos
-        // to an end value.
-        DOTween.Kill(posTweener, false);
+        // The looping tweener, and the stop sequence and its return tween (targeted at this bar),
+        // are killed without completing, so a disabled bar does not jump XPos to an end value.
+        posTweener.Kill(false);
         DOTween.Kill(this, false);
     }
 }

@@ -71,6 +71,27 @@ public class MiniGameTests : GameTest {
         ShowWhen("[button] Roulette/spinButtonUI", 10);
     }
 
+    // Stopped once both strikes are launched, the raid is over at the next start: it ends without a strike, and the
+    // bar's sweep, started with the raid, stops when the raid's screen goes.
+    [Fact]
+    public void RaidStoppedAfterItsLastStrikeEndsAtTheNextStartAndItsBarStops() {
+        StartGame(StrongStrikes);
+        SpinIntoTheSteal();
+        var clock = Stopwatch.StartNew();
+        while (PlayerPrefsX.GetIntArray("StealResultData").Length < 2 && clock.Elapsed.TotalSeconds < 60) {
+            Host.Execute("tap " + Strike, false);
+            Host.Run(0.5f, false);
+        }
+
+        Host.Start(server.Url);
+        ShowWhen("GoldBar/Text/front = 13,000", 30);
+        Until(() => !GameManager.Instance.steal.gameObject.activeSelf, 10);
+        var bar = GameManager.Instance.steal.GetComponentInChildren<AttackBar>(true);
+        float xPos = bar.XPos;
+        Host.Run(0.5f, false);
+        Assert.Equal(xPos, bar.XPos);
+    }
+
     [Fact]
     public void AttackThatRaisesTheGloryPastALevelChargesAWheelTile() {
         StartGame(c => {
