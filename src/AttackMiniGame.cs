@@ -380,7 +380,8 @@ public class AttackMiniGame : MonoBehaviour
 			}
 			else
 			{
-				// Spins bar updates are re-enabled only on this path.
+				// Spins bar updates are re-enabled here; on the GreedyTime path the wheel does it
+				// once the tile is charged.
 				GameManager.Instance.roulette.disableSpinsBarAutoUpdate = false;
 
 				t = t + (attackSucceeded ? 4.2f : 3.7f);
@@ -398,6 +399,7 @@ public class AttackMiniGame : MonoBehaviour
 				PlayerPrefsX.SetBool("AttackInProgress", false);
 			}
 			
+			GameManager.Instance.roulette.disableSpinsBarAutoUpdate = false;
 			GoBackToRoulette();
 		}
 	}

@@ -51,9 +51,11 @@ public class SpinsBalaceUI : MonoBehaviour {
 				currSpinsCount = value;
 
 				// When the balance goes over the configured cap, the shown maximum follows it, so
-				// the display never reads like 12/10.
+				// the display never reads like 12/10; back under the cap it shows the cap again.
 				if (currSpinsCount >= defaultMaxSpins) {
 					maxSpins.text = currSpinsCount.ToString();
+				} else {
+					maxSpins.text = defaultMaxSpins.ToString();
 				}
 			}
 		}
