@@ -608,7 +608,10 @@ public class IslandManager : MonoBehaviour
             blinkSequence.AppendCallback(() => whiteFlash.gameObject.SetActive(false));
             blinkSequence.AppendInterval(0.2f);
             // The flash comes back once at 60% of its original alpha for a second, softer pulse.
-            blinkSequence.AppendCallback(() => whiteFlashSprite.color = new Color(1, 1, 1, 0.6f * whiteFlashSpriteInitColor.a));
+            blinkSequence.AppendCallback(() => {
+                whiteFlashSprite.color = new Color(1, 1, 1, 0.6f * whiteFlashSpriteInitColor.a);
+                whiteFlash.gameObject.SetActive(true);
+            });
             blinkSequence.AppendInterval(0.1f);
             blinkSequence.AppendCallback(() => whiteFlash.gameObject.SetActive(false));
         }
@@ -991,7 +994,7 @@ public class IslandManager : MonoBehaviour
                 var sparkleTweenDelay = UnityEngine.Random.Range(0f, 1f);
                 // Every sparkle rises to the same target y: halfway between the bottom and the
                 // top, plus 0.5.
-                sparkle.transform.DOLocalMoveY((buildingBottom + buildingHeight) * 0.5f + 0.5f, sparkleTweenDuration).SetEase(Ease.Linear)
+                sparkle.transform.DOLocalMoveY(buildingBottom + buildingHeight * 0.5f + 0.5f, sparkleTweenDuration).SetEase(Ease.Linear)
                     .SetDelay(sparkleTweenDelay);
                 var sparkleScaleXDuration = UnityEngine.Random.Range(0.5f, 1.2f);
                 sparkle.transform.DOScaleX(-1 * sparklesScaleX, sparkleScaleXDuration).SetEase(Ease.InOutSine).SetLoops(-1, LoopType.Yoyo);
