@@ -253,7 +253,7 @@ public class Roulette : MonoBehaviour {
 		PlayerPrefsX.SetBool(ComboReward.ShouldDisplayWheelUpgradeSequenceKey, false);
 		displayUpgradeSequenceOnShow = false;
 
-		// Only gold tiles are set up again: another tile's text would shrink once more.
+		// Only gold tiles are set up again: only their amounts change with the upgrade.
 		for (int i = 0; i < m_tiles.Length; i++) {
 			if (GameConfig.Instance.rouletteTiles[i].prizeType == PrizeType.Gold) {
 				m_tiles[i].Init(GameConfig.Instance.rouletteTiles[i]);

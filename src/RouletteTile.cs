@@ -22,6 +22,7 @@ public class RouletteTile : MonoBehaviour
     private TextMeshPro prizeText;
     private TextMeshPro chargedPrizeText;
     private TextMeshPro textTimer;
+    private Vector3 prizeTextInitScale;
 
     private Transform tileCenter;
 
@@ -55,6 +56,7 @@ public class RouletteTile : MonoBehaviour
         textTimer = transform.transform.Find("Timer").GetComponent<TextMeshPro>();
         chargedPrizeText = transform.transform.Find("ChargedPrizeValue").GetComponent<TextMeshPro>();
         prizeText = transform.Find("PrizeValue").GetComponent<TextMeshPro>();
+        prizeTextInitScale = prizeText.transform.localScale;
     }
 
     public virtual void Init(RouletteTileState tileState)
@@ -64,6 +66,7 @@ public class RouletteTile : MonoBehaviour
         // Clears all three texts so a reused tile never shows stale values; only the Gold branch
         // fills prizeText with a number.
         textTimer.text = chargedPrizeText.text = prizeText.text = string.Empty;
+        prizeText.transform.localScale = prizeTextInitScale;
         prizeTextScaleUpFactor = 1.8f;
         tileCenter = transform.Find("TileCenter");
 
@@ -84,8 +87,8 @@ public class RouletteTile : MonoBehaviour
             case PrizeType.Shield:
                 prizeIconName = "IconShield";
                 prizeText.text = Localize.Get("shield");
-                // Scales the current localScale, so calling Init twice on one tile compounds the
-                // shrink.
+                // Scales the prefab's scale, restored above, so calling Init again on one tile
+                // does not compound the shrink.
                 prizeText.transform.localScale = LocalizationManager.instance.FontSizeMultiplier * prizeText.transform.localScale * 0.8928f;
                 prizeTextScaleUpFactor = 1.7f;
                 break;
