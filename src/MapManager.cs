@@ -154,19 +154,21 @@ public class MapManager : MonoBehaviour {
         
         // Only the first map visit plays the pan from the start of the map; later visits jump
         // straight to the home island.
+        float scrollDelay = 2.6f;
         if (isMapShown)
             scrollRect.content.transform.localPosition = new Vector3(-HomeIsland.transform.localPosition.x * 100f, scrollRect.content.transform.localPosition.y, scrollRect.content.transform.localPosition.z);
         else
         {
             scrollRect.content.transform.localPosition = new Vector3(0, scrollRect.content.transform.localPosition.y, scrollRect.content.transform.localPosition.z);
             scrollRect.content.transform.DOLocalMoveX(-HomeIsland.transform.localPosition.x * 100f, 2f).SetDelay(1.6f).SetEase(Ease.InOutQuint);
+            scrollDelay = 3.6f;
             isMapShown = true;
         }
 
-        // Indicator fades in and scrolling is enabled only after the 1.6 s delay plus most of the
-        // 2 s pan.
+        // Indicator fades in after the 1.6 s delay plus part of the 2 s pan; scrolling is enabled
+        // only once a first visit's pan has ended, so a drag never fights it.
         Utils.DelayedCall(transform, 2f, () => { HomeIslandIndicator.DoFadeIn(0.7f); });
-        Utils.DelayedCall(transform, 2.6f, () => { SetScroll(true); });
+        Utils.DelayedCall(transform, scrollDelay, () => { SetScroll(true); });
     }
 
     public void GoFromWheelToIsland()

@@ -135,6 +135,7 @@ public class SpinPackIcon:MonoBehaviour{
 	public void Hide(bool remainActive=false){
 		if(!isVisible){return;}
 
+		transform.DOKill();
 		transform.DOScale(0,0.2f).OnComplete(()=>{
 			gameObject.SetActive(remainActive);
 			// The flag clears only after the shrink ends, so a Show during the tween returns
